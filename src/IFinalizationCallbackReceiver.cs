@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Receives a callback when finalization happens.
+/// </summary>
+public interface IFinalizationCallbackReceiver
+{
+    void OnFinalize();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// A node container tied to one tile.
+/// </summary>
+public interface ITileNodeContainer
+{
+    Tile GetTile();
+}

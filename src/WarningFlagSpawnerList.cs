@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using Zenject;
+
+/// <summary>
+/// One shared list holds every live flag spawner; entries register in Init and remove themselves in
+/// OnDestroy.
+/// </summary>
+[Bind(Bind.From.New, Bind.As.Single, cache: true)]
+public class WarningFlagSpawnerList : List<WarningFlagSpawnerCC> { }
