@@ -25,7 +25,7 @@ public abstract class AbstractTileFactory
 	/// Create a tile, resulting in the changes in the world.
 	/// Must only be called after all tiles have been rendered.
 	/// </summary>
-	public void CreateTile([NotNull] Tile t, [NotNull] ObjectType type, bool spawnSoil)
+	public void CreateTile([NotNull] Tile t, [NotNull] ObjectType type, bool spawnSoil = false)
 	{
 		if (t == null)
 			throw new ArgumentNullException(nameof(t));

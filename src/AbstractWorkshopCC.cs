@@ -5,7 +5,6 @@ using Cinemachine;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Validation;
 using Zenject;
 
 [Serializable]

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, priority: 1)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class ActionIconRenderer : MonoBehaviour
 {
     [Inject] [NotNull] private InputManager inputManager;

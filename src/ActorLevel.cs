@@ -69,7 +69,7 @@ public class ActorLevel : ISerializationCallbackReceiver
 
         if (!taskgroup.ContainsKey(tg))
         {
-            if (actor != null && actor.faction == Faction.Colony)
+            if (actor != null && actor.faction == Faction.Player)
             {
                 taskgroup.Add(tg, UnityEngine.Random.value * 4 + add);
             }
@@ -103,7 +103,7 @@ public class ActorLevel : ISerializationCallbackReceiver
             return;
         }
 
-        if (actor.faction != Faction.Colony)
+        if (actor.faction != Faction.Player)
         {
             return;
         }

@@ -124,7 +124,7 @@ public class ActorWorkPreference : ISerializationCallbackReceiver
 			throw new NullReferenceException(nameof(actor));
 		}
 
-		if (actor.faction != Faction.Colony)
+		if (actor.faction != Faction.Player)
 		{
 			return false;
 		}
@@ -188,7 +188,7 @@ public class ActorWorkPreference : ISerializationCallbackReceiver
 		}
 
 		// Non-colony actors use the animal default.
-		return actor.faction != Faction.Colony ? tg.DefaultPriorityForAnimals : tg.DefaultPriority;
+		return actor.faction != Faction.Player ? tg.DefaultPriorityForAnimals : tg.DefaultPriority;
 	}
 
     public void SetTaskGroup([NotNull]string task, bool active = true)

@@ -92,8 +92,8 @@ public class ActorWorkSkillEvaluator
         {
             UnityEngine.Debug.LogException(new Exception($"Tool was not equipped but shall be unequipped: {equippedToolOrWeapon}"));
         }
-        _ = this.equippedTools.SafeRemove(equippedToolOrWeapon);
-        _ = this.actor.Free(equippedToolOrWeapon.gameObject);
+        this.equippedTools.SafeRemove(equippedToolOrWeapon);
+        this.actor.Free(equippedToolOrWeapon.gameObject);
         // Falls back to the actor's own tile when no free tile is reachable; throws only when both
         // are missing.
         var tile = this.tileEnumerator.NearestAccessibleFreeSolidUnreservedTile(this.actor) ?? this.actor.GetTile();

@@ -5,7 +5,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using Zenject.Asteroids;
 
 
 
@@ -157,7 +156,7 @@ public class AmbienceInitialiser : MonoBehaviour {
         foreach (var ambienceSource in ambienceSources) {
             // The setting is re-read for each source so one source's base volume never carries
             // into the next.
-            var multiplier = settings.Ambience.value;
+            float multiplier = settings.Ambience.value;
             if (ambienceSource != null && baseVolume.ContainsKey(ambienceSource)) {
                 multiplier *= baseVolume[ambienceSource];
             }

@@ -2,7 +2,6 @@ using JetBrains.Annotations;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using Voxels;
 using Zenject;
 
 public class AnimationCC : WorldObjectController<ModelInfo>

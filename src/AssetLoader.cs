@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Transient, true, priority: 63)]
+[Bind(Bind.From.New, Bind.As.Transient, true, scene: 63)]
 public class AssetLoader
 {
     [NotNull] private readonly XMLReflectionReader xmlrr;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 
-[Bind(Bind.From.New, Bind.As.Single, 63)]
+[Bind(Bind.From.New, Bind.As.Single, scene: 63)]
 public partial class AttackUtil
 {
 	[Inject]

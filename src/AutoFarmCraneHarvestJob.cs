@@ -13,7 +13,7 @@ public class AutoFarmCraneHarvestJob : Depot.AbstractCraneJob {
         [NotNull] PlantCC plant,
         [NotNull] Tile targetTile,
         [NotNull] MiningExecutor miningExecutor
-    ) : base(crane, targetTile, craneHeightDuringTransport: 0.083333336f, hookTransitionTimePerHeight: 0.25f) {
+    ) : base(crane, targetTile, startbias: 0.083333336f) {
         if (crane == null) {
             throw new ArgumentNullException(nameof(crane));
         }

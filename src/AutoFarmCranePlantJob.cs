@@ -21,7 +21,7 @@ public class AutoFarmCranePlantJob : Depot.AbstractCraneJob {
         [NotNull] ObjectType plantType,
         [NotNull] ObjectFactory objectFactory,
         [NotNull] ObjectTypeRepo objectTypeRepo
-    ) : base(crane, targetTile, craneHeightDuringTransport: 0.25f, hookTransitionTimePerHeight: 0.083333336f) {
+    ) : base(crane, targetTile, endbias: 0.25f) {
         if (seedTile == null) {
             throw new ArgumentNullException(nameof(seedTile));
         }

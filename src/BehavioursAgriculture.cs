@@ -187,7 +187,7 @@ public class BehavioursAgriculture
             .Where(e => e != null && e.GetPriority() >= 0)
             .SelectMany(z => z.tiles)
             .Where(t => t != null && t.plant is PlantCC e && e && e.gameObject.HasMeta()
-                && (e.Info.harvestState == e.Actual || e.Info.harvestState == HarvestState.EverytimeFullgrown && e.Actual == HarvestState.Fullgrown)
+                && e.IsGrown
                 && actor.CanAccess(t)
                 )
             .AvailableElements()
@@ -196,7 +196,7 @@ public class BehavioursAgriculture
             return taskFactory.Task().Init(
                 taskFactory.Goto().Init(tile, true),
                 taskFactory.Harvest().Init(tile.plant.NN("?"))
-            ).SetTexts(tile.plant?.Info.localizedName);
+            ).SetTexts(tile.plant?.GetObjectType().localizedName);
         }
         return null;
     }

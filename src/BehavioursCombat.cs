@@ -59,7 +59,7 @@ public partial class BehavioursCombat
                 // one, so robots between claims are left to the nearer claim.
                 var possibleAttackers = robots.Where(r =>
                     r != null && r.Dist2(claim) < claim.type.ClaimRange * claim.type.ClaimRange &&
-                    (r.GetTile()?.faction ?? Faction.None) != Faction.Enemy &&
+                    (r.GetTile()?.faction ?? Faction.Neutral) != Faction.Enemy &&
                     enemyClaims.Where(c2 => c2 != null).Min(c2 => c2.Dist2(r)) <= claim.Dist2(r) + 0.1f);
                 var task = CreateAttackTask(actor,
                     possibleAttackers.Select(e => e.GetComponent<ActorCC>()));

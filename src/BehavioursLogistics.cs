@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Actions;
-using Bounce.Unmanaged;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 using System.Linq;
 
-[Bind(ignoreNullArguments:true)]
+[Bind]
 public class BehavioursLogistics
 {
 	/*
@@ -99,7 +98,7 @@ public class BehavioursLogistics
     public Task Stockpile([CanBeNull] ActorCC actor)
 	{
 	    if (actor == null || actor.gameObject == null) return null;
-	    if (actor.faction != Faction.Colony) return null;
+	    if (actor.faction != Faction.Player) return null;
 	    if (actor.GetComponent<CarryCC>().Real()?.carrying != null)
 	        return null;
 	    var cargoOnTrains = locomotives.Where(l => l != null && l.train != null).SelectMany(l => l.train.Cargo)
@@ -176,7 +175,7 @@ public class BehavioursLogistics
 	public Task LogisticsSystem([CanBeNull] ActorCC actor)
 	{
 		if (actor == null || actor.gameObject == null) return null;
-		if (actor.faction != Faction.Colony) return null;
+		if (actor.faction != Faction.Player) return null;
 		// Only on-foot legs whose item is still held by an active job and whose both ends this
 		// actor can reach are taken.
 		var segment = logisticsJobManager.RequestAvailableSegments().FirstOrDefault(s =>
@@ -203,7 +202,7 @@ public class BehavioursLogistics
 			segment.reserved = true;
 			return taskFactory.Task().Init(taskFactory.Goto().Init(segment.job.item),
 					taskFactory.Pickup().Init(segment.job.item), taskFactory.Goto().Init(targettile, false, 300, 0.9f, true),
-					taskFactory.Drop().Init(targettile, segment.job.item, forLogisticsJob: true))
+					taskFactory.Drop().Init(targettile, segment.job.item, _fromLogisticsSystem: true))
 				.SetTexts(segment.job.item.GetObjectType().localizedName);
 		}
 
@@ -220,7 +219,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task Unload([NotNull] ActorCC actor)
 	{
-	    if (actor.faction != Faction.Colony) return null;
+	    if (actor.faction != Faction.Player) return null;
 	    var ship = ShipCC.instance;
 	    if (ship == null) return null;
 	    // Only the first marked storage is considered; every path in the loop body returns.
@@ -271,7 +270,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task UnloadAuto([NotNull] ActorCC actor)
 	{
-		if (actor.faction != Faction.Colony) return null;
+		if (actor.faction != Faction.Player) return null;
 		var ship = ShipCC.instance;
 		if (ship == null) return null;
 		if (!actor.CanAccess(ship))
@@ -307,7 +306,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task Export([NotNull] ActorCC actor)
 	{
-	    if (actor.faction != Faction.Colony) return null;
+	    if (actor.faction != Faction.Player) return null;
 	    // Only enabled harbours flagged for export take part.
 	    var exportingHarbour = harbours.Where(h => h != null && h.enabled && h.export);
 	    foreach (var dock in exportingHarbour)
@@ -337,12 +336,47 @@ public class BehavioursLogistics
 	}
 
 	/// <summary>
+	/// Moves goods a ship unloaded into a Harbour to the stockpile tiles that were reserved for their
+	/// type when they were bought; the tile's import reservation passes to the drop.
+	/// </summary>
+	[CanBeNull]
+	public Task Import([NotNull] ActorCC actor)
+	{
+	    if (actor.faction != Faction.Player) return null;
+	    // In automation mode the exit hoppers take imports, so only hand-served harbours count.
+	    foreach (var dock in harbours.Where(h => h != null && h.enabled && h.import && !h.automationMode))
+	    {
+	        // Imports stay held by the crane job that set them down; export tiles are left alone.
+	        var imports = dock.storage.StoredItems().Where(i => i != null && i.HasMeta() && actor.CanAccess(i)
+	            && (i.Available() || i.ReservedBy() is Depot.DepotCraneTransportJob && i.ReservedBy() != dock.currentJob)
+	            && !dock.ExportTiles.Contains(i.GetTile()));
+	        foreach (var item in imports)
+	        {
+	            var type = item.GetObjectType();
+	            if (!dock.ReservedTilesForImportGoods.TryGetValue(type, out var reserved)) continue;
+	            var targetTile = reserved.FirstOrDefault(t => t != null && actor.CanAccess(t));
+	            var fromTile = item.GetTile();
+	            if (targetTile == null || fromTile == null) continue;
+	            reserved.Remove(targetTile);
+	            targetTile.reservationCount--;
+	            targetTile.reservationCountHarbour--;
+	            if (!item.Available()) ReservedResources._Free(item);
+	            return taskFactory.Task().Init(taskFactory.Goto().Init(fromTile, false, 300, 0.9f, false), taskFactory.Pickup().Init(item),
+	                    taskFactory.Goto().Init(targetTile, false, 300, 0.9f, true), taskFactory.Drop().Init(targetTile, item))
+	                .SetTexts(type.localizedName);
+	        }
+	    }
+
+	    return null;
+	}
+
+	/// <summary>
 	/// Used by agents to supply stuff to automatic workshops
 	/// </summary>
 	[CanBeNull]
 	public Task SupplyAutoWorkshop([NotNull] ActorCC actor)
 	{
-	    if (actor.faction != Faction.Colony) return null;
+	    if (actor.faction != Faction.Player) return null;
 	    // Workshops fed by inserters are skipped so workers do not compete with them.
 	    foreach (var awc in autoworkshops.Where(e => e != null && e.enabled && actor.CanAccess(e) &&
 	                                                 !e.IsServedByInserters()))
@@ -386,7 +420,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task UnloadAutoWorkshop([NotNull] ActorCC actor)
 	{
-		if (actor.faction != Faction.Colony) return null;
+		if (actor.faction != Faction.Player) return null;
 		// Workshops emptied by inserters are skipped. Each item is matched to the first output
 		// stockpile that has a free tile for its type.
 		foreach (var awc in autoworkshops.Where(e => e != null && e.enabled && actor.CanAccess(e) &&

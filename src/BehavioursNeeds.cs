@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Actions;
-using Dest.Math;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -90,7 +89,7 @@ public class BehavioursNeeds {
   [CanBeNull]
   public Task Equip([NotNull] ActorCC actor) {
     // Only colony members take part in tool handling.
-    if (actor.faction != Faction.COLONY) return null;
+    if (actor.faction != Faction.Player) return null;
 
     // The work system and its preference both point back to this actor before WantsToEquip is
     // asked.
@@ -117,7 +116,7 @@ public class BehavioursNeeds {
 
   [CanBeNull]
   public Task Unequip([NotNull] ActorCC actor) {
-    if (actor.faction != Faction.COLONY) return null;
+    if (actor.faction != Faction.Player) return null;
 
     // This returns at the first equipped tool whose task type is no longer wanted, so one call
     // drops at most one tool. The unequip task has no walking step.
@@ -148,7 +147,7 @@ public class BehavioursNeeds {
   public Task MoveIntoHouse([NotNull] ActorCC actor) {
     // Houseless colony members take the best free house by HousingQuality. The null filter is
     // applied both before and after the other filters.
-    if (actor.house == null && actor.faction == Faction.COLONY)
+    if (actor.house == null && actor.faction == Faction.Player)
       foreach (var h in houseCollection.Where(h => h != null)
                                        .AvailableElements()
                                        .Where(BehaviourEnabled)
@@ -199,5 +198,30 @@ public class BehavioursNeeds {
                ? taskFactory.Task().Init(
                    taskFactory.Goto().Init(tile), taskFactory.Sleep().Init(tile, actor.house))
                : null;
+  }
+
+  /// <summary>
+  /// Takes a free seat in the nearest enabled social building the actor may enter; only actors
+  /// that have a Social need go.
+  /// </summary>
+  [CanBeNull]
+  public Task Socialize([NotNull] ActorCC actor) {
+    if (!actor.needCollection.needs.Any(n => n?.needtype?.name == "Social")) return null;
+
+    foreach (var building in socialBuildings.Where(s => s != null)
+                                            .Where(BehaviourEnabled)
+                                            .Where(actor.CanAccess)
+                                            .OrderByDistanceTo(actor)) {
+      var seat = building.Seats.AvailableElements().FirstOrDefault();
+      if (seat == null) continue;
+
+      return taskFactory.Task().Init(
+                            taskFactory.Goto().Init(building.GetInteractionSpotGlobal(seat),
+                                                    building.GetInteractionRotationGlobal(seat), true),
+                            taskFactory.Socialize().Init(building, seat))
+                        .SetTexts(building.GetObjectType().localizedName, null);
+    }
+
+    return null;
   }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using Actions;
 using JetBrains.Annotations;
-using KeyValue.Runtime;
 using Zenject;
 
 /// <summary>
@@ -15,4 +16,54 @@ public class BehavioursPasture {
   [Inject] [NotNull] private List<PastureAnimalCC> pastureAnimals;
   [Inject] [NotNull] private ObjectTypeRepo objectTypeRepo;
   [Inject] [NotNull] private TaskFactory taskFactory;
+
+  /// <summary>
+  /// Leads the nearest untamed animal of a pasture's chosen kind into that pasture while it has
+  /// room; the animal must stand where the colonist may go.
+  /// </summary>
+  [CanBeNull]
+  public Task Tame([NotNull] ActorCC actor) {
+    if (actor.faction != Faction.Player) return null;
+    foreach (var pasture in pastureZones.Where(z => z != null && z.animalType != null && z.CanAcceptMoreAnimals)) {
+      var animal = pastureAnimals
+                   .Where(a => a != null && a.pasture == null && a.GetObjectType() == pasture.animalType)
+                   .AvailableElements()
+                   .Where(actor.CanAccess)
+                   .OrderByDistanceTo(actor)
+                   .FirstOrDefault();
+      if (animal == null) continue;
+
+      return taskFactory.Task().Init(
+                            taskFactory.Goto().Init(animal.gameObject),
+                            taskFactory.Tame().Init(animal, pasture))
+                        .SetTexts(animal.GetObjectType().localizedName, null);
+    }
+
+    return null;
+  }
+
+  /// <summary>
+  /// Collects from the nearest animal whose yield is due, when an output stockpile of its pasture
+  /// has a free tile for the yield.
+  /// </summary>
+  [CanBeNull]
+  public Task YieldAnimal([NotNull] ActorCC actor) {
+    if (actor.faction != Faction.Player) return null;
+    foreach (var animal in pastureAnimals
+                           .Where(a => a != null && a.CanBeYielded && !string.IsNullOrEmpty(a.type.Yield))
+                           .AvailableElements()
+                           .Where(actor.CanAccess)
+                           .OrderByDistanceTo(actor)) {
+      var yieldType = objectTypeRepo.Get(animal.type.Yield);
+      var outputPlace = animal.pasture.NN("pasture").outputStockpiles.FreeTile(yieldType, actor);
+      if (outputPlace == null) continue;
+
+      return taskFactory.Task().Init(
+                            taskFactory.Goto().Init(animal.gameObject),
+                            taskFactory.YieldAnimal().Init(animal, outputPlace))
+                        .SetTexts(yieldType.localizedName, animal.GetObjectType().localizedName);
+    }
+
+    return null;
+  }
 }

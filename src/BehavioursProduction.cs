@@ -11,7 +11,7 @@ using Debug = UnityEngine.Debug;
  * This file contains behaviour code for workshops and such.
  */
 
-[Bind(Bind.From.New, Bind.As.Single, callInjection:true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class BehavioursProduction {
 
     [NotNull] [Inject] private RecipeUtil recipeUtil;
@@ -126,7 +126,7 @@ public class BehavioursProduction {
 
         // Workshops run in ascending Priority() order. Those with a negative GetPriority() are
         // never used.
-        foreach(ManualWorkshopCC workshop in manualWorkshops.Where(w => w != null && w.Available() && w.enabled && actor.CanAccess(w) && w.GetPriority() >= 0).OrderBy(w => w.Priority())) {
+        foreach(ManualWorkshopCC workshop in manualWorkshops.Where(w => w != null && w.Available() && w.enabled && actor.CanAccess(w) && w.GetPriority() >= 0).OrderBy(w => w.GetPriority())) {
             List<Recipe> jobslist;
             //find the cached jobs for this workshop or create
             if (bufferedWorkshopJobs.ContainsKey(workshop)) {
@@ -187,7 +187,7 @@ public class BehavioursProduction {
 
         // A stockpile counts only if it can take more of the first output and its priority is not
         // negative. Returns 0 when none qualifies.
-        IEnumerable<IGoodContainer> suitableSources = workshop.outputStockpiles.Where(s => s != null && s.CanTakeMoreOf(type, considerTotalCapacity: false) && s.GetPriority() >= 0);
+        IEnumerable<IGoodContainer> suitableSources = workshop.outputStockpiles.Where(s => s != null && s.CanTakeMoreOf(type) && s.GetPriority() >= 0);
         if (!suitableSources.Any())
             return 0;
 
@@ -208,8 +208,8 @@ public class BehavioursProduction {
             task.actions.Add(taskFactory.Pickup().Init(_item));
             Vector3 inputspot = inputspots[i % inputspots.Length];
             // Walks to a valid position near the spot, then drops onto the exact spot.
-            task.actions.Add(taskFactory.Goto().Init(inputspot.NearestValidPosition(), overrideApproachtype:true));
-            task.actions.Add(taskFactory.Drop().Init(TileManager.GetNotNull(inputspot), _item, target: inputspot));
+            task.actions.Add(taskFactory.Goto().Init(inputspot.NearestValidPosition()));
+            task.actions.Add(taskFactory.Drop().Init(TileManager.GetNotNull(inputspot), _item, _exactPosition: inputspot));
             i++;
         }
 
@@ -255,7 +255,7 @@ public class BehavioursProduction {
             return taskFactory.Task().Init(
                 taskFactory.Goto().Init(tuple.Item1),
                 taskFactory.Pickup().Init(tuple.Item1),
-                taskFactory.Goto().Init(rw.gameObject, overrideApproachtype:true),
+                taskFactory.Goto().Init(rw.gameObject),
                 taskFactory.Drop().Init(TileManager.GetNotNull(rw), tuple.Item1),
                 taskFactory.Recycle().Init(rw, tuple.Item1, resultSpots)
             ).SetExperienceFactorTier(tuple.Item1.GetObjectType().baseInfo.Tier);
@@ -297,7 +297,7 @@ public class BehavioursProduction {
                 task
                     .Add(taskFactory.Goto().Init(itemInWay))
                     .Add(taskFactory.Pickup().Init(itemInWay))
-                    .Add(taskFactory.Goto().Init(tile, overrideApproachtype:true))
+                    .Add(taskFactory.Goto().Init(tile))
                     .Add(taskFactory.Drop().Init(tile, itemInWay));
             }
             return task;

@@ -44,7 +44,7 @@ public class BirdCC : WorldObjectController<BirdInfo>
 
         this.GenerateNewTarget();
         // Runs on the custom dispatcher, so it is not tied to this component's coroutines.
-        _ = WelmeraThreadDispatcher.Register(this.TargetGeneration());
+        WelmeraThreadDispatcher.Register(this.TargetGeneration());
 
         this.StartAnimation();
     }

@@ -78,7 +78,7 @@ public partial class BorderController : IInitializable, IDisposable {
 			tile.claim.Set(GetClaimOfTile(tile, enabledClaims));
 		}
 		// Lazy, so it reads factions after reassignment. It is enumerated by both callers.
-		var diff = tiles.Where(t => t != null && t.faction == Faction.NoFaction && !factionTiles.Contains(t));
+		var diff = tiles.Where(t => t != null && t.faction == Faction.Player && !factionTiles.Contains(t));
 		CreateExpansionParticles(center, diff);
 		CreateExpansionMessage(diff);
 	}
@@ -89,7 +89,7 @@ public partial class BorderController : IInitializable, IDisposable {
 			signalBus.Fire(new Signal.EventHappened(
 					localization.Get("Message.AreaExpanded"),
 					"Compass",
-					tileOrNoCluster: tilesWon.First()
+					place: tilesWon.First()
 				)
 			);
 		}
@@ -116,7 +116,7 @@ public partial class BorderController : IInitializable, IDisposable {
 			if (claim == null) claim = (ClaimCC)TileManager.Get(x, y + 1)?.claim;
 			if (claim == null) claim = (ClaimCC)TileManager.Get(x, y - 1)?.claim;
 		}
-		return onBorder && TileManager.Get(x, y)?.faction != Faction.NoFaction; 
+		return onBorder && TileManager.Get(x, y)?.faction != Faction.Neutral; 
 
 	}
 	private void CreateMarkers() {

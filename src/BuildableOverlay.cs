@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, path: "ui/BuildableOverlay", order: 1)]
+[Bind(Bind.From.PrefabInstance, prefab: "ui/BuildableOverlay")]
 public class BuildableOverlay : AbstractOverlay {
 	public Color ColorHigh;
 
@@ -12,7 +12,7 @@ public class BuildableOverlay : AbstractOverlay {
 	public Color WarnBuildable = new Color(0.75f, 0.75f, 0, 0.5f);
 	public Color UnBuildable = new Color(0.5f, 0, 0, 0.5f);
 
-	public void Activate([NotNull] Func<Tile, bool> buildableFunction, [CanBeNull] Func<Tile, bool>? _RangeFunction) {
+	public void Activate([NotNull] Func<Tile, bool> buildableFunction, [CanBeNull] Func<Tile, bool>? _RangeFunction = null) {
 		ColorHigh = Util.FromHSVA(0.3f, 0.5f, 1, 0.5f);
 		base.Activate(t => TileToColor(t, buildableFunction, _RangeFunction));
 	}

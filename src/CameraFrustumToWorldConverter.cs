@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, 63)]
+[Bind(Bind.From.New, Bind.As.Single, scene: 63)]
 public class CameraFrustumToWorldConverter
 {
 	[Inject]

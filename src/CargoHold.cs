@@ -7,7 +7,7 @@ using Zenject;
 using Debug = UnityEngine.Debug;
 
 [Serializable]
-[Bind(Bind.From.New, Bind.As.Transient, cache: true)]  
+[Bind(Bind.From.New, Bind.As.Transient)]  
 public class CargoHold : ISerializationCallbackReceiver
 {
 
@@ -145,7 +145,7 @@ public class CargoHold : ISerializationCallbackReceiver
 	}
 
 	[NotNull]
-	public List<(ObjectType, int)> GetLoadedTypes() {
+	public List<(ObjectType type, int count)> GetLoadedTypes() {
 		var ret = new List<(ObjectType, int)>();
 
 		foreach (var s in storages.Where(s => s.content > 0)) {

@@ -38,6 +38,6 @@ public class CombatWatchdog
 
     private bool PlayerActorInCombat([CanBeNull] ActorCC a)
     {
-        return a != null && a.faction == Actor.EFaction.Player && a.IsInCombat();
+        return a != null && a.faction == Faction.Player && a.IsInCombat();
     }
 }

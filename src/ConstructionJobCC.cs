@@ -190,7 +190,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
             return new List<GameObject>();
 
         // A radius of 0 limits the check to the footprint itself, without a border.
-        return buildabilityChecker.TilesCoveredByBuilding(objectType, tile, rot, aroundRadius: 0)
+        return buildabilityChecker.TilesCoveredByBuilding(objectType, tile, rot, padding: 0)
             .SelectMany(t => t.itemsOnTile);
     }
 
@@ -270,7 +270,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
 
                     if (playerTile != null)
                     {
-                        tileOfIngredient.ProcessPickup(ingredient, actor: null, playerControlled: true);
+                        tileOfIngredient.ProcessPickup(ingredient, carrier: null);
                         playerTile.ProcessDrop(ingredient, null, true, true);
                     }
                 }
@@ -324,7 +324,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
         if (this == null) throw new NullReferenceException("this");
         if (gameObject == null) throw new NullReferenceException(nameof(gameObject));
         
-        signalBus.Fire(new SmokeCloudEvent(gameObject.SafePosition(), 0, effectName: "MineCloud"));
+        signalBus.Fire(new SmokeCloudEvent(gameObject.SafePosition(), 0, _type: "MineCloud"));
 
         // Progress 1 marks the voxel model as fully built.
         voxelModel.SetBuildProgress(1, gameObject.Meta().prefabNum);

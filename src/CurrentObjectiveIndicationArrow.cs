@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ArrowRenderer;
 using JetBrains.Annotations;
 using Objectives;
 using UnityEngine;
@@ -10,7 +9,7 @@ using Zenject;
 /// One arrow object follows the first unfinished objective with a target in the current objective
 /// group.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, priority: 1)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, scene: 1)]
 public class CurrentObjectiveIndicationArrow : MonoBehaviour, IInitializable, IDisposable {
     [Inject]
     [NotNull]

@@ -5,7 +5,7 @@ using Zenject;
 /// Holds the cursor textures; only normal is used by the code shown.
 /// </summary>
 [CreateAssetMenu(menuName = "Collections/CursorRepo")]
-[Bind(Bind.From.PrefabInstance, prefabpath: "ui/Repo/CursorRepo")]
+[Bind(Bind.From.PrefabInstance, prefab: "ui/Repo/CursorRepo")]
 public class CursorRepo : ScriptableObject
 {
     public Texture2D normal;

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using ArrowRenderer;
-using Core;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;

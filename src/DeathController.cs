@@ -29,7 +29,7 @@ public class DeathController : MonoBehaviour, ISerializeComponent, IDynamicRepo
         var ac = this.gameObject.GetComponent<AnimationCC>();
         if (ac != null)
         {
-            _ = ac.SetAnimation("Dead");
+            ac.SetAnimation("Dead");
         }
 
         // Removing the agent stops the body from moving along the path.

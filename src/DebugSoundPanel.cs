@@ -4,7 +4,7 @@ using System;
 using Zenject;
 using JetBrains.Annotations;
 
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true, Priority = Priority.High)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true)]
 public class DebugSoundPanel : ModalPanel
 {
     [Inject, NotNull]

@@ -5,7 +5,7 @@ using Zenject;
 /// <summary>
 /// Loaded from a prefab as a single low-priority binding.
 /// </summary>
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, path:"ui/DecorationColorOverlay", priority: (int)Bind.Priority.Low)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, prefab:"ui/DecorationColorOverlay")]
 public class DecorationColorOverlay : AbstractOverlay
 {
 	[Inject, NotNull] private DecorationEvaluator evaluator;

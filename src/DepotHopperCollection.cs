@@ -106,8 +106,8 @@ public class DepotHopperCollection : ISerializationCallbackReceiver
 		// Tiles are saved as positions and mapped back to tiles with TileManager.Get when loaded.
 		this._Storage = (from e in this.storage.allTiles
 		select (Vector3)e).ToList<UnityEngine.Vector3>();
-		SerializationUtil.ComponentListToString<EntryHopperCC>(this.EntryHoppers, ref this._EntryHoppers);
-		SerializationUtil.ComponentListToString<ExitHopperCC>(this.ExitHoppers, ref this._ExitHoppers);
+		SerializationUtil.ComponentListToString(this.EntryHoppers, ref this._EntryHoppers);
+		SerializationUtil.ComponentListToString(this.ExitHoppers, ref this._ExitHoppers);
 	}
 
 	public void OnAfterDeserialize()

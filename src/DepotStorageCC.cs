@@ -281,7 +281,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IGoodContainer, ILogisticsCli
 	public override void OnBeforeSerialize()
 	{
 		base.OnBeforeSerialize();
-		SerializationUtil.ComponentListToString<ILogisticsClient>(this.logisticsTargets, ref this._logisticsTargets);
+		SerializationUtil.ComponentListToString(this.logisticsTargets, ref this._logisticsTargets);
 		this._typefilter = JsonUtility.ToJson(this.typeFilter);
 	}
 

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, priority: 63)]
+[Bind(Bind.From.ComponentInHierarchy, scene: 63)]
 public class DioramaCameraController : MonoBehaviour {
     public float RotationSpeed;
     public float Height;

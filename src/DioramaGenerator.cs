@@ -92,7 +92,7 @@ public class DioramaGenerator : MonoBehaviour
 						parameter = ExtensionMethods.ToInt(parts[1]);
 					}
 					// Plants are grown far enough to appear mature, and are kept when fully grown.
-					objectFactory.Create(objectName, tile.x - minX, tile.y - minY, null, 0f, parameter).GetComponent<PlantCC>()?.Grow(1000, destroyWhenFullyGrown: false);
+					objectFactory.Create(objectName, tile.x - minX, tile.y - minY, null, 0f, parameter).GetComponent<PlantCC>()?.Grow(1000, spawnParticles: false);
 				}
 			}
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Pathfinding.Util;
 using UI.BuildingEvaluators;
 using UnityEngine;
 using Zenject;
@@ -344,8 +343,7 @@ public class DoBuild : AbstractDo
         var o = objectFactory.Create(type, tile.x + buildUtil.EvenOffset(type).x,
             tile.y + buildUtil.EvenOffset(type).z, null, 0, rotation,
             variation,
-            Faction.Player,
-            instantBuild: true);
+            Faction.Player);
         lateCall?.Invoke(o);
         DoDebugBuild.LogSpawn(type.name, tile.x + buildUtil.EvenOffset(type).x,
             tile.y + buildUtil.EvenOffset(type).z, rotation,
@@ -392,7 +390,7 @@ public class DoBuild : AbstractDo
             return false;
         }
 
-        if (t.faction == Faction.None)
+        if (t.faction == Faction.Neutral)
         {
             return false;
         }

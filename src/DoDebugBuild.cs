@@ -25,7 +25,7 @@ public class DoDebugBuild : DoBuild
     /// Empty on purpose, so spawns cost nothing to log; the shared call site is kept.
     /// </summary>
     public static void LogSpawn([CanBeNull] string type, float x, float y,
-                                int rotation, int variation)
+                                int rotation = 0, int variation = -1)
     {
     }
 
@@ -35,8 +35,7 @@ public class DoDebugBuild : DoBuild
         var o = objectFactory.Create(type, tile.x + buildUtil.EvenOffset(type).x,
             tile.y + buildUtil.EvenOffset(type).z, null, 0, rotation,
                 variation,
-                inputUtil.control() ? Faction.Player : Faction.None,
-                instantBuild: true);
+                inputUtil.control() ? Faction.Player : Faction.Neutral);
         // Plants are grown by a large amount so they appear mature at once.
         o.GetComponent<PlantCC>()?.Grow(1000, false);
         if (type == null)

@@ -25,7 +25,7 @@ public class DoFarm : AbstractZoneDo
     /// </summary>
     public override Func<Tile, bool> TileValidBool()
     {
-        return t => t != null && t.IsFertile && t.faction == Faction.None
+        return t => t != null && t.IsFertile && t.faction == Faction.Neutral
                                               && t.CanPlaceZone;
     }
 

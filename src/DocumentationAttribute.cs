@@ -11,6 +11,7 @@ public class DocumentationAttribute : System.Attribute {
         this.info = _info;
         this.infoType = _infoType;
     }
+    public DocumentationAttribute(EInfoType _infoType, [NotNull] String _info) : this(_info, _infoType) { }
 
     public String info;
     public EInfoType infoType;

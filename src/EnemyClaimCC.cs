@@ -107,7 +107,7 @@ public class EnemyClaimCC : ClaimCC, IDisposable
 		}
 
 		friendliesToFree.Clear();
-		signalBus.Fire(new Signal.EventHappened(localization.Get("Message.EnemyCampDestroyed"), key:"Fight", referencedObject:gameObject, tile:TileManager.Get(this), jingle:MessageInfo.EJingle.Positive, neverDelete:true));
+		signalBus.Fire(new Signal.EventHappened(localization.Get("Message.EnemyCampDestroyed"), icon:"Fight", go:gameObject, place:TileManager.Get(this), jingle:MessageInfo.EJingle.Positive, autodestroy:false));
 		signalBus.Fire(new Signal.VictoryEvent("Fight", localization.Get("Message.EnemyCampDestroyed"), true));
 		// Deselects the camp being torn down so the UI does not keep a dying object.
 		if (selectionController != null && selectionController.SelectedObject == gameObject)

@@ -42,8 +42,8 @@ public static class ExtGameObjectUIMisc {
     }
 
     [NotNull]
-    public static GameObject UIActive([NotNull] this GameObject gameObject, bool activefunction) {
-        gameObject.GetComponentInChildrenNotNull<WelmeraButton>().SetActive(activefunction);
+    public static GameObject UIActive([NotNull] this GameObject gameObject, bool boolCondition = true) {
+        gameObject.GetComponentInChildrenNotNull<WelmeraButton>().SetActive(boolCondition);
         return gameObject;
     }
 

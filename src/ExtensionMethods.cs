@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using UnityEngine;
-using MONO = MonoBehaviour;
 
 public static class ExtensionMethods
 {

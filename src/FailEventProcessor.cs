@@ -2,7 +2,7 @@ using System;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, NonLazy = false)]
+[Bind(Bind.From.New, Bind.As.Single, lazy: true)]
 public class FailEventProcessor : IInitializable, IDisposable
 {
     [Inject] [NotNull] private SignalBus signalBus;

@@ -38,7 +38,7 @@ public class FighterReadyCountUpdater : MonoBehaviour
         }
 
         // Updated each second rather than each frame; registered under this object's lifetime.
-        _ = ehs.Register(() => text.text = this.GetString(), this.gameObject, nameof(FighterReadyCountUpdater));
+        ehs.Register(() => text.text = this.GetString(), this.gameObject, nameof(FighterReadyCountUpdater));
     }
 
     public void Cycle()

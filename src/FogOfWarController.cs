@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, prefab = "misc/FogOfWar")]
+[Bind(Bind.From.PrefabInstance, prefab: "misc/FogOfWar")]
 public class FogOfWarController : MonoBehaviour
 {
     [Inject] [NotNull] private MapSizeInfo mapSize;

@@ -6,7 +6,7 @@ using UnityEngine;
 using Zenject;
 using Random = UnityEngine.Random;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, NonLazy = true)]
+[Bind(Bind.From.NewComponentOnNewGameObject, lazy: false)]
 public class GameObjectManager : MonoBehaviour, IInitializable, IDisposable
 {
     [NotNull]

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using CC;
 using JetBrains.Annotations;
-using Extensions;
-using Model;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using Zenject;
 using Environment = System.Environment;

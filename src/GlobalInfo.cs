@@ -1,5 +1,4 @@
 using JetBrains.Annotations;
-using Welmera.Maths;
 using Pathfinding;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using Zenject;
 using UnityEngine;
-using UnityCustomUtilities.Extensions;
 
 [Serializable]
 public class HarbourCC : PickerCC<HarbourInfo>, IInputStockpiles, IOutputStockpiles, IWarningFlagTarget
@@ -218,8 +217,7 @@ public class HarbourCC : PickerCC<HarbourInfo>, IInputStockpiles, IOutputStockpi
                     if (itemFromShip != null)
                         this.ReserveSafe(itemFromShip);
                 },
-                liftTime: -1,
-                startHeightBias: shipHeightBias);
+                startbias: shipHeightBias);
         }
 
         return null;
@@ -246,7 +244,7 @@ public class HarbourCC : PickerCC<HarbourInfo>, IInputStockpiles, IOutputStockpi
             supplyingShip.Abort();
     }
 
-    public override (bool warning, string reason) Warning()
+    public override (bool, string) Warning()
     {
         if (import)
         {

@@ -1,6 +1,4 @@
 using System.Linq;
-using CC;
-using Extensions;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bootstrap;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ public interface IWarningFlagTarget
     /// <summary>
     /// Used to determine of warning should be shown.
     /// </summary>
-    (bool, string) Warning();
+    (bool warning, string reasonKey) Warning();
 
     Vector3 WarningFlagPosition();
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, NonLazy = true)]
+[Bind(Bind.From.New, Bind.As.Single, lazy: false)]
 public class IconParser
 {
     [NotNull]

@@ -136,7 +136,7 @@ public class InputManager : MonoBehaviour, IInitializable, IDisposable
             string text = abstractDo.ButtonID();
             if (text != null)
             {
-                highlighter?.SetButtonHighlighted(text, value: false);
+                highlighter?.SetButtonHighlighted(text, highlighted: false);
             }
             currentAction = null;
             signalBus.Fire<Signal.UIActionChanged>();

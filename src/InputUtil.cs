@@ -1,7 +1,7 @@
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, 63)]
+[Bind(Bind.From.New, Bind.As.Single, scene: 63)]
 public class InputUtil
 {
 	[Inject]

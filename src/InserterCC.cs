@@ -67,7 +67,7 @@ public class InserterCC : BuildingCC<InserterInfo>, IInitializable, IDisposable,
         // tile so it is not left floating.
         if (process.transporting != null && process.transporting.activeSelf)
         {
-            TileManager.Get(this)?.ProcessDrop(process.transporting, null, doInform: true, doDrop: true);   
+            TileManager.Get(this)?.ProcessDrop(process.transporting, null);   
         }
     }
 

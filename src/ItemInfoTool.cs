@@ -42,7 +42,7 @@ public class ItemInfoTool
     /// </summary>
     [Pure] private bool _IsProduced([NotNull] ObjectType objectType) {
       return objectTypeRepo.All
-        .Select(e => e.manualWorkshopInfo ?? e.automaticWorkshopInfo)
+        .Select(e => (AbstractWorkshopInfo)e.manualWorkshopInfo ?? e.automaticWorkshopInfo)
         .Where(e => e != null)
         .SelectMany(e => e.recipes)
         .Any(r => r != null && r.outputs.Contains(objectType));

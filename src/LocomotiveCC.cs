@@ -306,7 +306,7 @@ public class LocomotiveCC : WorldObjectController<LocomotiveInfo>, IWarningFlagT
             // Animation frame cycles 0 to 3, changing every 1/8 unit of travel; for example
             // position 1.3 gives floor(10.4 % 4) = 2.
             var                frameOffset = Mathf.FloorToInt(relativePosition * 8f % 4f);
-            TrainWagonCCAnim ta            = wagon.animationcc;
+            AnimationCC      ta            = wagon.animationcc;
             if (ta != null) {
                 ta.SetFrameManual(frameOffset);
             }
@@ -376,7 +376,7 @@ public class LocomotiveCC : WorldObjectController<LocomotiveInfo>, IWarningFlagT
         return off;
     }
 
-    public (bool shouldWarn, string localizedReason) Warning() {
+    public (bool, string) Warning() {
         if (!active) {
             return (true, "Train.Status.Deactivated");
         }

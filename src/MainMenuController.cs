@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.CrashReportHandler;
+using UnityEngine.SceneManagement;
 using Zenject;
 
 [Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true, null, null, 2, false)]

@@ -59,7 +59,7 @@ public class MapSpawner
 	/// <param name="type">Spawn type</param>
 	/// <param name="alsoSpawnCluster">if true, also spawns this type's spawn cluster</param>
 	[NotNull]
-	public IEnumerable<GameObject> DoSpawn(Vector2 position, [NotNull] ObjectType type, Faction faction, bool alsoSpawnCluster, bool ignoreSpawnerinfo = false)
+	public IEnumerable<GameObject> DoSpawn(Vector2 position, [NotNull] ObjectType type, Faction faction = Faction.Neutral, bool alsoSpawnCluster = true, bool ignoreSpawnerinfo = false)
 	{
 		if (type == null)
 			throw new ArgumentNullException(nameof(type));

@@ -8,7 +8,7 @@ using UnityEngine;
 /// Stores a mesh as three raw binary files with suffixes _vertices, _triangles and _uvs, in native
 /// memory layout.
 /// </summary>
-internal static class MeshImporterExporter
+internal static unsafe class MeshImporterExporter
 {
 	/// <summary>
 	/// Loads a mesh from native files.

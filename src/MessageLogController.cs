@@ -1,5 +1,4 @@
 using System;
-using Extensions;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using NotNull = JetBrains.Annotations.NotNullAttribute;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -58,8 +58,8 @@ public class ObjectFactory
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public GameObject Create(
         [NotNull] string type,
-        float x,
-        float y,
+        float x = 0,
+        float y = 0,
         [CanBeNull] GameObject parent = null,
         float z = 0,
         float rot = 0,

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, global::Bind.ExclusiveType.SomeDerived)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null)]
 // ReSharper disable twice ArrangeTypeModifiers
 public class ObjectPositionManager {
     public void UpdateHeightAndPosition (
@@ -216,7 +216,7 @@ public class ObjectPositionManager {
         return (positions[positionOnStack], Quaternion.Euler(CrossRotations[positionOnStack]));
     }
 
-    public float GetHeightForObject ([CanBeNull] Tile tile, [CanBeNull] GameObject go) {
+    public float GetHeightForObject ([CanBeNull] Tile tile, [CanBeNull] GameObject go = null) {
         if (tile == null || go == null) {
             return 0f;
         }

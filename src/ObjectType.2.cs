@@ -9,7 +9,7 @@ using UnityEngine;
 using Zenject;
 // ReSharper disable ExpressionIsAlwaysNull
 
-[Bind(Bind.From.New, Bind.As.Single, localInitialization: LocalInit.On)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ObjectTypeRepo
 {
 	[Inject, NotNull]
@@ -201,7 +201,7 @@ public class ObjectTypeRepo
 	}
 }
 
-[Bind(Bind.From.New, Bind.As.Single, localInitialization: LocalInit.Off)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ItemTypes : List<ObjectType>
 {
 	[Inject]
@@ -218,7 +218,7 @@ public class ItemTypes : List<ObjectType>
 	}
 }
 
-[Bind(Bind.From.New, Bind.As.Single, localInitialization: LocalInit.Off)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ObjectTypeTextInfo
 {
 	[Inject, NotNull]

@@ -14,7 +14,7 @@ public class PastureAnimalInfo : ComponentInfo {
     [Documentation("What can be yielded from this animal? Single object type.")]
     public string Yield;
     /// <summary>
-    /// In the same time unit as the 120 default, which the code does not fix.
+    /// Compared against Time.time, so it is in game seconds.
     /// </summary>
     [Documentation("How long does it take until this animal can be milked etc.?")]
     public float YieldInterval = 120;

@@ -259,7 +259,7 @@ public abstract class PickerCC<T> : BuildingCC<T>, IPicker, IHopperCollectionOwn
             {
                 float rot = tile.GetRotationForNextItem(item);
 
-                return new Depot.DepotCraneTransportJob(crane, item, tile, rot: rot);
+                return new Depot.DepotCraneTransportJob(crane, item, tile, targetRotation: rot);
             }
         }
 

@@ -11,7 +11,7 @@ using UnityEngine.Assertions;
 using UnityEngine.CrashReportHandler;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63U, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
 public class PlayerSettingsLoader : IInitializable, IDisposable
 {
 	[Inject]

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 15U, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, 15, false)]
 public class PlayerSettingsWatchdog : IDisposable, IInitializable
 {
 	public void Initialize()

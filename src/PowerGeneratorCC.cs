@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using NaughtyAttributes;
 using UnityEngine;
 using Zenject;
 

@@ -54,6 +54,6 @@ public class ProjectileCC : WorldObjectController<ProjectileInfo>
         objectDestroyer.Destroy(gameObject);
         if (launchedat == null) throw new NullReferenceException(nameof(launchedat));
         // Damage is rounded to whole hitpoints; targets without hitpoints take none.
-        launchedat.GetComponent<HitpointCC>()?.Damage(Mathf.RoundToInt(type.Damage), forceDamageBeyondArmor: false);
+        launchedat.GetComponent<HitpointCC>()?.Damage(Mathf.RoundToInt(type.Damage));
     }
 }

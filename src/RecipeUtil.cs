@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infrastructure;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ using UnityEngine;
 /// Resolves recipe ingredient lists to world objects drawn from stockpiles, reachable places or
 /// given tiles, and caches parsed building recipes.
 /// </summary>
-[Bind(croak: false)]
+[Bind]
 public class RecipeUtil {
     [NotNull] private TagRepo tagRepo;
     [NotNull] private ObjectTypeRepo objectTypeRepo;
@@ -103,7 +102,7 @@ public class RecipeUtil {
     /// </summary>
     [CanBeNull]
     public ObjectType MissingIngredient([NotNull] [ItemNotNull] IEnumerable<ObjectType> inputs,
-                                        [CanBeNull] ActorCC                             actor,
+                                        [CanBeNull] ActorCC                             actor        = null,
                                         [CanBeNull] IEnumerable<IGoodContainer>         stockpiles   = null,
                                         bool                                            ignoreAccess = false) {
         var useableStockpiles = ignoreAccess
@@ -124,7 +123,7 @@ public class RecipeUtil {
     [CanBeNull]
     [ItemNotNull]
     public List<GameObject> FetchIngredients([CanBeNull]  IEnumerable<ObjectType>     inputs,
-                                             [CanBeNull]  ActorCC                     actor,
+                                             [CanBeNull]  ActorCC                     actor        = null,
                                              [CanBeNull]  IEnumerable<IGoodContainer> stockpiles   = null,
                                              bool                                     ignoreAccess = false,
                                              [CanBeNull]  Component                   firstPosition = null,

@@ -16,6 +16,12 @@ public class RecommendationRepository : List<RecommendationInfo>
 	[InjectOptional] [CanBeNull]
 	private LazyInject<ProductionResolver> productionResolver;
 
+	/// <summary>
+	/// Recommendations sit in the object types, like their workshop recipes.
+	/// </summary>
+	[Inject]
+	private void Init() => AddRange(objectTypeRepo.Value.NN("otr.value").All.SelectMany(ot => ot.CIs<RecommendationInfo>()));
+
 	private bool Valid([NotNull] RecommendationInfo ri)
 	{
 		// Valid only if every listed item resolves to a type that is shown to the user.

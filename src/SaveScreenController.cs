@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Extensions;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

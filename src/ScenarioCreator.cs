@@ -18,8 +18,8 @@ public class ScenarioCreator
 
     [NotNull]
     public ScenarioInfo CreateRandom([NotNull] string[] terrain, [NotNull] string sizemodifier,
-        [CanBeNull] string terrainshape, [CanBeNull] string spawnmodifier,
-        [CanBeNull] string enemymodifier, [CanBeNull] string mapgoalmodifier)
+        [CanBeNull] string terrainshape = null, [CanBeNull] string spawnmodifier = null,
+        [CanBeNull] string enemymodifier = null, [CanBeNull] string mapgoalmodifier = null)
     {
         var usedgroups = new List<string>();
         var modifiers = new List<string>();

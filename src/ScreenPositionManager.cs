@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, priority: 1)]
+[Bind(Bind.From.ComponentInHierarchy, scene: 1)]
 public class ScreenPositionManager : MonoBehaviour {
     [Inject] [NotNull] private CameraController cc;
     [Inject] [NotNull] private CameraTarget cameraTarget;

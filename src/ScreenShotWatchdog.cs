@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 63U, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 63, false)]
 public class ScreenShotWatchdog : MonoBehaviour
 {
 	private void Update()

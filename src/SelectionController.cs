@@ -62,7 +62,7 @@ public class SelectionController
 		if (SelectedObject == null && SelectedTiles.Count > 0)
 		{
 			var claim = SelectedTiles.FirstOrDefault()?.claim;
-			if (claim != null && claim.claimCC != null && claim.faction != Faction.Pilots) SelectedObject = claim.claimCC.gameObject;
+			if (claim != null && claim.claimCC != null && claim.faction != Faction.Player) SelectedObject = claim.claimCC.gameObject;
 		}
 
 		FireSelectionChange();

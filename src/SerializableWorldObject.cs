@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Assets.UI.NewUI.UiScriptRessources;
 using JetBrains.Annotations;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.AI;
 using Zenject;

@@ -1,21 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ceto_int;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
 public static class SerializationUtil
 {
-    public static void GameObjectToString( [CanBeNull] GameObject gameObject, ref string rep )
+    public static void GameObjectToString( [CanBeNull] this GameObject gameObject, ref string rep )
     {
         rep = gameObject != null!
                   ? gameObject.name
                   : "";
     }
 
-    public static void MonoBehaviourToString( [CanBeNull] MonoBehaviour behaviour, ref string rep )
+    public static void MonoBehaviourToString( [CanBeNull] this MonoBehaviour behaviour, ref string rep )
     {
         if ( behaviour != null && behaviour.gameObject != null )
         {
@@ -70,7 +69,7 @@ public static class SerializationUtil
                               , ref rep );
     }
 
-    public static void StringToGameObject( [CanBeNull] string rep, ref GameObject gameObject )
+    public static void StringToGameObject( [CanBeNull] this string rep, ref GameObject gameObject )
     {
         // For a null or empty name the ref argument is left as it was.
         if ( !string.IsNullOrEmpty( rep ) )
@@ -89,7 +88,7 @@ public static class SerializationUtil
         }
     }
 
-    public static void StringToMonoBehaviour<T>( [CanBeNull] string rep, ref T behaviour ) where T : MonoBehaviour
+    public static void StringToMonoBehaviour<T>( [CanBeNull] this string rep, ref T behaviour ) where T : MonoBehaviour
     {
         if ( !string.IsNullOrEmpty( rep ) )
         {
@@ -138,7 +137,7 @@ public static class SerializationUtil
         }
     }
 
-    public static void StringToMonoBehaviourList<T>( [CanBeNull] System.Collections.Generic.List<string> rep, [NotNull] System.Collections.Generic.List<T> behaviours ) where T : MonoBehaviour
+    public static void StringToMonoBehaviourList<T>( [CanBeNull] this System.Collections.Generic.List<string> rep, [NotNull] System.Collections.Generic.List<T> behaviours ) where T : MonoBehaviour
     {
         if ( behaviours == null! )
         {

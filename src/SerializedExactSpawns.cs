@@ -1,6 +1,5 @@
 using System;
 
-using Pathfinding.Serialization;
 
 using System.Collections.Generic;
 using System.Collections;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Pathfinding.Serialization;
 using UnityEngine;
 using System.Collections;
 

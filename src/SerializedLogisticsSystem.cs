@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using JetBrains.Annotations;
-using Serialization;
 using UnityEngine;
 using Zenject;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Extensions;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Type = System.Type;
-using UIHelpers;
 
 
   /// <summary>

@@ -4,8 +4,6 @@ using System.Linq;
 using Zenject;
 using JetBrains.Annotations;
 using UnityEngine;
-using TabView;
-using UIHelpers;
 
 
 	[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single)]

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, NonLazy = true)]
+[Bind(Bind.From.New, Bind.As.Single, lazy: false)]
 public class ShaderController {
     [Inject, NotNull]
     CameraController cameraController;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
-using UnityCustomUtilities.Extensions;
 using UnityEngine;
 using Signal;
 

@@ -1,4 +1,3 @@
-using Infrastructure;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -7,7 +6,7 @@ using Zenject;
 /// Spawns world objects from their type definitions and hooks them into parent grouping, mesh
 /// combining and visibility updates.
 /// </summary>
-[Bind(croak: false)]
+[Bind]
 public class SimpleObjectCreator {
     [Inject] [NotNull] private VoxelInitializer         voxelInitializer;
     [Inject] [NotNull] private GameObjectManager        gameObjectManager;
@@ -15,7 +14,7 @@ public class SimpleObjectCreator {
     [Inject] [NotNull] private ObjectComponentFactory   objectComponentFactory;
 
     [NotNull]
-    public GameObject Create([NotNull] ObjectType type, float x, float z, float height, float rot) {
+    public GameObject Create([NotNull] ObjectType type, float x = 0, float z = 0, float height = 0, float rot = 0) {
         if (type == null) throw new System.ArgumentNullException(nameof(type));
 
         // Picks a random prefab from a random prefab group of the model.

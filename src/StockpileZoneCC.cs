@@ -148,7 +148,7 @@ public class StockpileZoneCC : ZoneCC, IGoodContainer, ILogisticsClient, IWarnin
 				select go).Count<GameObject>();
 	}
 
-	public bool CanTakeMoreOf(ObjectType output, bool logisticsSystem)
+	public bool CanTakeMoreOf(ObjectType output, bool logisticsSystem = false)
 	{
 		if (output == null)
 		{

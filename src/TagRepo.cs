@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infrastructure;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -10,7 +9,7 @@ using Zenject;
 /// Index of live world objects by type and by category lists. Add and remove must stay paired, or
 /// the lists drift apart.
 /// </summary>
-[Bind(croak: false)]
+[Bind]
 public class TagRepo {
     [NotNull, ItemNotNull] public readonly List<GameObject> Items = new List<GameObject>();
     [NotNull, ItemNotNull] public readonly List<GameObject> Tools = new List<GameObject>();

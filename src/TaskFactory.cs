@@ -11,7 +11,7 @@ using Zenject;
  * that an actor can fulfill all of a certain class of task.
  */
 
-[Bind (Bind.From.New, Bind.As.Single, callInjection:true)]
+[Bind (Bind.From.New, Bind.As.Single)]
 public class TaskFactory {
     /// <summary>
     /// Used so that each new task or action is injected without a full container pass.
@@ -216,6 +216,13 @@ public class TaskFactory {
     [NotNull]
     public YieldAnimal YieldAnimal() {
         YieldAnimal action = new YieldAnimal();
+        action.InjectFrom(injectionFastPath);
+        return action;
+    }
+
+    [NotNull]
+    public Harvest Harvest() {
+        Harvest action = new Harvest();
         action.InjectFrom(injectionFastPath);
         return action;
     }

@@ -524,7 +524,7 @@ public partial class Tile
 
     }
     
-    public Vector3 GroundPosition([CanBeNull] GameObject item)
+    public Vector3 GroundPosition([CanBeNull] GameObject item = null)
     {
         return new Vector3(x, positionManager.GetHeightForObject(this, item), y);
     }
@@ -534,7 +534,7 @@ public partial class Tile
         return $"{x},{y}";
     }
  
-    public static explicit operator Vector3([CanBeNull] in Tile t)
+    public static implicit operator Vector3([CanBeNull] in Tile t)
     {
         // A null tile converts to the origin instead of throwing.
         if (t == null) return Vector3.zero;

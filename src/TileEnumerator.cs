@@ -7,7 +7,7 @@ using UI.BuildingEvaluators;
 using UnityEngine;
 using Zenject;
 
-[Bind(priority: 63)]
+[Bind(scene: 63)]
 public class TileEnumerator
 {
     //inejct

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Zenject;
-using static Signal;
+using Signal;
 
 [Bind(Bind.From.New, Bind.As.Single)]
 public class TileFactoryFromMapGeneration : AbstractTileFactory {
@@ -17,7 +17,7 @@ public class TileFactoryFromMapGeneration : AbstractTileFactory {
     /// must come after every tile exists.
     /// </summary>
     [NotNull]
-	public IEnumerator BuildMap(Boolean spawnObjects,Boolean spawnSoil,Boolean @yield = true) {
+	public IEnumerator BuildMap(Boolean spawnObjects = true,Boolean spawnSoil = true,Boolean @yield = true) {
 
 		signalBus.Fire(new LoadingPhaseChanged(localization.Get("LoadingPhase.CreatingMap")));
 		yield return null;

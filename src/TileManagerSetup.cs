@@ -2,7 +2,7 @@ using System;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(inheritInChildren: false, priority: 11)]
+[Bind(scene: 11)]
 public class TileManagerSetup
 {
     [Inject]

@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63U, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
 public class TipOfTheDayGenerator
 {
 	private TipOfTheDayGenerator([NotNull] Localization localization)

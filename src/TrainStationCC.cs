@@ -175,13 +175,10 @@ public class TrainStationCC : DepotStorageCC, INeedsNoRoadConnection
 							return new Depot.DepotCraneTransportJob(
 								crane,
 								item,
-								takeActionOn: tile,
+								targetTile: tile,
 								targetPosition: wagon.transform.position + (Vector3.up * 6f) / 12f,
-								afterPickup: () => this.Free(train),
-								targetRotation: transform.rotation.eulerAngles.y + 90f,
-								takeHeight: objectType.baseInfo.AddHeightForItems * item.transform.localScale.y,
-								waitBeforeDropping: 0.25f / 3f,
-								waitAfterDropping: 0.25f
+								OnFinish: () => this.Free(train),
+								targetRotation: transform.rotation.eulerAngles.y + 90f
 							);
 						}
 					}
@@ -224,9 +221,7 @@ public class TrainStationCC : DepotStorageCC, INeedsNoRoadConnection
 					if (segment != null) logisticsJobManager.FinalizeSegment(cargo);
 					this.Free(train);
 				},
-					takeHeight: objectType.baseInfo.AddHeightForItems * cargo.transform.localScale.y, 
-					waitBeforeDropping: 0.25f,
-					waitAfterDropping: 0.25f / 3f
+					targetHeightAddition: objectType.baseInfo.AddHeightForItems * cargo.transform.localScale.y
 				);
 			}
 		}

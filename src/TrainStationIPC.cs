@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using Signal = ConstructionControllerSignals.Signal;
 
 /// <summary>
 /// Info panel for a selected station, with a single button that toggles FullLoad.

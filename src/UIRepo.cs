@@ -13,7 +13,7 @@ using Zenject;
 /// the given parent and returns the new object.
 /// </summary>
 [CreateAssetMenu(menuName = "Collections/UIRepo")]
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/Repo/UIRepo", priority: 7)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/Repo/UIRepo", scene: 7)]
 public class UIRepo : ScriptableObject
 {
     [Inject] [NotNull] private SpriteSheetUpdater spriteSheetUpdater;

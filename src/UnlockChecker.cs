@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Zenject;
-using static Signal;
+using Signal;
 
 [Bind(Bind.From.NewComponentOnNewGameObject)]
 public class UnlockChecker : MonoBehaviour {
@@ -81,7 +81,7 @@ public class UnlockChecker : MonoBehaviour {
                 signalBus.Fire(new EventHappened(
                     localization.Get("Message.NewBuildOptions", __type.localizedName) + "\n" +
                     newlyConstructable.Where(e => e != null).Select(t=>"#"+t.name+"# "+t.localizedName)
-                        .Cat("\n"), "Build", __go, eTile: TileManager.Get(in __go)));
+                        .Cat("\n"), "Build", __go, place: TileManager.Get(in __go)));
             signalBus.Fire<BuildableOptionsChanged>();
         }
     }

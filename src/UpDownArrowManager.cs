@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 1U, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 1, false)]
 public class UpDownArrowManager : MonoBehaviour
 {
 	public void Update()

@@ -88,7 +88,7 @@ public class UpgradeableBuildingCC : WorldObjectController<UpgradeableBuildingIn
 		Int32 meta = 0;
 		if (gameObject.HasMeta())
 			meta = gameObject.Meta().prefabNum;
-		GameObject? go = objectFactory.Create(targetType, (Single)tile.x, (Single)tile.y, z: rotation, meta: meta);
+		GameObject? go = objectFactory.Create(targetType, (Single)tile.x, (Single)tile.y, rot: rotation, variation: meta);
 
 		ConstructionJobCC constructionJobCC =  diContainer.InstantiateComponent<ConstructionJobCC>(go);
         constructionJobCC.InjectFrom(injectionFastPath);

@@ -72,7 +72,7 @@ public static class Util
 
 	[NotNull]
 	[Pure]
-	public static IEnumerable<ValueTuple<string, int>> ParseRecommendationString([CanBeNull] this string str)
+	public static IEnumerable<(string name, int count)> ParseRecommendationString([CanBeNull] this string str)
 	{
 		if (str == null)
 		{

@@ -1,5 +1,4 @@
 using System.Linq;
-using Core;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

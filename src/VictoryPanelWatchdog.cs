@@ -58,8 +58,8 @@ public class VictoryPanelWatchdog {
 
 	void SpawnMessage() {
 		Debug.Log("Map won!");
-		signalBus.Fire(new Signal.EventHappened(loc:localization.Get("Message.MissionComplete"),i:"star",
-			jingle:MessageInfo.EJingle.Won,havenoise:false));
+		signalBus.Fire(new Signal.EventHappened(text:localization.Get("Message.MissionComplete"),icon:"star",
+			jingle:MessageInfo.EJingle.Won));
 		var scenarioInfo = mapInfo.CI<ScenarioInfo>();
 		// Tutorial scenarios are marked completed when won.
 		if (scenarioInfo!=null && scenarioInfo.Tutorial) {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using ModelShark;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;

@@ -5,7 +5,7 @@ using Zenject;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Transient, cache: true)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Transient)]
 public class WarningFlagSpawnerCC : MonoBehaviour
 {
 

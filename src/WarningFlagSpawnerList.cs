@@ -5,5 +5,5 @@ using Zenject;
 /// One shared list holds every live flag spawner; entries register in Init and remove themselves in
 /// OnDestroy.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, cache: true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class WarningFlagSpawnerList : List<WarningFlagSpawnerCC> { }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Cinemachine.PostFX;
 using EntroPi;
 using JetBrains.Annotations;
 using UnityEngine;

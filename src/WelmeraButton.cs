@@ -285,9 +285,9 @@ public class WelmeraButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
     /// <summary>
     ///     Setzt den derzeitigen Status des Buttons, ggf. clickable.
     /// </summary>
-    public void SetButtonEnabled(bool _enabled)
+    public void SetButtonEnabled(bool value)
     {
-        this.enabled = _enabled;
+        this.enabled = value;
         this.UpdateColor();
     }
 

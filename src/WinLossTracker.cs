@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 
-[Bind(From.ComponentInHierarchy, priority: 1)]
+[Bind(Bind.From.ComponentInHierarchy, scene: 1)]
 public class WinLossTracker : MonoBehaviour
 {
     //inject

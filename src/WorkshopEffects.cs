@@ -37,7 +37,7 @@ public class WorkshopEffects {
 
     public void SetProductionProgress(float v)
     {
-        if (animationeffect != null && ws.type.AnimationMode == AnimationCC.ModeEnum.Progress) animationeffect.SetProgress(v);
+        if (animationeffect != null && ws.type.AnimationMode == 0) animationeffect.SetProgress(v);
     }
 	
     /// <summary>
@@ -47,7 +47,7 @@ public class WorkshopEffects {
     
     private void Cycle(long a)
     {
-        if (animationeffect != null && ws.type.AnimationMode == AnimationCC.ModeEnum.Cycle) animationeffect.SetToNextFrame();
+        if (animationeffect != null && ws.type.AnimationMode == 1) animationeffect.SetToNextFrame();
     }
 
     public void Update()

@@ -59,6 +59,8 @@ public class WorkshopRecipeRepository : System.Collections.Generic.List<Workshop
         // Recipes are built lazily through the lookup generator, which is expected to cache each
         // result per info entry.
         recipeGenerator = new LookupGenerator<WorkshopRecipeInfo, Recipe>(GenerateRecipe);
+        // The recipes sit in the object types they produce, so the repository is filled from them.
+        AddRange(objectTypeRepo.Value.NN("otr").All.SelectMany(ot => ot.CIs<WorkshopRecipeInfo>()));
     }
 
 

@@ -1,8 +1,5 @@
 using Cinemachine;
 using JetBrains.Annotations;
-using Welmera.Attributes;
-using Welmera.Maths;
-using Welmera.Threading;
 using Pathfinding;
 using System;
 using System.Collections;
@@ -10,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Zenject;
-using Util = Welmera.Maths.Util;
 
 [Bind(Bind.From.NewComponentOnNewGameObject)]
 public class WorldController : MonoBehaviour

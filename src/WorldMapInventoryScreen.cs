@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using Signal = GameSignal.Signal;
 
 [Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true)]
 public class WorldMapInventoryScreen : ModalPanel, IPageSelectionClient

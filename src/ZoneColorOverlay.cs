@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using Util = Util2.Util;
 
-[Bind(Bind.From.PrefabInstance, path: "ui/ZoneColorOverlay", priority: 1)]
+[Bind(Bind.From.PrefabInstance, prefab: "ui/ZoneColorOverlay", scene: 1)]
 public class ZoneColorOverlay : AbstractOverlay
 {
     [NotNull] private readonly List<Color> ZoneColors = new List<Color>();

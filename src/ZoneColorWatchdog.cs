@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using Signal = GameSignal.Signal;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, priority: 1)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class ZoneColorWatchdog : MonoBehaviour, IInitializable, System.IDisposable
 {
     [Inject] [NotNull] private SelectionController selectionController;

@@ -2,8 +2,6 @@ using System;
 using Cinemachine;
 using JetBrains.Annotations;
 using Pathfinding;
-using Pooling;
-using SubjectNerd.Utilities;
 using UnityEngine;
 using Zenject;
 using System.Linq;
@@ -163,19 +161,19 @@ public class ZoneManager : IInitializable, IDisposable
             // Both the CC and Controller type names map to the same zone info, so either name
             // found in saved data yields the CC variant.
             case nameof(FarmZoneCC):
-            case nameof(FarmZoneController):
+            case "FarmZoneController":
             {
                 return new ZoneInfo("FarmZoneCC", "misc/FenceFarm");
             }
 
             case nameof(GroveZoneCC):
-            case nameof(GroveZoneController):
+            case "GroveZoneController":
             {
                 return new ZoneInfo("GroveZoneCC", "misc/Fence");
             }
 
             case nameof(StockpileZoneCC):
-            case nameof(StockpileZoneController):
+            case "StockpileZoneController":
             {
                 return new ZoneInfo("StockpileZoneCC", "misc/FenceSP");
             }
@@ -864,6 +862,7 @@ public class ActiveSceneType
 {
     // ReSharper disable once InconsistentNaming
     public short mask;
+    public const short Unknown = 0, StartScene = Bind.SceneMenu, Fight = Bind.SceneTest;
     
     public static implicit operator short([NotNull] ActiveSceneType msi)
     {

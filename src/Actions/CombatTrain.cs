@@ -68,7 +68,7 @@ namespace Actions
                 if (ac == null) throw new ArgumentNullException(nameof(ac));
                 ClockSignal acClockSignal = ac.RequestClockSignal();
                 if (acClockSignal == null) throw new ArgumentNullException(nameof(acClockSignal));
-                IEnumerator syncWait = acClockSignal.WaitForSyncFramewise(AnimationCC.Frame.Custom2);
+                IEnumerator syncWait = acClockSignal.WaitForSyncFramewise(2);
                 // Steps the clock's wait inside this coroutine so it can stop between frames when
                 // the dummy or actor disappears.
                 while (syncWait.MoveNext())

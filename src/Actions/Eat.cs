@@ -65,14 +65,14 @@ namespace Actions
                     {
                         // Drink and food are checked separately, so one item can fulfil both needs
                         // when both apply.
-                        if (objectType.itemInfo.IsDrink || actor.type.CanDrink(food, tile: false))
+                        if (objectType.itemInfo.IsDrink || actor.type.CanDrink(food, emptyIsYes: false))
                         {
                             // Get is called only when the need exists, so actors without a Drink
                             // or Food need are skipped.
                             if (actor.needCollection.needs.Any(n => n != null && n.needtype.name == "Drink"))
                                 actor.needCollection.Get("Drink").Fulfill(1000, objectType.itemInfo.FoodValue);
                         }
-                        if (objectType.itemInfo.IsFood || actor.type.CanEat(food, tile: false))
+                        if (objectType.itemInfo.IsFood || actor.type.CanEat(food, emptyIsYes: false))
                         {
                             if (actor.needCollection.needs.Any(n => n != null && n.needtype.name == "Food"))
                                 actor.needCollection.Get("Food").Fulfill(1000, objectType.itemInfo.FoodValue);
@@ -84,7 +84,7 @@ namespace Actions
                     Debug.LogWarning("No meta for " + food.name);
                 }
                 // Destroyed even without meta or item info, so the item is used up regardless.
-                objectDestroyer.Destroy(food, announce: true); // destroy the food
+                objectDestroyer.Destroy(food); // destroy the food
             }
 
             yield return null;

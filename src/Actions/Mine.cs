@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Base;
-using GameResources;
 using JetBrains.Annotations;
 using Zenject;
 using UnityEngine;

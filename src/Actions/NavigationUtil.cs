@@ -1,5 +1,4 @@
 namespace Actions {
-	using Cinemachine.Utility;
 	using UnityEngine;
 	using JetBrains.Annotations;
 	using Pathfinding;

@@ -95,7 +95,7 @@ namespace Actions
                     farm.planttype, 
                     tile.x,
                     tile.y, 
-                    f_zRotation: randomRotation).transform;
+                    rot: randomRotation).transform;
                 if(pTransform == null) throw new ArgumentNullException(nameof(pTransform));
                 // Lifts the plant by 1/12 of a unit.
                 pTransform.localPosition += Vector3.up/12f*1;

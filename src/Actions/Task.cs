@@ -3,13 +3,7 @@ namespace Actions {
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Animation;
-	using Carriers;
-	using Items;
 	using JetBrains.Annotations;
-	using Game.Settings;
-	using Shapes;
-	using Texts;
 	using UnityEngine;
 	using Zenject;
 	#pragma warning disable 649
@@ -90,9 +84,10 @@ namespace Actions {
 			return this;
 		}
 
-		public void Add([NotNull] AbstractAction init) {
+		public Task Add([NotNull] AbstractAction init) {
 			if(init==null) throw new ArgumentNullException(nameof(init));
 			actions.Add(init);
+			return this;
 		}
 
 		public void Abort([NotNull] ActorCC actor) {

@@ -4,19 +4,19 @@ namespace Base
 {
   [Serializable]
   [Documentation(@"Adds a visibility updater that regular checks if an object is under the fog of war.",
-    Documentation.EInfoType.Actor)]
+    DocumentationAttribute.EInfoType.Actor)]
   public class VisibilityUpdaterInfo : ComponentInfo
   {
     /// <summary>
     /// Flips the tile test: the object shows when its tile is not visible.
     /// </summary>
-    [Documentation(@"Visible only when inside fog of war. (e.g. camp marker)", Documentation.EInfoType.Unspecified)]
+    [Documentation(@"Visible only when inside fog of war. (e.g. camp marker)", DocumentationAttribute.EInfoType.Unspecified)]
     public bool InverseFogOfWar;
     /// <summary>
     /// Once shown, the updater stops checking and removes itself, so the object is never hidden
     /// again.
     /// </summary>
-    [Documentation(@"Stay revealed.", Documentation.EInfoType.Unspecified)]
+    [Documentation(@"Stay revealed.", DocumentationAttribute.EInfoType.Unspecified)]
     public bool StayRevealed;
 
     public override Type InstantiationType => typeof(VisibilityUpdater);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Scripts.Misc;
 using JetBrains.Annotations;
 using Zenject;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using JetBrains.Annotations;
-using Misc;
 using UnityEngine.Events;
 using Zenject;
 

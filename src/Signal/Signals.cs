@@ -2,9 +2,7 @@
 
 namespace Signal {
 	using System.Collections.Generic;
-	using Carriers;
 	using JetBrains.Annotations;
-	using UI.Tooltip;
 	using UnityEngine;
 
 	/// <summary>
@@ -20,7 +18,7 @@ namespace Signal {
 		/// <summary>
 		/// autodestroy defaults to true.
 		/// </summary>
-		public EventHappened([NotNull] string text, [CanBeNull] string icon, [CanBeNull] GameObject go, [CanBeNull] Tile place, EJingle jingle, bool autodestroy = true){
+		public EventHappened([NotNull] string text, [CanBeNull] string icon = null, [CanBeNull] GameObject go = null, [CanBeNull] Tile place = null, EJingle jingle = EJingle.None, bool autodestroy = true){
 			this.text=text;
 			this.icon=icon;
 			this.go=go;
@@ -98,7 +96,7 @@ namespace Signal {
 		public string message;
 		public bool particles;
 
-		public VictoryEvent([NotNull] string icon, [NotNull] string message, bool particles) {
+		public VictoryEvent([NotNull] string icon, [NotNull] string message, bool particles = false) {
 			this.icon=icon;
 			this.message=message;
 			this.particles=particles;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AssemblyCSharp.Assets.Scripts.Misc;
 using JetBrains.Annotations;
-using Misc;
 using UnityEngine;
 using Zenject;
 
@@ -53,7 +51,7 @@ namespace UI.BuildingEvaluators
             }
         }
 
-        public bool CanBuild([CanBeNull] ObjectType type, [CanBeNull] Tile t, int rotation,
+        public bool CanBuild([CanBeNull] ObjectType type, [CanBeNull] Tile t, int rotation = 0,
             bool checkGround = true,
             bool checkFaction = true)
         {

@@ -7,7 +7,7 @@ using Zenject;
 
 namespace _base.Base.engine.Localization
 {
-    [Bind(Bind.From.New, Bind.As.Single, isConditional: false, conditionText: null, invokeAfter: 2)]
+    [Bind(Bind.From.New, Bind.As.Single)]
     public class LocalizationMissingStringFinder
     {
         [NotNull] [Inject] PathLibrary pathLibrary;

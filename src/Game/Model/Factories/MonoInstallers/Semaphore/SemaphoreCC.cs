@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Model.Factories.MonoInstallers.Track;
-using Game.Util;
 using JetBrains.Annotations;
-using TrackNetworkModel;
 using UnityEngine;
-using Util;
 using Zenject;
 
 namespace Game.Model.Factories.MonoInstallers.Semaphore

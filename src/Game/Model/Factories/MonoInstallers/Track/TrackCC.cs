@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Services;
 using JetBrains.Annotations;
-using TrackNetworkModel;
 using UnityEngine;
-using Util;
 using Zenject;
 
 namespace Game.Model.Factories.MonoInstallers.Track

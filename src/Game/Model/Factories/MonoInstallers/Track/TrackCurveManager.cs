@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Model.Factories.MonoInstallers.Locomotive;
-using Game.Util;
 using JetBrains.Annotations;
-using TrackNetworkModel;
 using UnityEngine;
-using Util;
 using Zenject;
 
 namespace Game.Model.Factories.MonoInstallers.Track
@@ -170,11 +166,11 @@ namespace Game.Model.Factories.MonoInstallers.Track
       if (reservedSegmentsDirty) ReserveSegments(1);
     }
 
-    public bool Arrived(float relativePosition, float _distance)
+    public bool Arrived(float relativePosition, float epsilon = 0)
     {
       // False on an empty path; otherwise true once within half a unit plus the given distance of
       // the end.
-      return curvePoints.length > 0f && relativePosition > curvePoints.length - 0.5f - _distance;
+      return curvePoints.length > 0f && relativePosition > curvePoints.length - 0.5f - epsilon;
     }
 
     public void InitializeFromPath([NotNull] List<TrackCC> path, [NotNull] LocomotiveCC locomotive)
@@ -231,7 +227,7 @@ namespace Game.Model.Factories.MonoInstallers.Track
     
     [NotNull]
     [ItemNotNull]
-    public IEnumerable<TrackSegment> NextSegments(int segments, int lookAheadTiles)
+    public IEnumerable<TrackSegment> NextSegments(int segments, int lookAheadTiles = 1)
     {
       return segmentManager.GetSegments(GetCoveredTiles(lookAheadTiles)).Take(segments);
     }
