@@ -58,17 +58,21 @@ public class TrackNetworkManager : DijkstraSolver<TrackNode>
     }
 
     /// <summary>
-    /// Redoes the links in both directions between every node on the given tiles and all others.
+    /// Redoes the links in both directions between every node on the given tiles and the nodes on
+    /// the tiles its piece points at; no other pair can be linked.
     /// </summary>
     private void Relink([NotNull] IEnumerable<Tile> tiles)
     {
         var set = tiles.Where(t => t != null).ToList();
         var nodes = trackNodes.Values.Where(n => n.track != null).ToList();
         foreach (var a in nodes.Where(n => set.Contains(n.track.GetTile())))
-        foreach (var b in nodes.Where(n => n != a))
         {
-            SetLink(a, b, Connected(a.track, b.track));
-            SetLink(b, a, Connected(b.track, a.track));
+            var near = a.track.ConnectedTiles.ToList();
+            foreach (var b in nodes.Where(n => n != a && near.Contains(n.track.GetTile())))
+            {
+                SetLink(a, b, Connected(a.track, b.track));
+                SetLink(b, a, Connected(b.track, a.track));
+            }
         }
     }
 

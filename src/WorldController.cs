@@ -8,7 +8,7 @@ using System.Linq;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class WorldController : MonoBehaviour
 {
 #pragma warning disable CS0649

@@ -20,14 +20,10 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string persistentDataPath =>
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", companyName, productName)).FullName;
-        public static string temporaryCachePath => Path.GetTempPath();
         public static string companyName => "Game";
         public static string productName => "Game";
         public static string version { get; set; } = "1.0";
-        public static string unityVersion => "2019.4";
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;

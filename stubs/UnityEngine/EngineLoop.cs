@@ -112,7 +112,6 @@ namespace UnityEngine
         internal static void RegisterAsset(Object o) => s_Assets.Add(o);
         internal static GameObject NewAsset(string name) { var g = new GameObject(name); s_Objects.Remove(g); g.m_IsAsset = true; return g; }
         internal static IEnumerable<GameObject> LiveObjects() { foreach (var g in s_Objects) if (!g.m_Destroyed) yield return g; }
-        internal static List<GameObject> AllObjects => s_Objects;
         internal static Object[] FindLive(Type type, bool includeInactive)
         {
             var r = new List<Object>();
@@ -134,9 +133,6 @@ namespace UnityEngine
                 if (type == typeof(RectTransform)) go.SwapToRectTransform();
                 return go.transform;
             }
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
             var c = CreateComponent(go, type);
             if (c is MonoBehaviour mb && go.activeInHierarchy && !go.m_IsAsset && !s_Deferring) Awaken(mb);
             return c;

@@ -58,14 +58,6 @@ namespace UnityEngine
                 if (g.name == name && g.activeInHierarchy) return g;
             return null;
         }
-        public static GameObject FindWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var r = new List<GameObject>();
-            foreach (var g in EngineLoop.LiveObjects()) if (g.tag == tag && g.activeInHierarchy) r.Add(g);
-            return r.ToArray();
-        }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType) => EngineLoop.AddComponent(this, componentType);
@@ -76,12 +68,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() { var c = GetComponent(typeof(T)); return c == null ? default : (T)(object)c; }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components) if (c.GetType().Name == type && !c.m_Destroyed) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var r = new List<T>(); Collect(r, false, true); return r.ToArray(); }
         public Component[] GetComponents(Type type) { var r = new List<Component>(); foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) r.Add(c); return r.ToArray(); }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -101,16 +87,6 @@ namespace UnityEngine
             if (!includeInactive && !activeInHierarchy) return;
             foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) r.Add(t);
             if (children) foreach (var ch in m_Transform.m_Children) ch.gameObject.Collect(r, true, includeInactive);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb) EngineLoop.CallMessage(mb, methodName);
-        }
-        public void BroadcastMessage(string methodName)
-        {
-            SendMessage(methodName);
-            foreach (var ch in m_Transform.m_Children.ToArray()) ch.gameObject.BroadcastMessage(methodName);
         }
     }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine
         static string Name(KeyCode k) => k.ToString();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
         public static bool anyKey => s_Down.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
         public static string inputString => "";
@@ -47,7 +46,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         internal static void EndFrame() { s_Up.Clear(); s_Up.UnionWith(s_Down); s_Down.Clear(); s_Axes.Clear(); }
         internal static void Reset() { s_Down.Clear(); s_Up.Clear(); s_Axes.Clear(); mousePosition = default; }

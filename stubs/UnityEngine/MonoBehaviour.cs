@@ -7,7 +7,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_Awoken, m_Started;
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) { var c = StartCoroutine((IEnumerator)EngineLoop.CallMessage(this, methodName)); c.m_Method = methodName; return c; }

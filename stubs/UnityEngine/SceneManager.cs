@@ -13,7 +13,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; progress = 1f; completed?.Invoke(this); }
     }
@@ -28,11 +27,9 @@ namespace UnityEngine.SceneManagement
         internal int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         public string name => SceneManager.s_Names.TryGetValue(m_Handle, out var n) ? n : null;
-        public int handle => m_Handle;
         public int buildIndex => SceneManager.s_Order.IndexOf(name);
         public bool isLoaded => m_Handle != 0 && SceneManager.s_Loaded.Contains(m_Handle);
         public bool IsValid() => m_Handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             var h = m_Handle;
@@ -56,8 +53,6 @@ namespace UnityEngine.SceneManagement
         internal static Scene s_Building, s_DontDestroyScene;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() => Reset();
         internal static void Reset()
@@ -75,12 +70,7 @@ namespace UnityEngine.SceneManagement
             if (!s_Order.Contains(name)) s_Order.Add(name);
         }
 
-        public static int sceneCount => s_Loaded.Count - 1;
-        public static int sceneCountInBuildSettings => s_Order.Count;
         public static Scene GetActiveScene() => s_Active;
-        public static bool SetActiveScene(Scene scene) { s_Active = s_Building = scene; return true; }
-        public static Scene GetSceneByName(string name) { foreach (var kv in s_Names) if (kv.Value == name && s_Loaded.Contains(kv.Key)) return new Scene(kv.Key); return default; }
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded.Where(h => h != s_DontDestroyScene.m_Handle).ElementAt(index));
 
         public static void LoadScene(int sceneBuildIndex) => LoadScene(s_Order[sceneBuildIndex]);
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -89,19 +79,12 @@ namespace UnityEngine.SceneManagement
             if (EngineLoop.s_InStep) EngineLoop.s_EndOfFrame += () => Load(sceneName, mode); // as in Unity, the old scene lives to the end of the frame
             else Load(sceneName, mode);
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(s_Order[sceneBuildIndex]);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation { isDone = false, progress = 0.9f };
             s_Pending.Add((sceneName, mode, op));
             return op;
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            Unload(scene);
-            return new AsyncOperation();
         }
 
         internal static void RunPending()
@@ -115,9 +98,8 @@ namespace UnityEngine.SceneManagement
             if (!s_Builders.TryGetValue(name, out var build)) throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been registered by the host.");
             if (mode == LoadSceneMode.Single)
                 foreach (var h in s_Loaded.ToArray()) if (h != s_DontDestroyScene.m_Handle) Unload(new Scene(h));
-            var old = s_Active;
             var scene = NewScene(name);
-            if (mode == LoadSceneMode.Single) { s_Active = scene; Time.s_LevelLoadTime = Time.time; }
+            if (mode == LoadSceneMode.Single) s_Active = scene;
             var before = s_Building;
             s_Building = scene;
             EngineLoop.s_Deferring = true;
@@ -125,13 +107,11 @@ namespace UnityEngine.SceneManagement
             finally { s_Building = mode == LoadSceneMode.Single ? scene : before; EngineLoop.s_Deferring = false; }
             EngineLoop.AwakenDeferred();
             sceneLoaded?.Invoke(scene, mode);
-            if (old != s_Active) activeSceneChanged?.Invoke(old, s_Active);
         }
         static void Unload(Scene scene)
         {
             foreach (var go in scene.GetRootGameObjects()) Object.DestroyImmediate(go);
             s_Loaded.Remove(scene.m_Handle);
-            sceneUnloaded?.Invoke(scene);
         }
     }
 }

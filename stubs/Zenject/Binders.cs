@@ -59,9 +59,9 @@ namespace Zenject
     {
         internal FromBinderGeneric(DiContainer c, Binding b) : base(c, b) { }
         public ScopeConcreteIdArgConditionCopyNonLazyBinder FromMethod(Func<InjectContext, TContract> method) => From((ctx, e) => method(ctx));
-        /// <summary>Resolves TObj and returns what the getter reads from it.</summary>
+        /// <summary>Resolves TObj (for the same requester) and returns what the getter reads from it; null when an optional TObj is missing.</summary>
         public ScopeConcreteIdArgConditionCopyNonLazyBinder FromResolveGetter<TObj>(Func<TObj, TContract> method) =>
-            From((ctx, e) => method((TObj)C.Resolve(new InjectContext { Container = C, MemberType = typeof(TObj), ParentContext = ctx })));
+            From((ctx, e) => C.Resolve(ctx.With(typeof(TObj))) is TObj o ? method(o) : default);
     }
 
     public class ConcreteIdBinderGeneric<TContract> : FromBinderGeneric<TContract>

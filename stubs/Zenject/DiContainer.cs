@@ -28,7 +28,7 @@ namespace Zenject
         public InjectContext ParentContext;
         public bool Optional;
         internal InjectContext With(Type t) { var c = (InjectContext)MemberwiseClone(); c.MemberType = t; return c; }
-        internal string Where => ObjectType == null ? "" : $" while injecting {ObjectType.Name}.{MemberName}";
+        internal string Where { get { var s = ""; for (var c = this; c != null; c = c.ParentContext) if (c.ObjectType != null) s += $" <- {c.ObjectType.Name}.{c.MemberName}"; return s == "" ? "" : " while injecting" + s.Substring(3); } }
     }
 
     public class BindingId { public Type Type { get; } internal BindingId(Type t) { Type = t; } }
@@ -106,14 +106,12 @@ namespace Zenject
 
         // ---- resolving ----
         public bool HasBinding(Type type) => _byContract.ContainsKey(type);
-        public bool HasBinding<T>() => HasBinding(typeof(T));
         public IEnumerable<BindingId> AllContracts => _byContract.Keys.Select(t => new BindingId(t)).ToList();
         InjectContext Ctx(Type t, bool optional = false) => new InjectContext { Container = this, MemberType = t, Optional = optional };
         public T Resolve<T>() => (T)Resolve(Ctx(typeof(T)));
         public object Resolve(Type type) => Resolve(Ctx(type));
         public T TryResolve<T>() where T : class => (T)Resolve(Ctx(typeof(T), true));
         public IList ResolveAll(Type type) => ResolveAll(Ctx(type, true));
-        public List<T> ResolveAll<T>() => (List<T>)ResolveAll(typeof(T));
 
         List<Binding> Matches(InjectContext ctx) =>
             _byContract.TryGetValue(ctx.MemberType, out var l) ? l.Where(b => b.Condition == null || b.Condition(ctx)).ToList() : new List<Binding>();
@@ -155,7 +153,6 @@ namespace Zenject
         public object Instantiate(Type type) => Instantiate(type, null);
         public object Instantiate(Type type, IEnumerable<object> extraArgs) => Create(type, extraArgs, null, null, null);
         public void Inject(object injectable) => InjectMembers(injectable, null, null);
-        public void Inject(object injectable, IEnumerable<object> extraArgs) => InjectMembers(injectable, extraArgs?.ToList(), null);
         public T InstantiateComponent<T>(GameObject gameObject) where T : Component => (T)InstantiateComponent(typeof(T), gameObject);
         /// <summary>As Zenject: the component is added (so Awake runs on an active object), then injected.</summary>
         public Component InstantiateComponent(Type componentType, GameObject gameObject)
@@ -164,7 +161,6 @@ namespace Zenject
             Inject(c);
             return c;
         }
-        public GameObject InstantiatePrefab(Object prefab) => InstantiatePrefab(prefab, null);
         public GameObject InstantiatePrefab(Object prefab, Transform parentTransform) => Spawn(prefab, parentTransform, null, null, null);
         public T InstantiatePrefabResourceForComponent<T>(string resourcePath) => (T)(object)FromPrefab(resourcePath, typeof(T), null, null);
 
@@ -269,19 +265,19 @@ namespace Zenject
             var hit = Roots().SelectMany(g => g.GetComponentsInChildren<Component>(includeInactive))
                 .FirstOrDefault(c => type.IsInstanceOfType(c) && !ReferenceEquals(c, ctx.ObjectInstance));
             if (hit == null) return Missing(ctx, $"No {type.Name} in the scene hierarchy{ctx.Where}");
-            if (Queue.Contains(hit)) Inject(hit); // a scene object handed out before the scene injection pass gets injected first
-            return hit;
+            return hit; // a scene object is handed out as it is: it gets injected in the scene pass (injecting it here first makes cycles the game does not expect)
         }
         /// <summary>
-        /// After install: injects the queued scene objects, creates every IInitializable and IDisposable binding (Zenject's kernel,
-        /// bound before the installers, is resolved first), then the NonLazy bindings; returns both lists.
+        /// After install, in Zenject's order: its kernel (bound before the installers) creates every IInitializable and
+        /// IDisposable binding, then the NonLazy bindings are resolved (optionally), then the scene objects not yet
+        /// injected are injected. A scene object handed out earlier by FromComponentInHierarchy is injected only then.
         /// </summary>
         internal (IList init, IList disp) ResolveRoots()
         {
-            while (Queue.Count > 0) Inject(Queue[0]);
             var init = ResolveAll(typeof(IInitializable));
             var disp = ResolveAll(typeof(IDisposable));
-            foreach (var b in _bindings.ToList()) if (b.NonLazy) b.Get(Ctx(b.Contracts[0]));
+            foreach (var b in _bindings.ToList()) if (b.NonLazy) b.Get(Ctx(b.Contracts[0], true));
+            while (Queue.Count > 0) Inject(Queue[0]);
             return (init, disp);
         }
     }

@@ -52,7 +52,6 @@ namespace Zenject
     {
         internal Func<TValue> Factory;
         readonly Stack<TValue> _free = new Stack<TValue>();
-        public int NumInactive => _free.Count;
         public TValue Spawn() => _free.Count > 0 ? _free.Pop() : Factory();
         public void Despawn(TValue item) { if (!_free.Contains(item)) _free.Push(item); }
     }

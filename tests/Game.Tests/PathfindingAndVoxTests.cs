@@ -7,10 +7,17 @@ using Xunit;
 namespace Game.Tests
 {
     // The A* and Voxel2Unity stand-ins set up the way NavGraphMaster, NavigationUtil and VoxImporter use them.
-    public class PathfindingAndVoxTests
+    public class PathfindingAndVoxTests : System.IDisposable
     {
+        // The graph is global (AstarPath.active): take it down so later tests do not find it.
+        public void Dispose()
+        {
+            if (AstarPath.active != null) Object.DestroyImmediate(AstarPath.active.gameObject);
+            EngineLoop.Reset();
+        }
+
         // A 5x5 grid like NavGraphMaster's (node (x, z) at world (x, z)) with a wall at x = 2, z = 0..3.
-        static GridGraph WalledGrid()
+        static void WalledGrid()
         {
             EngineLoop.Reset();
             var astar = new GameObject("Astar").AddComponent<AstarPath>();
@@ -24,7 +31,6 @@ namespace Game.Tests
             for (int z = 0; z < 4; z++) graph.GetNode(2, z).Walkable = false;
             for (int x = 0; x < 5; x++)
                 for (int z = 0; z < 5; z++) graph.CalculateConnections(graph.GetNode(x, z));
-            return graph;
         }
 
         [Fact]
@@ -44,23 +50,24 @@ namespace Game.Tests
             Assert.Equal(new Vector3(2.5f, 0, 1), AstarPath.active.GetNearest(new Vector3(2.2f, 0, 1), NNConstraint.Default).position);
         }
 
+        class Walker : MonoBehaviour { }
+
         [Fact]
         public void AgentReachesItsDestinationOverFrames()
         {
             WalledGrid();
-            var go = new GameObject("settler");
-            var seeker = go.AddComponent<Seeker>();
-            var ai = go.AddComponent<AIPath>();
+            var walker = new GameObject("settler").AddComponent<Walker>();
+            var nav = new Actions.NavigationUtil();
+            nav.SetupNavigationAgentStuff(walker, true);                                 // as Goto does for the player's settlers
+            var ai = walker.GetComponent<AIPath>();
+            var path = nav.Path(walker, walker.GetComponent<Seeker>(), ai, new Vector3(4, 0, 0));
             ai.maxSpeed = 3;
-            seeker.StartPath(go.transform.position, new Vector3(4, 0, 0));
-            Assert.True(ai.hasPath);
-            float before = ai.remainingDistance;
-            Assert.True(before > 8);                                                    // around the wall, not straight
+            Assert.True(path.IsDone() && !path.error && ai.hasPath);
+            Assert.True(ai.remainingDistance > 8);                                      // around the wall, not straight
             int frames = 0;
             while (!ai.reachedEndOfPath && frames < 1000) { EngineLoop.Step(); frames++; }
-            Assert.True(ai.reachedEndOfPath);
             Assert.True(frames > 60);                                                   // 3 units a second at 30 frames a second
-            Assert.True((go.transform.position - new Vector3(4, 0, 0)).magnitude < 1e-3f);
+            Assert.True((walker.transform.position - new Vector3(4, 0, 0)).magnitude < 1e-3f);
             Assert.Equal(0, ai.remainingDistance, 3);
         }
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The engine rules the game rests on. The engine is static: tests touching it share the "Engine" collection.</summary>
+    /// <summary>The engine rules the game rests on.</summary>
     [Collection("Engine")]
     public class UnityStandInTests
     {

@@ -1,0 +1,94 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    /// <summary>The engine's part: boots the first scene, runs frames, and delivers typed input.</summary>
+    public static class Engine
+    {
+        public static Action<string> Output = Console.WriteLine;
+
+        /// <summary>Starts at the main menu and runs frames until its loading screen is gone (at most <paramref name="maxFrames"/>).</summary>
+        public static void Boot(int maxFrames = 3000)
+        {
+            EngineLoop.Reset();
+            Scenes.Register();
+            SceneManager.LoadScene(SceneNames.MainMenu);
+            int n = 0;
+            while (n < maxFrames && !EngineLoop.QuitRequested && Object.FindObjectOfType<LoadingScreenController>() != null) { EngineLoop.Step(); n++; }
+            Output($"[host] main menu {(Object.FindObjectOfType<LoadingScreenController>() == null ? "finished loading" : "still loading")} after {n} frames");
+        }
+
+        /// <summary>Runs one typed command; false once the program should end.</summary>
+        public static bool Run(string line)
+        {
+            var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return true;
+            try
+            {
+                switch (parts[0])
+                {
+                    case "frames":
+                        int n = int.Parse(parts[1]), i = 0;
+                        for (; i < n && !EngineLoop.QuitRequested; i++) EngineLoop.Step();
+                        Output($"[host] ran {i} frames; frame {Time.frameCount}, scene {Scene()}{Settlers()}");
+                        break;
+                    case "key":
+                        Input.Press(parts[1]);
+                        EngineLoop.Step();
+                        Output($"[host] key {parts[1]} pressed for one frame; scene {Scene()}");
+                        break;
+                    case "invoke":
+                        Output($"[host] {Invoke(parts[1], parts.Skip(2).ToArray())}");
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        break;
+                    default:
+                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, invoke Type.Method [args], quit)");
+                        break;
+                }
+            }
+            catch (Exception e) { Output($"[host] {line}: {e.GetType().Name}: {e.Message}"); }
+            if (EngineLoop.QuitRequested) Output("[host] Application.Quit: the program ends");
+            return !EngineLoop.QuitRequested;
+        }
+
+        /// <summary>Calls Type.Method on the scene's component of that type, as a button's onClick does.</summary>
+        static string Invoke(string target, string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            string typeName = target.Substring(0, dot), method = target.Substring(dot + 1);
+            var type = typeof(SceneNames).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName)
+                       ?? throw new ArgumentException("no type " + typeName);
+            var obj = Object.FindObjectsOfType(type, true).FirstOrDefault() ?? throw new ArgumentException("no " + typeName + " in the scene");
+            var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
+                    ?? throw new ArgumentException("no method " + target + " taking " + args.Length + " arguments");
+            var ps = m.GetParameters().Select((p, i) => i < args.Length
+                ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture))
+                : p.DefaultValue).ToArray();
+            var r = m.Invoke(obj, ps);
+            return $"invoked {typeName}.{method}({string.Join(", ", args)}){(r != null ? " = " + r : "")}; scene {Scene()}";
+        }
+
+        static string Scene()
+        {
+            var path = SceneManager.GetActiveScene().name;
+            return typeof(SceneNames).GetFields().FirstOrDefault(f => (string)f.GetValue(null) == path)?.Name ?? path;
+        }
+
+        /// <summary>The settlers' positions, so their walking shows in the output.</summary>
+        static string Settlers()
+        {
+            var actors = Object.FindObjectsOfType<ActorCC>();
+            if (actors.Length == 0) return "";
+            return "; settlers at " + string.Join(" ", actors.Take(8).Select(a => $"({a.transform.position.x:0.0},{a.transform.position.z:0.0})"));
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    /// <summary>
+    /// The scene table: no scene files exist, so each scene is built in code with the objects its code finds in the
+    /// hierarchy, and the prefab resources the installers bind get the components their users look for.
+    /// </summary>
+    public static class Scenes
+    {
+        public static void Register()
+        {
+            SceneManager.RegisterScene(SceneNames.MainMenu, () =>
+            {
+                Context<MainMenuSceneInstaller>();
+                Common();
+                Add<MainMenuController>("MainMenuController");
+                Add<MainMenuLoad>("MainMenuLoad");
+                Add<DioramaGenerator>("DioramaGenerator");
+                Add<SkirmishSettingsScreen>("SkirmishSettingsScreen");
+                WireAll();
+            });
+            SceneManager.RegisterScene(SceneNames.GameLoader, () =>
+            {
+                Context<LoadSceneSceneInstaller>();
+                Common();
+                Add<LoadSceneHandler>("LoadSceneHandler");
+                WireAll();
+            });
+            SceneManager.RegisterScene(SceneNames.MainScene, () =>
+            {
+                Context<SceneInstaller>();
+                Common();
+                Add<DayNight>("DayNight");
+                Add<WeatherController>("WeatherController");
+                Add<SettlerManagementScreen>("SettlerManagementScreen");
+                Add<VictoryScreenController>("VictoryScreenController");
+                Add<WinLossTracker>("WinLossTracker");
+                WireAll();
+            });
+            SceneManager.RegisterScene(SceneNames.WorldMap, () =>
+            {
+                Context<WorldMapSceneInstaller>();
+                Common();
+                WireAll();
+            });
+            // Prefab resources bound by [Bind(From.PrefabInstance)] and the installers: the blank prefab gets its component, wired.
+            foreach (var t in typeof(SceneNames).Assembly.GetTypes())
+                foreach (Bind b in t.GetCustomAttributes(typeof(Bind), false))
+                    if (b.bindFrom == Bind.From.PrefabInstance && typeof(Component).IsAssignableFrom(t)) Prefab(b.resource, t);
+            Prefab("mapgenerator/MapGeneratorFlatIsland", typeof(MapGenerator));
+            Prefab("mapgenerator/WorldMapIslandGenerator", typeof(WorldMapIslandGenerator));
+        }
+
+        static void Prefab(string path, Type type) => Resources.RegisterPrefab(path, go => Wire(go.AddComponent(type), go, 2));
+
+        /// <summary>Objects every scene holds: the Canvas, the main camera and the loading screen.</summary>
+        static void Common()
+        {
+            Add<Canvas>("Canvas");
+            var cam = Add<Camera>("Main Camera").gameObject;
+            cam.tag = "MainCamera";
+            cam.AddComponent<CameraController>();
+            Add<CameraTarget>("CameraTarget");
+            var loading = Add<LoadingScreenController>("LoadingScreen");
+            loading.gameObject.AddComponent<CanvasGroup>();
+        }
+
+        static void Context<TInstaller>() where TInstaller : MonoInstaller
+        {
+            var go = new GameObject("SceneContext");
+            go.AddComponent<TInstaller>();
+            go.AddComponent<SceneContext>();
+        }
+
+        static T Add<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+
+        /// <summary>Wires the public fields of every scene behaviour (the scene file's references) before the scene awakes.</summary>
+        static void WireAll()
+        {
+            foreach (var mb in SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponents<MonoBehaviour>()).ToList())
+                Wire(mb, null, 2);
+        }
+
+        /// <summary>
+        /// Fills what a scene or prefab file would: serialized class fields get instances (as Unity's serializer does) and
+        /// null object references get blank objects: a component of the scene if there is one, else a blank child
+        /// (within a prefab: a component on the prefab itself), wired in turn to <paramref name="depth"/> levels.
+        /// </summary>
+        static void Wire(Component c, GameObject prefab, int depth)
+        {
+            if (c is SceneContext || c is MonoInstaller) return;
+            for (var t = c.GetType(); t != null && t.Assembly == typeof(SceneNames).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(InjectAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var v = f.GetValue(c);
+                    var ft = f.FieldType;
+                    if (v is Object o ? o != null : v != null) continue;
+                    if (ft == typeof(GameObject))
+                        f.SetValue(c, prefab != null ? Resources.Load<GameObject>("host/" + f.Name) : Child(c, f.Name));
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0)
+                    {
+                        var inScene = prefab == null ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == c.gameObject.scene) : null;
+                        var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(c, f.Name).AddComponent(ft));
+                        f.SetValue(c, n);
+                        if (inScene == null) Wire(n, prefab, depth - 1);
+                    }
+                    else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
+                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && !ft.IsAbstract && ft != typeof(string) && (typeof(IList).IsAssignableFrom(ft) || ft.IsSerializable)
+                             && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(c, Activator.CreateInstance(ft));
+                }
+        }
+
+        static GameObject Child(Component c, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(c.transform, false);
+            return go;
+        }
+    }
+}
