@@ -54,7 +54,11 @@ namespace Host
                         break;
                 }
             }
-            catch (Exception e) { Output($"[host] {line}: {e.GetType().Name}: {e.Message}"); }
+            catch (Exception e)
+            {
+                if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                Output($"[host] {line}: {e.GetType().Name}: {e.Message}"); Debug.LogException(e);
+            }
             if (EngineLoop.QuitRequested) Output("[host] Application.Quit: the program ends");
             return !EngineLoop.QuitRequested;
         }

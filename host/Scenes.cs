@@ -51,20 +51,41 @@ namespace Host
                 Common();
                 WireAll();
             });
+            // The UI element prefabs UIRepo clones: one plain widget holding the components the UI helpers look for.
+            Resources.RegisterPrefab(Widget, go =>
+            {
+                foreach (var t in new[] { typeof(TMPro.TextMeshProUGUI), typeof(UnityEngine.UI.RawImage), typeof(WelmeraButton), typeof(TMPro.TMP_InputField) }) go.AddComponent(t);
+                var area = Resources.Load<GameObject>(Widget + "/Text Area"); // UIRepo.InputField looks for its placeholder text
+                var placeholder = Resources.Load<GameObject>(Widget + "/Text Area/Placeholder");
+                area.transform.SetParent(go.transform);
+                placeholder.transform.SetParent(area.transform);
+                placeholder.AddComponent<TMPro.TextMeshProUGUI>();
+            });
             // Prefab resources bound by [Bind(From.PrefabInstance)] and the installers: the blank prefab gets its component, wired.
             foreach (var t in typeof(SceneNames).Assembly.GetTypes())
                 foreach (Bind b in t.GetCustomAttributes(typeof(Bind), false))
                     if (b.bindFrom == Bind.From.PrefabInstance && typeof(Component).IsAssignableFrom(t)) Prefab(b.resource, t);
+                    else if (b.bindFrom == Bind.From.PrefabInstance) Wire(Resources.Load(b.resource, t), null, 1); // UIRepo, CursorRepo
             Prefab("mapgenerator/MapGeneratorFlatIsland", typeof(MapGenerator));
+            Prefab("audio/Music", typeof(MusicPlayer), typeof(AudioSource));
+            Prefab("iconGenerator/iconGenerator", typeof(InGameIconGenerator), typeof(Camera));
+            Prefab("effects/Rain/RainParticleEffect", typeof(RainParticleEffect), typeof(ParticleSystem));
+            Prefab("effects/LeafEnvironmentParticleSystem/leafEnvironmentParticleSystem", typeof(ParticleSystem), typeof(ParticleSystemRenderer));
+            Prefab("misc/FogOfWar", typeof(FogOfWarController), typeof(MeshFilter), typeof(MeshRenderer));
             Prefab("mapgenerator/WorldMapIslandGenerator", typeof(WorldMapIslandGenerator));
         }
 
-        static void Prefab(string path, Type type) => Resources.RegisterPrefab(path, go => Wire(go.AddComponent(type), go, 2));
+        static void Prefab(string path, Type type, params Type[] with) => Resources.RegisterPrefab(path, go =>
+        {
+            foreach (var w in with) go.AddComponent(w);
+            Wire(go.AddComponent(type), go, 2);
+        });
 
         /// <summary>Objects every scene holds: the Canvas, the main camera and the loading screen.</summary>
         static void Common()
         {
-            Add<Canvas>("Canvas");
+            Add<Canvas>("Canvas").gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+            Add<UnityEngine.EventSystems.EventSystem>("EventSystem");
             var cam = Add<Camera>("Main Camera").gameObject;
             cam.tag = "MainCamera";
             cam.AddComponent<CameraController>();
@@ -94,9 +115,12 @@ namespace Host
         /// null object references get blank objects: a component of the scene if there is one, else a blank child
         /// (within a prefab: a component on the prefab itself), wired in turn to <paramref name="depth"/> levels.
         /// </summary>
-        static void Wire(Component c, GameObject prefab, int depth)
+        const string Widget = "host/widget";
+
+        static void Wire(Object c, GameObject prefab, int depth)
         {
-            if (c is SceneContext || c is MonoInstaller) return;
+            if (c == null || c is SceneContext || c is MonoInstaller) return;
+            var scene = c is Component sc ? sc : null;
             for (var t = c.GetType(); t != null && t.Assembly == typeof(SceneNames).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -105,17 +129,18 @@ namespace Host
                     var ft = f.FieldType;
                     if (v is Object o ? o != null : v != null) continue;
                     if (ft == typeof(GameObject))
-                        f.SetValue(c, prefab != null ? Resources.Load<GameObject>("host/" + f.Name) : Child(c, f.Name));
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0)
+                        f.SetValue(c, scene == null || prefab != null ? Resources.Load<GameObject>(Widget) : Child(scene, f.Name));
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0 && (scene != null || prefab != null))
                     {
-                        var inScene = prefab == null ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == c.gameObject.scene) : null;
-                        var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(c, f.Name).AddComponent(ft));
+                        var inScene = prefab == null ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == scene.gameObject.scene) : null;
+                        var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(scene, f.Name).AddComponent(ft));
                         f.SetValue(c, n);
                         if (inScene == null) Wire(n, prefab, depth - 1);
                     }
                     else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
+                    else if (typeof(Object).IsAssignableFrom(ft) && !typeof(Component).IsAssignableFrom(ft)) f.SetValue(c, Resources.Load("host/" + ft.Name, ft)); // a blank texture, material, clip...
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && !ft.IsAbstract && ft != typeof(string) && (typeof(IList).IsAssignableFrom(ft) || ft.IsSerializable)
+                    else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && !ft.IsAbstract && ft != typeof(string) && (typeof(IList).IsAssignableFrom(ft) || ft.IsSerializable || ft.Namespace == "UnityEngine")
                              && ft.GetConstructor(Type.EmptyTypes) != null)
                         f.SetValue(c, Activator.CreateInstance(ft));
                 }

@@ -7,7 +7,7 @@ using Zenject;
 /// Every arrow is pooled and parented under a world object; ProcessUpdate despawns all of them and
 /// rebuilds the set for the current selection on each ArrowUpdateRequest signal.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class ArrowManager : MonoBehaviour, System.IDisposable, IInitializable
 {
 	/// <summary>

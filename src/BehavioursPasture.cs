@@ -24,7 +24,9 @@ public class BehavioursPasture {
   [CanBeNull]
   public Task Tame([NotNull] ActorCC actor) {
     if (actor.faction != Faction.Player) return null;
-    foreach (var pasture in pastureZones.Where(z => z != null && z.animalType != null && z.CanAcceptMoreAnimals)) {
+    // A pasture being tamed into is held by that Tame action, so it takes one animal at a time.
+    foreach (var pasture in pastureZones.Where(z => z != null && z.animalType != null && z.CanAcceptMoreAnimals)
+                                        .AvailableElements()) {
       var animal = pastureAnimals
                    .Where(a => a != null && a.pasture == null && a.GetObjectType() == pasture.animalType)
                    .AvailableElements()
@@ -56,7 +58,7 @@ public class BehavioursPasture {
                            .OrderByDistanceTo(actor)) {
       var yieldType = objectTypeRepo.Get(animal.type.Yield);
       var outputPlace = animal.pasture.NN("pasture").outputStockpiles.FreeTile(yieldType, actor);
-      if (outputPlace == null) continue;
+      if (!outputPlace.Available()) continue;
 
       return taskFactory.Task().Init(
                             taskFactory.Goto().Init(animal.gameObject),

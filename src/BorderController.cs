@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single)]
+[Bind(Bind.From.New, Bind.As.Single, scene: 63 - Bind.SceneLoader)]
 public partial class BorderController : IInitializable, IDisposable {
 	[Inject, NotNull] private TileEnumerator tileEnumerator;
 	[NotNull] private readonly List<GameObject> bordermarkers = new List<GameObject>();

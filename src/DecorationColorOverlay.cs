@@ -5,7 +5,7 @@ using Zenject;
 /// <summary>
 /// Loaded from a prefab as a single low-priority binding.
 /// </summary>
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, prefab:"ui/DecorationColorOverlay")]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, prefab:"ui/DecorationColorOverlay", scene: 63 - Bind.SceneLoader)]
 public class DecorationColorOverlay : AbstractOverlay
 {
 	[Inject, NotNull] private DecorationEvaluator evaluator;

@@ -11,7 +11,7 @@ using Zenject;
 /// Single prefab instance per container; reads mouse state every frame and feeds selection, drag,
 /// camera and right-click handling.
 /// </summary>
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/MouseController")]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/MouseController", scene: 1)]
 public class MouseController : MonoBehaviour
 {
     public GameObject hoverobject;

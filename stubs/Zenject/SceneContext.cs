@@ -17,8 +17,9 @@ namespace Zenject
 
     /// <summary>
     /// Builds the scene's container when it awakes (or when Run is called): the extra bindings left by ZenjectSceneLoader,
-    /// then the installers, then injects the scene's MonoBehaviours, resolves NonLazy bindings and calls IInitializable.Initialize.
-    /// IDisposable.Dispose runs when it is destroyed with its scene. To fill Installers first, add it to an inactive GameObject.
+    /// then the installers (its own MonoInstallers unless Installers is set; to set it, add this to an inactive GameObject),
+    /// then creates the IInitializable/IDisposable and NonLazy bindings, injects the scene's MonoBehaviours (inactive ones too)
+    /// and calls IInitializable.Initialize. IDisposable.Dispose runs when it is destroyed with its scene.
     /// </summary>
     public class SceneContext : MonoBehaviour
     {

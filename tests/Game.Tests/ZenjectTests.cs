@@ -22,6 +22,7 @@ namespace Game.Tests
         {
             public readonly Svc ctorSvc; public List<Item> items; public Item[] all; public string missing = "x", other = "y"; public DiContainer m;
             [Inject] private List<Item> list;
+            [Inject] public LazyInject<IFoo> lazy;
             [InjectOptional] private string opt1;
             [Inject(Optional = true)] private string opt2;
             private User(Svc s) { ctorSvc = s; }
@@ -41,6 +42,7 @@ namespace Game.Tests
             var u = c.Instantiate<User>();
             Assert.Same(c.Resolve<IFoo>(), c.Resolve<Svc>());
             Assert.Same(u.ctorSvc, u.BaseSvc);
+            Assert.Same(u.ctorSvc, u.lazy.Value);
             Assert.Same(items, u.items);          // the direct List<T> binding wins
             Assert.Equal(2, u.all.Length);       // else every binding of the element
             Assert.Null(u.missing);
