@@ -17,6 +17,7 @@ namespace Host
         public static void Boot(int maxFrames = 3000)
         {
             EngineLoop.Reset();
+            WelmeraThreadDispatcher.Clear(); // a new program: no job left from an earlier boot in this process
             Scenes.Register();
             SceneManager.LoadScene(SceneNames.MainMenu);
             int n = 0;
@@ -36,7 +37,8 @@ namespace Host
                     case "frames":
                         int n = int.Parse(parts[1]), i = 0;
                         for (; i < n && !EngineLoop.QuitRequested; i++) EngineLoop.Step();
-                        Output($"[host] ran {i} frames; frame {Time.frameCount}, scene {Scene()}{Settlers()}");
+                        var loading = Object.FindObjectOfType<LoadingScreenController>();
+                        Output($"[host] ran {i} frames; frame {Time.frameCount}, scene {Scene()}{(loading != null ? $"; loading screen shows '{loading.textLoading?.text}'" : "")}{Settlers()}");
                         break;
                     case "key":
                         Input.Press(parts[1]);

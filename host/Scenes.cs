@@ -24,7 +24,7 @@ namespace Host
                 Add<MainMenuController>("MainMenuController");
                 Add<MainMenuLoad>("MainMenuLoad");
                 Add<DioramaGenerator>("DioramaGenerator");
-                Add<SkirmishSettingsScreen>("SkirmishSettingsScreen");
+                Add<SkirmishSettingsScreen>("SkirmishSettingsScreen").gameObject.SetActive(false); // a modal panel, shown by its button
                 WireAll();
             });
             SceneManager.RegisterScene(SceneNames.GameLoader, () =>
@@ -43,24 +43,22 @@ namespace Host
                 Add<SettlerManagementScreen>("SettlerManagementScreen");
                 Add<VictoryScreenController>("VictoryScreenController");
                 Add<WinLossTracker>("WinLossTracker");
+                Add<ProductionTreeWindowCC>("ProductionTreeWindow").gameObject.SetActive(false);
                 WireAll();
             });
             SceneManager.RegisterScene(SceneNames.WorldMap, () =>
             {
                 Context<WorldMapSceneInstaller>();
-                Common();
+                Common().AddComponent<WorldMapCameraController>();
+                Add<WorldMapScreenController>("WorldMapScreenController");
+                Add<WorldMapGenerator>("WorldMapGenerator");
+                Add<WMFogOfWarController>("WMFogOfWarController");
+                Add<WorldMapFogOfWarRevealer>("WorldMapFogOfWarRevealer");
+                Add<IslandMouseSelector>("IslandMouseSelector");
                 WireAll();
             });
-            // The UI element prefabs UIRepo clones: one plain widget holding the components the UI helpers look for.
-            Resources.RegisterPrefab(Widget, go =>
-            {
-                foreach (var t in new[] { typeof(TMPro.TextMeshProUGUI), typeof(UnityEngine.UI.RawImage), typeof(WelmeraButton), typeof(TMPro.TMP_InputField) }) go.AddComponent(t);
-                var area = Resources.Load<GameObject>(Widget + "/Text Area"); // UIRepo.InputField looks for its placeholder text
-                var placeholder = Resources.Load<GameObject>(Widget + "/Text Area/Placeholder");
-                area.transform.SetParent(go.transform);
-                placeholder.transform.SetParent(area.transform);
-                placeholder.AddComponent<TMPro.TextMeshProUGUI>();
-            });
+            // The UI element prefabs UIRepo clones and the UI prefabs loaded by path: one plain widget holding the components the UI code looks for.
+            foreach (var path in new[] { WidgetPath, "ui/InfoBasePanel", "ui/SettlerLine", "ui/CloseButton", "ui/TooltipPopup" }) UI(path);
             // Prefab resources bound by [Bind(From.PrefabInstance)] and the installers: the blank prefab gets its component, wired.
             foreach (var t in typeof(SceneNames).Assembly.GetTypes())
                 foreach (Bind b in t.GetCustomAttributes(typeof(Bind), false))
@@ -75,23 +73,46 @@ namespace Host
             Prefab("mapgenerator/WorldMapIslandGenerator", typeof(WorldMapIslandGenerator));
         }
 
+        static void UI(string path) => Resources.RegisterPrefab(path, go =>
+        {
+            Widget(go);
+            // the children the UI code finds by name, each a widget too
+            foreach (var child in new[] { "Text Area", "Text Area/Placeholder", "Highlight", "Background", "Icon", "Text", "MainText", "IconPanel", "SettlerIcon", "IdleIcon", "ImageLeft", "ImageRight",
+                                           "Help", "IntroText", "Standard", "ActionHint" })
+            {
+                var c = Resources.Load<GameObject>(path + "/" + child);
+                c.transform.SetParent(go.transform.Find(System.IO.Path.GetDirectoryName(child)) ?? go.transform);
+                Widget(c);
+            }
+        });
+
+        static void Widget(GameObject go)
+        {
+            foreach (var t in new[] { typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.UI.Image), typeof(WelmeraButton),
+                                     typeof(TMPro.TMP_InputField), typeof(UnityEngine.UI.ScrollRect), typeof(UnityEngine.UI.GridLayoutGroup), typeof(UnityEngine.UI.HorizontalLayoutGroup),
+                                     typeof(UnityEngine.UI.LayoutElement), typeof(UnityEngine.UI.GraphicRaycaster) }) go.AddComponent(t);
+            go.GetComponent<UnityEngine.UI.ScrollRect>().verticalScrollbar = go.AddComponent<UnityEngine.UI.Scrollbar>();
+        }
+
         static void Prefab(string path, Type type, params Type[] with) => Resources.RegisterPrefab(path, go =>
         {
             foreach (var w in with) go.AddComponent(w);
             Wire(go.AddComponent(type), go, 2);
         });
 
-        /// <summary>Objects every scene holds: the Canvas, the main camera and the loading screen.</summary>
-        static void Common()
+        /// <summary>Objects every scene holds: the Canvas, the event system, the main camera (returned) and the loading screen.</summary>
+        static GameObject Common()
         {
             Add<Canvas>("Canvas").gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
             Add<UnityEngine.EventSystems.EventSystem>("EventSystem");
             var cam = Add<Camera>("Main Camera").gameObject;
             cam.tag = "MainCamera";
             cam.AddComponent<CameraController>();
+            cam.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
             Add<CameraTarget>("CameraTarget");
             var loading = Add<LoadingScreenController>("LoadingScreen");
             loading.gameObject.AddComponent<CanvasGroup>();
+            return cam;
         }
 
         static void Context<TInstaller>() where TInstaller : MonoInstaller
@@ -101,7 +122,7 @@ namespace Host
             go.AddComponent<SceneContext>();
         }
 
-        static T Add<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+        static T Add<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>(); // UI objects are RectTransforms
 
         /// <summary>Wires the public fields of every scene behaviour (the scene file's references) before the scene awakes.</summary>
         static void WireAll()
@@ -110,17 +131,17 @@ namespace Host
                 Wire(mb, null, 2);
         }
 
+        const string WidgetPath = "host/widget";
+
         /// <summary>
         /// Fills what a scene or prefab file would: serialized class fields get instances (as Unity's serializer does) and
-        /// null object references get blank objects: a component of the scene if there is one, else a blank child
+        /// null object references get blank objects: the scene's own behaviour of that type if there is one, else a blank child
         /// (within a prefab: a component on the prefab itself), wired in turn to <paramref name="depth"/> levels.
         /// </summary>
-        const string Widget = "host/widget";
-
         static void Wire(Object c, GameObject prefab, int depth)
         {
             if (c == null || c is SceneContext || c is MonoInstaller) return;
-            var scene = c is Component sc ? sc : null;
+            var comp = c as Component;
             for (var t = c.GetType(); t != null && t.Assembly == typeof(SceneNames).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -129,18 +150,18 @@ namespace Host
                     var ft = f.FieldType;
                     if (v is Object o ? o != null : v != null) continue;
                     if (ft == typeof(GameObject))
-                        f.SetValue(c, scene == null || prefab != null ? Resources.Load<GameObject>(Widget) : Child(scene, f.Name));
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0 && (scene != null || prefab != null))
+                        f.SetValue(c, comp == null || prefab != null || f.Name.ToLower().Contains("prefab") ? Resources.Load<GameObject>(WidgetPath) : Child(comp, f.Name));
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0 && (comp != null || prefab != null))
                     {
-                        var inScene = prefab == null ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == scene.gameObject.scene) : null;
-                        var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(scene, f.Name).AddComponent(ft));
+                        var inScene = prefab == null && ft.Assembly == typeof(SceneNames).Assembly ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == comp.gameObject.scene) : null;
+                        var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(comp, f.Name).AddComponent(ft));
                         f.SetValue(c, n);
                         if (inScene == null) Wire(n, prefab, depth - 1);
                     }
                     else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
                     else if (typeof(Object).IsAssignableFrom(ft) && !typeof(Component).IsAssignableFrom(ft)) f.SetValue(c, Resources.Load("host/" + ft.Name, ft)); // a blank texture, material, clip...
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && !ft.IsAbstract && ft != typeof(string) && (typeof(IList).IsAssignableFrom(ft) || ft.IsSerializable || ft.Namespace == "UnityEngine")
+                    else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && !ft.IsAbstract && ft != typeof(string) && (typeof(IList).IsAssignableFrom(ft) || ft.IsDefined(typeof(SerializableAttribute), false) || ft.Namespace == "UnityEngine")
                              && ft.GetConstructor(Type.EmptyTypes) != null)
                         f.SetValue(c, Activator.CreateInstance(ft));
                 }

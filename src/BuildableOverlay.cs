@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, prefab: "ui/BuildableOverlay")]
+[Bind(Bind.From.PrefabInstance, prefab: "ui/BuildableOverlay", scene: 63 - Bind.SceneLoader)]
 public class BuildableOverlay : AbstractOverlay {
 	public Color ColorHigh;
 

@@ -6,7 +6,7 @@ using Zenject;
 /// <summary>
 /// Shows the decoration coverage overlay only while a decoration is selected.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class DecorationColorWatchdog : MonoBehaviour, IInitializable, IDisposable
 {
 	[Inject,NotNull] private SignalBus signalBus;

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, lazy: false)]
+[Bind(Bind.From.New, Bind.As.Single, lazy: false, scene: 1)]
 public class HotkeyManager
 {
     [NotNull] private readonly Dictionary<string, Action> OnKeyActions = new Dictionary<string, Action>();

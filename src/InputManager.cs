@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, scene: 1)]
 public class InputManager : MonoBehaviour, IInitializable, IDisposable
 {
     /// <summary>

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, scene: 1)]
 public class KeyLockManager : MonoBehaviour
 {
     public bool keysLocked;

@@ -8,7 +8,7 @@ using Zenject;
 /// Selection marker: attaches one arrow to the selected object or the selected zone, updated only
 /// on SelectionChanged signals.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, scene: 1)]
 public class OutlineManager : MonoBehaviour, IInitializable,IDisposable
 {
     private GameObject                CurrentSelectionArrow;

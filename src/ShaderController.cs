@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, lazy: false, scene: 63 - Bind.SceneLoader)]
+[Bind(Bind.From.New, Bind.As.Single, lazy: false, scene: Bind.ScenesWithObjects)]
 public class ShaderController {
     [Inject, NotNull]
     CameraController cameraController;

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 /// Listens for selection changes and, while alt is held, starts placing a copy of the selected
 /// building or of the road on the first selected tile.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single)]
+[Bind(Bind.From.New, Bind.As.Single, scene: 1)]
 public class BuildingCloner : IInitializable, IDisposable {
     [Inject, NotNull]
     // ReSharper disable once NotNullMemberIsNotInitialized

@@ -51,6 +51,8 @@ namespace UnityEngine
                 RunCoroutines(false);
                 RunInvokes();
                 Broadcast("LateUpdate");
+                foreach (var mb in Behaviours()) // each enabled camera "renders": OnPostRender on the behaviours beside it
+                    if (mb.m_Started && mb.m_Enabled && FindMethod(mb.GetType(), "OnPostRender") != null && mb.GetComponent<Camera>() is Camera c && c.isActiveAndEnabled) CallMessage(mb, "OnPostRender");
                 RunCoroutines(true);
                 var eof = s_EndOfFrame; s_EndOfFrame = null; eof?.Invoke();
                 foreach (var p in s_PendingDestroy.ToArray())

@@ -65,8 +65,6 @@ namespace Zenject
 
     public class DiContainer
     {
-        /// <summary>When set, a required dependency that has no binding is injected as null with a warning instead of throwing.</summary>
-        public static bool Lenient;
         readonly List<Binding> _bindings = new List<Binding>();
         readonly Dictionary<Type, List<Binding>> _byContract = new Dictionary<Type, List<Binding>>();
         internal readonly List<object> Queue = new List<object>(); // scene objects still to inject
@@ -136,7 +134,6 @@ namespace Zenject
         static object Missing(InjectContext ctx, string msg)
         {
             if (ctx.Optional) return null;
-            if (Lenient && ctx.ObjectType != null) { Debug.LogWarning(msg + " (injected null)"); return null; }
             throw new ZenjectException(msg);
         }
         IList ResolveAll(InjectContext ctx)
