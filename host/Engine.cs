@@ -45,6 +45,14 @@ namespace Host
                         EngineLoop.Step();
                         Output($"[host] key {parts[1]} pressed for one frame; scene {Scene()}");
                         break;
+                    case "point":
+                        float px = float.Parse(parts[1], CultureInfo.InvariantCulture), pz = float.Parse(parts[2], CultureInfo.InvariantCulture);
+                        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(px, 0.1f, pz)); // the ground plane the game's cursor reads
+                        Output($"[host] mouse over ({px}, {pz}); scene {Scene()}");
+                        break;
+                    case "click":
+                        Output($"[host] {Click(line.Trim().Substring(6).Split('/'))}; scene {Scene()}");
+                        break;
                     case "invoke":
                         Output($"[host] {Invoke(parts[1], parts.Skip(2).ToArray())}");
                         break;
@@ -52,7 +60,7 @@ namespace Host
                         Application.Quit();
                         break;
                     default:
-                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, invoke Type.Method [args], quit)");
+                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, point X Z, invoke Type.Method [args], click LABEL, quit)");
                         break;
                 }
             }
@@ -77,10 +85,27 @@ namespace Host
                         .FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
                     ?? throw new ArgumentException("no method " + target + " taking " + args.Length + " arguments");
             var ps = m.GetParameters().Select((p, i) => i < args.Length
-                ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture))
+                ? (p.ParameterType == typeof(ObjectType) ? Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<ObjectTypeRepo>().Get(args[i]) : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture))
                 : p.DefaultValue).ToArray();
             var r = m.Invoke(obj, ps);
             return $"invoked {typeName}.{method}({string.Join(", ", args)}){(r != null ? " = " + r : "")}; scene {Scene()}";
+        }
+
+        /// <summary>
+        /// Clicks the first active button whose label or object name holds the last part of the path, each earlier part
+        /// held by an ancestor (e.g. "Music/ImageRight": the right arrow of the Music row), as the player's click does;
+        /// else the button holding a plain text that holds it.
+        /// </summary>
+        static string Click(string[] path)
+        {
+            bool Has(Transform t, string part) => t.name.Contains(part, StringComparison.OrdinalIgnoreCase) || (t.GetComponent<TMPro.TextMeshProUGUI>()?.text?.Contains(part, StringComparison.OrdinalIgnoreCase) ?? false);
+            bool Under(Transform t, int i) => i < 0 || (t != null && (Has(t, path[i]) ? Under(t.parent, i - 1) : Under(t.parent, i)));
+            var b = Object.FindObjectsOfType<WelmeraButton>().FirstOrDefault(x => Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
+                    ?? Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Where(x => x.GetComponent<WelmeraButton>() == null && Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
+                        .Select(x => x.GetComponentInParent<WelmeraButton>()).FirstOrDefault(x => x != null) // a plain text inside a button: the click goes to the button
+                    ?? throw new ArgumentException("no active button " + string.Join("/", path));
+            b.OnPointerDown(new UnityEngine.EventSystems.PointerEventData());
+            return $"clicked {(b.transform.parent != null ? b.transform.parent.name + "/" : "")}{b.name} '{b.GetComponent<TMPro.TextMeshProUGUI>()?.text}'";
         }
 
         static string Scene()

@@ -24,8 +24,21 @@ namespace Host
                 Add<MainMenuController>("MainMenuController");
                 Add<MainMenuLoad>("MainMenuLoad");
                 Add<DioramaGenerator>("DioramaGenerator");
-                Add<SkirmishSettingsScreen>("SkirmishSettingsScreen").gameObject.SetActive(false); // a modal panel, shown by its button
+                var skirmish = Add<SkirmishSettingsScreen>("SkirmishSettingsScreen").gameObject; // a modal panel with its modifier and scenario lists, shown by its button
+                skirmish.AddComponent<SkirmishSettingsScreenModifiers>();
+                skirmish.AddComponent<SkirmishSettingsScreenScenarios>();
+                var credits = Add<CreditsScreenController>("CreditsScreen"); // the credits text and backer names are the screen's text files
+                credits.creditsFile = Resources.Load<TextAsset>("credits/Credits");
+                credits.backerNames = Resources.Load<TextAsset>("credits/Backers");
+                credits.textMesh = new GameObject("Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(CreditsAutoScroller)).GetComponent<TMPro.TextMeshProUGUI>();
+                credits.textMesh.transform.SetParent(credits.transform);
+                foreach (var panel in new[] { skirmish, credits.gameObject, Add<TutorialSelectionScreen>("TutorialSelectionScreen").gameObject, Add<SettingsScreenController>("SettingsScreen").gameObject, Add<ModInfoScreen>("ModInfoScreen").gameObject }) panel.SetActive(false);
+                foreach (var panel in new ModalPanel[] { Add<CampaignSettingsScreen>("CampaignSettingsScreen"), Add<SaveScreenController>("SaveScreen") }) panel.gameObject.SetActive(false); // opened by their buttons
+                Add<VersionInfoDisplay>("VersionInfo").gameObject.AddComponent<PageSelectionController>(); // the patch notes, paged
+                var link = Add<WebLinkOpener>("WebLink");
+                link.URL = "https://example.org/";
                 WireAll();
+                link.gameObject.AddComponent<WelmeraButton>(); // buttons join after the wiring, which would hand them to other behaviours' button fields
             });
             SceneManager.RegisterScene(SceneNames.GameLoader, () =>
             {
@@ -44,7 +57,18 @@ namespace Host
                 Add<VictoryScreenController>("VictoryScreenController");
                 Add<WinLossTracker>("WinLossTracker");
                 Add<ProductionTreeWindowCC>("ProductionTreeWindow").gameObject.SetActive(false);
+                foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
+                var menu = Add<GameController>("GameMenu"); // the in-game menu (Escape), its tips page and the confirmation dialog
+                menu.RestartButton = Add<RectTransform>("RestartButton").gameObject;
+                menu.ReturnButton = Add<RectTransform>("ReturnButton").gameObject;
+                menu.gameObject.SetActive(false);
+                Add<TipOfTheDayDisplay>("TipOfTheDay").gameObject.SetActive(false);
+                Add<ConfirmationController>("ConfirmationDialog");
+                Add<SaveScreenController>("SaveScreen").gameObject.SetActive(false);
+                var speeds = new[] { 0, 1, 2, 4 }.Select(speed => { var c = Add<GameSpeedController>("Speed" + speed); c.speed = speed; return c.gameObject; }).ToList(); // the speed buttons
                 WireAll();
+                foreach (var button in speeds.Append(menu.RestartButton).Append(menu.ReturnButton)) button.AddComponent<WelmeraButton>(); // after the wiring, as in the menu
+                foreach (var id in new[] { "Build", "Road" }) Add<WelmeraButton>(id + "Button").Identifier = id; // the buttons the build and road panels light up
             });
             SceneManager.RegisterScene(SceneNames.WorldMap, () =>
             {
@@ -54,7 +78,7 @@ namespace Host
                 Add<WorldMapGenerator>("WorldMapGenerator");
                 Add<WMFogOfWarController>("WMFogOfWarController");
                 Add<WorldMapFogOfWarRevealer>("WorldMapFogOfWarRevealer");
-                Add<IslandMouseSelector>("IslandMouseSelector");
+                Add<VolumetricFogAndMist.VolumetricFog>("Fog"); // the islands' selectors come from WorldMapScreenController
                 WireAll();
             });
             // The UI element prefabs UIRepo clones and the UI prefabs loaded by path: one plain widget holding the components the UI code looks for.
@@ -70,6 +94,9 @@ namespace Host
             Prefab("effects/Rain/RainParticleEffect", typeof(RainParticleEffect), typeof(ParticleSystem));
             Prefab("effects/LeafEnvironmentParticleSystem/leafEnvironmentParticleSystem", typeof(ParticleSystem), typeof(ParticleSystemRenderer));
             Prefab("misc/FogOfWar", typeof(FogOfWarController), typeof(MeshFilter), typeof(MeshRenderer));
+            Prefab("particles/ClaimExpansion/ClaimExpansion", typeof(ParticleSystem)); // the border's growth effect (ParticleSpawner)
+            foreach (var o in new[] { ("ui/BuildableOverlay", typeof(BuildableOverlay)), ("ui/ZoneColorOverlay", typeof(ZoneColorOverlay)), ("ui/DecorationColorOverlay", typeof(DecorationColorOverlay)) })
+                Prefab(o.Item1, o.Item2, typeof(MeshRenderer)); // the tile overlays draw on a quad's renderer
             Prefab("mapgenerator/WorldMapIslandGenerator", typeof(WorldMapIslandGenerator));
         }
 
@@ -78,11 +105,17 @@ namespace Host
             Widget(go);
             // the children the UI code finds by name, each a widget too
             foreach (var child in new[] { "Text Area", "Text Area/Placeholder", "Highlight", "Background", "Icon", "Text", "MainText", "IconPanel", "SettlerIcon", "IdleIcon", "ImageLeft", "ImageRight",
-                                           "Help", "IntroText", "Standard", "ActionHint" })
+                                           "Help", "IntroText", "Standard", "ActionHint", "Column1", "Column2" })
             {
                 var c = Resources.Load<GameObject>(path + "/" + child);
                 c.transform.SetParent(go.transform.Find(System.IO.Path.GetDirectoryName(child)) ?? go.transform);
                 Widget(c);
+            }
+            foreach (var child in new[] { "GameObject", "GameObject/Title", "GameObject/Desc" }) // a big button's title and description: plain texts inside the button
+            {
+                var c = Resources.Load<GameObject>(path + "/" + child);
+                c.transform.SetParent(go.transform.Find(System.IO.Path.GetDirectoryName(child)) ?? go.transform);
+                c.AddComponent<TMPro.TextMeshProUGUI>();
             }
         });
 

@@ -19,6 +19,7 @@ public class AnimationCollection
         {"Dance", new StepAnimation(new[] {11, 12}, true)},
         {"Sit", new StepAnimation(new[] {13})},
         {"Dead", new StepAnimation(new[] {14})},
+        {"Sleep", new StepAnimation(new[] {14})}, // Actions.Sleep asks for it; lying still, as the dead frame
         {"AutoAnimation", new StepAnimation(new[] {0, 1, 2, 3})},
         {"AutoAnimationSync", new StepAnimation(new[] {0, 1, 2, 3}, true)},
     };

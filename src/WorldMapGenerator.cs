@@ -5,8 +5,8 @@ using Zenject;
 
 /// <summary>
 /// Builds the campaign's world map on first request and keeps it in GlobalInfo (a loaded save
-/// brings its own): one column of islands per terrain modifier, in tier order, so island 0, the
-/// start, lies on the easiest terrain.
+/// brings its own): GlobalInfo.IslandCount islands in columns by terrain modifier, in tier order, so island 0,
+/// the start, lies on the easiest terrain.
 /// </summary>
 public class WorldMapGenerator : MonoBehaviour
 {
@@ -14,7 +14,6 @@ public class WorldMapGenerator : MonoBehaviour
     [Inject] [NotNull] private MapModifierRepo mapModifierRepo;
     [Inject] [NotNull] private DiContainer diContainer;
 
-    public int islandsPerTerrain = 3;
     [NotNull] public string sizeModifier = "MapSizeNormal";
 
     [NotNull]
@@ -27,15 +26,13 @@ public class WorldMapGenerator : MonoBehaviour
             .OrderBy(t => t.CI<TerrainInfo>()?.Tier ?? 0)
             .ThenBy(t => t.name)
             .ToList();
-        var num = 0;
-        for (var column = 0; column < terrains.Count; column++)
+        // globalInfo.IslandCount islands (the campaign size), filled column by column.
+        var perTerrain = Mathf.CeilToInt((float) globalInfo.IslandCount / terrains.Count);
+        for (var num = 0; num < globalInfo.IslandCount; num++)
         {
-            for (var row = 0; row < islandsPerTerrain; row++)
-            {
-                var island = diContainer.Instantiate<Island>();
-                island.Init(num++, new Vector2(column, row), new[] {terrains[column].name}, sizeModifier);
-                worldMap.islands.Add(island);
-            }
+            var island = diContainer.Instantiate<Island>();
+            island.Init(num, new Vector2(num / perTerrain, num % perTerrain), new[] {terrains[num / perTerrain].name}, sizeModifier);
+            worldMap.islands.Add(island);
         }
 
         worldMap.GenerateIslandLinks();

@@ -85,6 +85,9 @@ namespace UnityEngine
                         var p = CreateProperty(f, memberSerialization);
                         p.Readable = p.Writable = true; p.Ignored = false;
                         p.ValueProvider = new NullAsEmpty(p.ValueProvider, f.FieldType);
+                        // a nested class field already holding an instance is read into it (the game's loads rely on its injected fields)
+                        if (f.FieldType.IsClass && f.FieldType != typeof(string) && !f.FieldType.IsArray && !f.FieldType.IsGenericType && !typeof(Object).IsAssignableFrom(f.FieldType))
+                            p.ObjectCreationHandling = ObjectCreationHandling.Reuse;
                         var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
                         if (typeof(Object).IsAssignableFrom(f.FieldType)) p.Converter = s_Ref;
                         else if (et != null && typeof(Object).IsAssignableFrom(et)) p.ItemConverter = s_Ref;
@@ -120,7 +123,7 @@ namespace UnityEngine
                 var j = JToken.Load(reader);
                 int id = j.Type == JTokenType.Object ? (int?)j["instanceID"] ?? 0 : 0;
                 if (id == 0) return null;
-                return EngineLoop.FindAll(typeof(Object)).FirstOrDefault(o => o.GetInstanceID() == id);
+                return EngineLoop.FindAll(typeof(Object)).FirstOrDefault(o => o.GetInstanceID() == id && objectType.IsInstanceOfType(o)); // an id of another type reads as null
             }
         }
     }

@@ -90,5 +90,18 @@ namespace Game.Tests
             Assert.Null(item.ReservedBy());
             Assert.False(ExtGameObjectReservation.Available(null));
         }
+
+        [Fact]
+        public void InjectionFastPathResolvesInEveryScenesInstaller()
+        {
+            Host.Engine.Boot();
+            foreach (var scene in new[] {SceneNames.MainMenu, SceneNames.GameLoader, SceneNames.WorldMap})
+            {
+                ExtInjection.injectionFastPath = null;
+                UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+                Assert.Same(ExtInjection.activeContainer, ExtInjection.injectionFastPath.NN("fast path in " + scene).diContainer);
+                Assert.NotNull(ExtInjection.injectionFastPath.signalBus);
+            }
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace UI.BuildingEvaluators
                                                 && s.HasMeta()
                                                 && s.GetObjectType().depotInfo != null)
                     <= 1;
-            var canPlaceOutsideTerritory = t.faction == Faction.Neutral || (type.recipeInfo?.CanBuildOutsideTerritory ?? false);
+            var canPlaceOutsideTerritory = t.faction == Faction.Player || (type.recipeInfo?.CanBuildOutsideTerritory ?? false);
             // BuildAbove is met either by exactly one matching object on the tile, or by a
             // matching tile type that is empty and has no foundation.
             if (requiredground != null && requiredground.Any())
@@ -202,12 +202,12 @@ namespace UI.BuildingEvaluators
             if (!t.type.Walkable) return false;
             if (!t.IsBuildable) return false;
             if (t.zone != null) return false;
-            if (t.faction != Faction.Neutral) return false;
+            if (t.faction != Faction.Player) return false;
             return true;
         }
 
         [Pure]
         public bool CanBuildStockpile([NotNull] Tile t) =>
-            t.type.Walkable && t.IsBuildable && t.faction == Faction.Neutral && t.CanPlaceZone;
+            t.type.Walkable && t.IsBuildable && t.faction == Faction.Player && t.CanPlaceZone;
     }
 }

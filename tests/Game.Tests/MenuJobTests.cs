@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using _base.Base.engine.Localization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 1-4, 8, 9, 11, 12, 14, 15: the main menu, new maps, settings and session control, typed as a player
+    /// gives them. HOME points at a temp folder, so settings.ini and CompletedTutorials.dat start fresh.</summary>
+    [Collection("Engine")]
+    public class MenuJobTests : IDisposable
+    {
+        readonly string home = Directory.CreateTempSubdirectory("menujob").FullName, oldHome = Environment.GetEnvironmentVariable("HOME");
+        public MenuJobTests() => Environment.SetEnvironmentVariable("HOME", home);
+        public void Dispose() { Environment.SetEnvironmentVariable("HOME", oldHome); Directory.Delete(home, true); }
+
+        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
+        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
+        static string Scene => SceneManager.GetActiveScene().name;
+        static string File(string name) => Path.Combine(Application.persistentDataPath, name);
+
+        /// <summary>Jobs 1, 11, 12: the menu loads its queue, builds the diorama from its DioramaInfo, shows the newest patch
+        /// note and knows the tips; F7 builds the diorama again.</summary>
+        [Fact]
+        public void BootBuildsTheMenuWithDioramaPatchNotesAndTips()
+        {
+            Host.Engine.Boot();
+            Assert.Null(Object.FindObjectOfType<LoadingScreenController>());
+            Assert.Equal("0.1", Object.FindObjectOfType<VersionInfoDisplay>().VersionNumberDisplay.text);
+            Assert.Equal(new[] { "Tip: Pause the game to plan your next steps.", "Tip: A faster game speed makes the day pass sooner." }, Resolve<TipOfTheDayGenerator>().AllTips);
+            Assert.Equal("floor_grass", TileManager.tiles[0, 0].type.name.ToLower()); // the diorama's one tile
+            Run("key f7", "frames 5");
+            Assert.NotNull(TileManager.tiles[0, 0]);
+        }
+
+        /// <summary>Job 2: a preset, the map-size group button, a random seed, then Start: the map has the chosen size, seed,
+        /// terrain and the settlers' spawn.</summary>
+        [Fact]
+        public void SkirmishMapIsBuiltFromTheChosenModifiersAndSeed()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelModifiers/Tiny map", "click PanelSeed/Randomize");
+            var settings = Resolve<SkirmishSettings>();
+            int seed = settings.MapSeed;
+            Assert.NotEqual(7, seed); // Islet's own seed, replaced
+            Assert.Equal(new[] { "TerrainGrassland", "SpawnSettlers", "MapSizeSmall" }, settings.modifiers.Select(m => m.name));
+            Run("click PanelControls/Start", "frames 200");
+            Assert.Equal(SceneNames.MainScene, Scene);
+            var map = Resolve<MapInfo>();
+            Assert.Equal((32, seed), (map.CINN<MapSizeInfo>().Size, map.MapSeed));
+            Assert.Equal(32 * 32, TileManager.tiles.Cast<Tile>().Count(t => t.type.name == "Floor_Grass"));
+            Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a.faction == Faction.Player);
+        }
+
+        /// <summary>The Randomize button makes a random scenario of normal size with settlers and one terrain.</summary>
+        [Fact]
+        public void RandomizeMakesANormalSizedScenarioWithSettlersAndATerrain()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelControls/Randomize");
+            var names = Resolve<SkirmishSettings>().modifiers.Select(m => m.name).ToList();
+            Assert.Contains("MapSizeNormal", names);
+            Assert.Contains("SpawnSettlers", names);
+            Assert.Contains("TerrainGrassland", names);
+            Assert.DoesNotContain("MapSizeSmall", names);
+        }
+
+        /// <summary>Job 3: the tutorial from the tutorial screen; its objective (scroll all four ways) is not met until the
+        /// player scrolls, then the map is won and the tutorial is recorded complete.</summary>
+        [Fact]
+        public void TutorialIsMarkedCompleteWhenItsObjectiveIsMet()
+        {
+            Host.Engine.Boot();
+            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Moving the camera", "frames 200", "key space", "frames 360");
+            Assert.Equal(GlobalInfo.GameType.Tutorial, Resolve<GlobalInfo>().gameType);
+            Assert.False(System.IO.File.Exists(File("CompletedTutorials.dat")));
+            Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 360");
+            Assert.Equal(new[] { "Tutorial1" }, System.IO.File.ReadAllLines(File("CompletedTutorials.dat")));
+        }
+
+        /// <summary>Job 4: "one big map" starts the AllTheBiomes scenario.</summary>
+        [Fact]
+        public void OneBigMapStartsAllTheBiomes()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.PlayOneBigMap", "frames 300");
+            Assert.Equal(48, Resolve<MapInfo>().CINN<MapSizeInfo>().Size);
+            Assert.Equal(48 * 48, TileManager.tiles.Length);
+        }
+
+        /// <summary>Job 8: a setting's arrow changes it, it is saved to settings.ini and applied (UI scale on the canvas);
+        /// the language arrows switch the language.</summary>
+        [Fact]
+        public void SettingIsSavedAndAppliedAndLanguageSwitches()
+        {
+            Host.Engine.Boot();
+            Run("invoke SettingsScreenController.ActivatePanel", "frames 1", "click Interface size/ImageRight");
+            Assert.Contains("UIScale=11", System.IO.File.ReadAllLines(File("settings.ini")));
+            Assert.Equal(1920f * 10 / 11, Object.FindObjectOfType<UnityEngine.UI.CanvasScaler>().referenceResolution.x, 2);
+            bool englishFirst = Resolve<LocalizationRepo>().AvailableLanguages.IndexOf("English") == 0;
+            Run("click Language/" + (englishFirst ? "ImageRight" : "ImageLeft"));
+            Assert.Contains("Language=Deutsch", System.IO.File.ReadAllLines(File("settings.ini")));
+            Assert.Equal("Starten", Resolve<Localization>().Get("UI.Start"));
+        }
+
+        /// <summary>Jobs 9, 11: the credits show the backers in order in place of BACKERS; patch notes page; quit ends.</summary>
+        [Fact]
+        public void CreditsPatchNotesAndQuit()
+        {
+            Host.Engine.Boot();
+            Run("invoke CreditsScreenController.ActivatePanel", "click WebLink");
+            Assert.Equal("Made by the team.\n\nBackers: <nobr>Ada</nobr>, <nobr>Bo</nobr>\n", Object.FindObjectOfType<CreditsScreenController>().textMesh.text);
+            Assert.False(Host.Engine.Run("invoke MainMenuController.Quit"));
+        }
+
+        /// <summary>Job 14: in a map, restart (confirmed) builds the same map again; main menu (confirmed) returns to a
+        /// loaded menu; quit (confirmed) ends the program.</summary>
+        [Fact]
+        public void RestartReturnToMenuAndQuitFromAGame()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 200", "key space");
+            var first = Object.FindObjectOfType<Zenject.SceneContext>();
+            Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 200");
+            Assert.Equal(SceneNames.MainScene, Scene);
+            Assert.True(first == null); // a new scene
+            Assert.Equal((8, 7), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed));
+            Run("key space", "invoke GameController.GoToMainMenu", "invoke ConfirmationController.Yes", "frames 300");
+            Assert.Equal(SceneNames.MainMenu, Scene);
+            Assert.Null(Object.FindObjectOfType<LoadingScreenController>());
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelControls/Start", "frames 200", "key space", "invoke GameController.QuitGame");
+            Assert.False(Host.Engine.Run("invoke ConfirmationController.Yes"));
+        }
+
+        /// <summary>Job 15: speed keys and buttons set Time.timeScale; Pause toggles back to the speed before.</summary>
+        [Fact]
+        public void SpeedKeysAndButtonsSetTheTimeScale()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 200", "key space", "frames 5");
+            float Speed(string command) { Run(command); return Time.timeScale; }
+            Assert.Equal(new[] { 2f, 0f, 2f, 4f, 1f, 0f, 4f, 0f, 1f },
+                new[] { "key Speed2", "key Pause", "key Pause", "key Speed4", "key Speed1", "key Speed0", "click Speed4", "click Speed0", "click Speed1" }.Select(Speed));
+        }
+    }
+}
