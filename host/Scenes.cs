@@ -54,7 +54,8 @@ namespace Host
                 Add<DayNight>("DayNight");
                 Add<WeatherController>("WeatherController");
                 Add<SettlerManagementScreen>("SettlerManagementScreen");
-                Add<VictoryScreenController>("VictoryScreenController");
+                Add<IntervalTimer>("IntervalTimer"); // fires the EverySecond (and quarter, two and five second) signals; nothing resolves its lazy binding
+                Add<VictoryScreenController>("VictoryScreenController").gameObject.SetActive(false); // a modal panel, shown on victory
                 Add<WinLossTracker>("WinLossTracker");
                 Add<ProductionTreeWindowCC>("ProductionTreeWindow").gameObject.SetActive(false);
                 foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
@@ -73,7 +74,9 @@ namespace Host
             SceneManager.RegisterScene(SceneNames.WorldMap, () =>
             {
                 Context<WorldMapSceneInstaller>();
-                Common().AddComponent<WorldMapCameraController>();
+                var camera = Common(); // the world map's camera is moved by its own controller, from above the islands
+                camera.GetComponent<CameraController>().enabled = false;
+                camera.AddComponent<WorldMapCameraController>().height = 10;
                 Add<WorldMapScreenController>("WorldMapScreenController");
                 Add<WorldMapGenerator>("WorldMapGenerator");
                 Add<WMFogOfWarController>("WMFogOfWarController");

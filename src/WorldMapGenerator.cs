@@ -5,8 +5,8 @@ using Zenject;
 
 /// <summary>
 /// Builds the campaign's world map on first request and keeps it in GlobalInfo (a loaded save
-/// brings its own): GlobalInfo.IslandCount islands in columns by terrain modifier, in tier order, so island 0,
-/// the start, lies on the easiest terrain.
+/// brings its own): GlobalInfo.IslandCount islands, three to a column, on the terrain modifiers in tier
+/// order, so island 0, the start, lies on the easiest terrain.
 /// </summary>
 public class WorldMapGenerator : MonoBehaviour
 {
@@ -26,12 +26,11 @@ public class WorldMapGenerator : MonoBehaviour
             .OrderBy(t => t.CI<TerrainInfo>()?.Tier ?? 0)
             .ThenBy(t => t.name)
             .ToList();
-        // globalInfo.IslandCount islands (the campaign size), filled column by column.
-        var perTerrain = Mathf.CeilToInt((float) globalInfo.IslandCount / terrains.Count);
+        // globalInfo.IslandCount islands (the campaign size), three to a column; the terrains share them out in tier order.
         for (var num = 0; num < globalInfo.IslandCount; num++)
         {
             var island = diContainer.Instantiate<Island>();
-            island.Init(num, new Vector2(num / perTerrain, num % perTerrain), new[] {terrains[num / perTerrain].name}, sizeModifier);
+            island.Init(num, new Vector2(num / 3, num % 3), new[] {terrains[num * terrains.Count / globalInfo.IslandCount].name}, sizeModifier);
             worldMap.islands.Add(island);
         }
 

@@ -27,6 +27,7 @@ namespace UnityEngine
         /// <summary>Clears every object, scene, coroutine, timer and input state.</summary>
         public static void Reset()
         {
+            foreach (var go in s_Objects) { foreach (var c in go.m_Components) c.m_Destroyed = true; go.m_Destroyed = true; } // gone with the old program: statics holding them read null
             s_Objects.Clear(); s_Assets.Clear(); s_PendingDestroy.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
             s_InStep = s_Deferring = false; s_EndOfFrame = null; QuitRequested = false;
             Time.Reset(); Input.Reset(); SceneManager.Reset(); Resources.Reset();
@@ -40,19 +41,20 @@ namespace UnityEngine
             {
                 SceneManager.RunPending();
                 foreach (var mb in Behaviours()) if (!mb.m_Started && mb.m_Awoken && !mb.m_Destroyed && mb.isActiveAndEnabled) { mb.m_Started = true; CallMessage(mb, "Start"); }
+                var live = Behaviours(); // one list for the frame's messages; what starts later in the frame has not started yet
                 Time.s_FixedAcc += Time.deltaTime;
                 for (int n = 0; Time.s_FixedAcc >= Time.fixedDeltaTime && n < 8; n++)
                 {
                     Time.s_FixedAcc -= Time.fixedDeltaTime; Time.s_InFixed = true;
-                    try { Broadcast("FixedUpdate"); } finally { Time.s_InFixed = false; }
+                    try { Broadcast(live, "FixedUpdate"); } finally { Time.s_InFixed = false; }
                     Time.fixedTime += Time.fixedDeltaTime;
                 }
-                Broadcast("Update");
+                Broadcast(live, "Update");
                 RunCoroutines(false);
                 RunInvokes();
-                Broadcast("LateUpdate");
-                foreach (var mb in Behaviours()) // each enabled camera "renders": OnPostRender on the behaviours beside it
-                    if (mb.m_Started && mb.m_Enabled && FindMethod(mb.GetType(), "OnPostRender") != null && mb.GetComponent<Camera>() is Camera c && c.isActiveAndEnabled) CallMessage(mb, "OnPostRender");
+                Broadcast(live, "LateUpdate");
+                foreach (var mb in live) // each enabled camera "renders": OnPostRender on the behaviours beside it
+                    if (mb.m_Started && mb.m_Enabled && !mb.m_Destroyed && FindMethod(mb.GetType(), "OnPostRender") != null && mb.GetComponent<Camera>() is Camera c && c.isActiveAndEnabled) CallMessage(mb, "OnPostRender");
                 RunCoroutines(true);
                 var eof = s_EndOfFrame; s_EndOfFrame = null; eof?.Invoke();
                 foreach (var p in s_PendingDestroy.ToArray())
@@ -69,7 +71,7 @@ namespace UnityEngine
             var r = new List<MonoBehaviour>();
             foreach (var go in s_Objects.ToArray())
                 if (!go.m_Destroyed && go.activeInHierarchy)
-                    foreach (var c in go.m_Components.ToArray())
+                    foreach (var c in go.m_Components)
                         if (c is MonoBehaviour mb && !mb.m_Destroyed) r.Add(mb);
             return r.OrderBy(mb => Order(mb.GetType())).ToList();
         }
@@ -80,10 +82,10 @@ namespace UnityEngine
                 s_Order[t] = o = ((DefaultExecutionOrder)Attribute.GetCustomAttribute(t, typeof(DefaultExecutionOrder), true))?.order ?? 0;
             return o;
         }
-        static void Broadcast(string message)
+        static void Broadcast(List<MonoBehaviour> live, string message)
         {
-            foreach (var mb in Behaviours())
-                if (mb.m_Started && mb.m_Enabled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) CallMessage(mb, message);
+            foreach (var mb in live)
+                if (mb.m_Started && mb.m_Enabled && !mb.m_Destroyed && FindMethod(mb.GetType(), message) != null && mb.m_GameObject.activeInHierarchy) CallMessage(mb, message);
         }
 
         // ---- messages found by name, private ones too ----

@@ -1,51 +1,83 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    /// <summary>Jobs 26-31 (building, construction, territory), typed as a player gives them.</summary>
     [Collection("Engine")]
     public class BuildJobTests
     {
-        readonly ITestOutputHelper output;
-        public BuildJobTests(ITestOutputHelper o) { output = o; }
-
         static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
 
-        /// <summary>Boots like the host and reaches a running skirmish map.</summary>
-        static void StartMap()
+        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
+
+        /// <summary>Boots like the host, reaches a running skirmish map and picks the Hut from the build panel, opened by its button
+        /// or by the Misc category key (which also focuses the panel's search box, locking the other keys).</summary>
+        static void StartMapAndPickHut(string open = "invoke BuildPanel.ActivatePanel")
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30");
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30",
+                open, "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
+        }
+
+        /// <summary>Clicks the world tile (x, z): the mouse is moved there, the cursor settles, then a press and a release.</summary>
+        static void Click(int x, int z) => Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");
+
+        static ConstructionJobCC JobAt(int x, int z) => Object.FindObjectsOfType<ConstructionJobCC>().FirstOrDefault(j => TileManager.Get(j) == TileManager.Get(x, z));
+
+        [Fact]
+        public void Job26_AHutIsPlacedInTheTerritoryAndRefusedOutsideIt()
+        {
+            StartMapAndPickHut("key BuildCatMisc");
+            Assert.IsType<DoBuild>(Object.FindObjectOfType<InputManager>().currentAction);
+            var outside = Enumerable.Range(0, 32).Select(x => TileManager.Get(x, 5)).First(t => t != null && t.faction == Faction.Neutral && t.IsBuildable && !t.stuffOnTile.Any());
+            Click(outside.x, outside.y); // beyond the border: refused
+            Assert.Null(JobAt(outside.x, outside.y));
+            Click(6, 8); // inside the bonfire's claim: a blueprint waiting for settlers
+            var job = JobAt(6, 8);
+            Assert.NotNull(job);
+            Assert.Equal("Hut", job.GetObjectType().name);
+            Assert.Equal(Faction.Player, TileManager.Get(6, 8).faction);
+            Click(6, 8); // the tile now holds the blueprint: refused, no second one
+            Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8));
         }
 
         [Fact]
-        public void Debug()
+        public void Job30_AnOutpostBeyondTheBorderGrowsTheTerritory()
         {
-            Host.Engine.Output = s => output.WriteLine(s);
-            StartMap();
-            for (int y = 0; y < 12; y++) output.WriteLine(string.Join("", Enumerable.Range(0, 16).Select(x => { var t = TileManager.Get(x, y); return t == null ? " " : t.faction.ToString()[0] + "" + (t.visible ? "" : "?") + (t.stuffOnTile.Any() ? t.stuffOnTile.First().name[0] : '.'); })));
-            Run("key BuildCatMisc", "frames 2", "invoke BuildPanel.OnClickBuildingType Hut", "point 6 8", "frames 10", "key Mouse0");
-            var armed = typeof(MouseController).GetField("mousearmed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            output.WriteLine($"hoverobj {Object.FindObjectOfType<MouseController>().hoverobject} mode {typeof(DragProcessor).GetField("mode", (System.Reflection.BindingFlags)(-1))?.GetValue(Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<DragProcessor>())}");
-            output.WriteLine($"armed {armed.GetValue(null)} finished {Object.FindObjectOfType<WorldController>()?.IsFinished}");
-            Run("frames 1", "frames 5");
-            var mc = Object.FindObjectOfType<MouseController>();
-            output.WriteLine($"hover {mc?.hovertile} cursor {MouseController.cursorpos} action {Object.FindObjectOfType<InputManager>()?.currentAction}");
-            var ctx = Object.FindObjectOfType<Zenject.SceneContext>().Container;
-            var hut = ctx.Resolve<ObjectTypeRepo>().Get("Hut"); var tl = TileManager.Get(6, 8);
-            output.WriteLine($"valid {ctx.Resolve<UI.BuildingEvaluators.BuildabilityChecker>().Valid(hut, tl, 0)} canbuild {ctx.Resolve<UI.BuildingEvaluators.BuildabilityChecker>().CanBuild(hut, tl, 0)} buildable {tl.IsBuildable} walk {tl.type.Walkable} covered {string.Join(" ", ctx.Resolve<UI.BuildingEvaluators.BuildabilityChecker>().TilesCoveredByBuilding(hut, tl, 0))} sel {string.Join(" ", ctx.Resolve<SelectionController>().SelectedTiles)} overui {UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject()} unlocked {ctx.Resolve<UnlockChecker>().Buildable(hut)}");
-            var tree = GameObject.Find("Tree 8"); output.WriteLine($"tree at {tree.transform.position} {tree.GetTile()?.visible} cam {Camera.main.transform.position} {Camera.main.transform.eulerAngles}");
-            output.WriteLine("on tile: " + string.Join(" ", tl.stuffOnTile.Select(o => o.name)));
-            foreach (var o in Object.FindObjectsOfType<ConstructionJobCC>()) output.WriteLine($"job {o.name} at {o.transform.position}");
-            for (int i = 0; i < 6; i++)
-            {
-                Run("frames 200");
-                output.WriteLine("on tile: " + string.Join(" ", tl.stuffOnTile.Select(o => o.name)) + " jobs " + Object.FindObjectsOfType<ConstructionJobCC>().Length + " unlocked " + ctx.Resolve<UnlockChecker>().Buildable(hut)
-                  + " tasks " + string.Join(",", Object.FindObjectsOfType<ActorCC>().Select(a => a.workSystem.currentTask?.name + ":" + a.workSystem.task?.activetask)));
-            }
-            Host.Engine.Output = System.Console.WriteLine;
+            StartMapAndPickHut();
+            var outside = Enumerable.Range(0, 32).Select(x => TileManager.Get(x, 5)).First(t => t != null && t.faction == Faction.Neutral && t.IsBuildable && !t.stuffOnTile.Any());
+            int before = Enumerable.Range(0, 32 * 32).Count(i => TileManager.Get(i % 32, i / 32)?.faction == Faction.Player);
+            Run("invoke BuildPanel.OnClickBuildingType Outpost"); // may be built outside the territory; built at once
+            Click(outside.x, outside.y);
+            Run("frames 2"); // the claim reassigns the tiles around it the next frame
+            Assert.Equal(Faction.Player, outside.faction);
+            Assert.True(Enumerable.Range(0, 32 * 32).Count(i => TileManager.Get(i % 32, i / 32)?.faction == Faction.Player) > before);
+        }
+
+        [Fact]
+        public void Job31_ARoadIsLaidAlongThePathBetweenTwoClicks()
+        {
+            StartMapAndPickHut();
+            Run("key Road", "invoke BuildTools.RoadLayer.StartNewRoad Road");
+            Click(3, 2); // the road's start
+            Click(8, 2); // its end: the path between is laid
+            Assert.All(Enumerable.Range(3, 6), x => Assert.NotNull(TileManager.Get(x, 2).road));
+        }
+
+        [Fact]
+        public void Job27_SettlersCarryTheWoodAndBuildTheHut()
+        {
+            StartMapAndPickHut();
+            Click(6, 8);
+            var hut = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
+            var woodType = Resolve<ObjectTypeRepo>().Get("Wood");
+            int wood = Resolve<TagRepo>().CountItems(woodType);
+            for (int i = 0; i < 20 && hut.GetComponent<ConstructionJobCC>() != null; i++) Run("frames 200");
+            Assert.Null(hut.GetComponent<ConstructionJobCC>()); // built and finalized
+            Assert.Equal(wood - 2, Resolve<TagRepo>().CountItems(woodType)); // its two Wood consumed
+            Assert.True(Resolve<UnlockChecker>().Buildable(hut.GetObjectType())); // the Wood dropped in the territory unlocked the Hut button
         }
     }
 }

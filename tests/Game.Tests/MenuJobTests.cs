@@ -32,9 +32,11 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<LoadingScreenController>());
             Assert.Equal("0.1", Object.FindObjectOfType<VersionInfoDisplay>().VersionNumberDisplay.text);
             Assert.Equal(new[] { "Tip: Pause the game to plan your next steps.", "Tip: A faster game speed makes the day pass sooner." }, Resolve<TipOfTheDayGenerator>().AllTips);
-            Assert.Equal("floor_grass", TileManager.tiles[0, 0].type.name.ToLower()); // the diorama's one tile
+            var tile = TileManager.tiles[0, 0];
+            Assert.Equal("floor_grass", tile.type.name.ToLower()); // the diorama's one tile
             Run("key f7", "frames 5");
-            Assert.NotNull(TileManager.tiles[0, 0]);
+            Assert.NotSame(tile, TileManager.tiles[0, 0]); // built again
+            Assert.Equal(tile.type, TileManager.tiles[0, 0].type);
         }
 
         /// <summary>Job 2: a preset, the map-size group button, a random seed, then Start: the map has the chosen size, seed,
@@ -48,7 +50,7 @@ namespace Game.Tests
             int seed = settings.MapSeed;
             Assert.NotEqual(7, seed); // Islet's own seed, replaced
             Assert.Equal(new[] { "TerrainGrassland", "SpawnSettlers", "MapSizeSmall" }, settings.modifiers.Select(m => m.name));
-            Run("click PanelControls/Start", "frames 200");
+            Run("click PanelControls/Start", "frames 150");
             Assert.Equal(SceneNames.MainScene, Scene);
             var map = Resolve<MapInfo>();
             Assert.Equal((32, seed), (map.CINN<MapSizeInfo>().Size, map.MapSeed));
@@ -75,10 +77,10 @@ namespace Game.Tests
         public void TutorialIsMarkedCompleteWhenItsObjectiveIsMet()
         {
             Host.Engine.Boot();
-            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Moving the camera", "frames 200", "key space", "frames 360");
+            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Moving the camera", "frames 100", "key space", "frames 180");
             Assert.Equal(GlobalInfo.GameType.Tutorial, Resolve<GlobalInfo>().gameType);
             Assert.False(System.IO.File.Exists(File("CompletedTutorials.dat")));
-            Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 360");
+            Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 180");
             Assert.Equal(new[] { "Tutorial1" }, System.IO.File.ReadAllLines(File("CompletedTutorials.dat")));
         }
 
@@ -87,7 +89,7 @@ namespace Game.Tests
         public void OneBigMapStartsAllTheBiomes()
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.PlayOneBigMap", "frames 300");
+            Run("invoke MainMenuController.PlayOneBigMap", "frames 100");
             Assert.Equal(48, Resolve<MapInfo>().CINN<MapSizeInfo>().Size);
             Assert.Equal(48 * 48, TileManager.tiles.Length);
         }
@@ -123,28 +125,30 @@ namespace Game.Tests
         public void RestartReturnToMenuAndQuitFromAGame()
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 200", "key space");
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 100", "key space");
             var first = Object.FindObjectOfType<Zenject.SceneContext>();
-            Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 200");
+            Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 100");
             Assert.Equal(SceneNames.MainScene, Scene);
             Assert.True(first == null); // a new scene
             Assert.Equal((8, 7), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed));
             Run("key space", "invoke GameController.GoToMainMenu", "invoke ConfirmationController.Yes", "frames 300");
             Assert.Equal(SceneNames.MainMenu, Scene);
             Assert.Null(Object.FindObjectOfType<LoadingScreenController>());
-            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelControls/Start", "frames 200", "key space", "invoke GameController.QuitGame");
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 100", "key space", "invoke GameController.QuitGame");
             Assert.False(Host.Engine.Run("invoke ConfirmationController.Yes"));
         }
 
-        /// <summary>Job 15: speed keys and buttons set Time.timeScale; Pause toggles back to the speed before.</summary>
+        /// <summary>Job 15: speed keys and buttons set Time.timeScale; Pause toggles back to the speed before. Job 11: tips.</summary>
         [Fact]
         public void SpeedKeysAndButtonsSetTheTimeScale()
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 200", "key space", "frames 5");
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 100", "key space", "frames 5");
             float Speed(string command) { Run(command); return Time.timeScale; }
             Assert.Equal(new[] { 2f, 0f, 2f, 4f, 1f, 0f, 4f, 0f, 1f },
                 new[] { "key Speed2", "key Pause", "key Pause", "key Speed4", "key Speed1", "key Speed0", "click Speed4", "click Speed0", "click Speed1" }.Select(Speed));
+            Run("invoke TipOfTheDayDisplay.Open", "frames 1"); // job 11: the game menu's tips page
+            Assert.Equal("Tip: Pause the game to plan your next steps.", Object.FindObjectOfType<TipOfTheDayDisplay>().text.text);
         }
     }
 }

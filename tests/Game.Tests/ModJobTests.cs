@@ -41,14 +41,14 @@ namespace Game.Tests
         static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
 
         /// <summary>Two mods load by priority (the later one's Wood stack wins), add a buildable type and delete another
-        /// (in the menu); a skirmish map started from the menu has the added type and the changed field.</summary>
+        /// (in the menu); in a skirmish map started from the menu the Wood field is changed and the new type is placed from the build panel.</summary>
         [Fact]
         public void ModsLoadByPriorityIntoTheMap()
         {
             const string recipe = "<BuildingRecipeInfo><Ingredients>Wood</Ingredients></BuildingRecipeInfo>";
             Mod(Mods, "Alpha", 2, ("objects/Wood/Wood", "<ItemInfo><StackCount>7</StackCount></ItemInfo>"));
             Mod(Mods, "Beta", 1, ("objects/Wood/Wood", "<ItemInfo><StackCount>5</StackCount></ItemInfo>"),
-                ("objects/ModHut/ModHut", "<HouseInfo><HousingCapacity>2</HousingCapacity></HouseInfo>" + recipe),
+                ("objects/ModHut/ModHut", "<PlainBuildingInfo/>" + recipe),
                 ("objects/ModShed/ModShed", "<HouseInfo/>" + recipe), ("data/Gone/Gone", "<DeleteObjectsInfo><Types>ModShed</Types></DeleteObjectsInfo>"));
             Host.Engine.Boot();
             Assert.False(BuildPanel.UserCanBuild(Resolve<ObjectTypeRepo>().SafeGet("ModShed"))); // deleted (DataRepo, shared across scenes, deletes in the menu's repo)
@@ -59,6 +59,8 @@ namespace Game.Tests
             var hut = repo.SafeGet("ModHut");
             Assert.True(hut != null && BuildPanel.UserCanBuild(hut) && hut.mod.modinfo.ModName == "Beta");
             Assert.False(File.Exists(Path.Combine(Mods, "Beta", "errors.txt")));
+            Run("key space", "frames 30", "key BuildCatMisc", "frames 1", "invoke BuildPanel.OnClickBuildingType ModHut", "point 6 8", "frames 10", "key Mouse0", "frames 1");
+            Assert.Contains(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8) && j.GetObjectType() == hut); // placed in the territory
         }
 
         /// <summary>Started with the argument disablemods, the program finds and loads no mod.</summary>

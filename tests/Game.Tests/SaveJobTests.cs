@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 7, 6, 5: saving, loading and the campaign world map, typed as a player gives them. HOME points at a temp
+    /// folder, so the saves go there.</summary>
+    [Collection("Engine")]
+    public class SaveJobTests : IDisposable
+    {
+        readonly string home = Directory.CreateTempSubdirectory("savejob").FullName, oldHome = Environment.GetEnvironmentVariable("HOME");
+        public SaveJobTests() => Environment.SetEnvironmentVariable("HOME", home);
+        public void Dispose() { Environment.SetEnvironmentVariable("HOME", oldHome); Directory.Delete(home, true); }
+
+        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
+        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
+        static string Scene => SceneManager.GetActiveScene().name;
+        static string File(string name) => Path.Combine(Application.persistentDataPath, name);
+        static readonly string[] Skirmish = { "invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 100" };
+
+        /// <summary>The map's tiles, the saved objects (settlers among them) where they stand, and the money.</summary>
+        static string State() => string.Join(",", TileManager.tiles.Cast<Tile>().Select(t => t.type.name)) + "|" + Resolve<GlobalInfo>().Money + "|" +
+            string.Join(",", Resolve<TagRepo>().ALLTHEOBJECTS.Where(go => go != null && go.Meta().type.baseInfo.Serializable)
+                .Select(go => $"{go.Meta().type.name}@{go.transform.position.x:0.00};{go.transform.position.z:0.00}").OrderBy(s => s));
+
+        /// <summary>Jobs 7 and 6: a paused game is quick-saved (.save and .save.desc), played on, then quick-loaded: the same map,
+        /// objects, settlers and money are back.</summary>
+        [Fact]
+        public void QuickSaveThenQuickLoadRestoresMapObjectsSettlersAndMoney()
+        {
+            Host.Engine.Boot();
+            Run(Skirmish);
+            var start = Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList();
+            Run("frames 100", "key Pause", "key QuickSave");
+            Assert.NotEqual(start, Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList()); // the settlers moved
+            var desc = JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(File("quicksave.save.desc")));
+            Assert.Equal(("Quick save", false), (desc.name, desc.worldMapSave));
+            var saved = State();
+            Run("key Pause", "frames 100");
+            Assert.NotEqual(saved, State());
+            Run("key QuickLoad", "invoke ConfirmationController.Yes", "frames 200");
+            Assert.Equal((SceneNames.MainScene, true, saved), (Scene, Resolve<WorldController>().loadedFromFile, State()));
+        }
+
+        /// <summary>Jobs 7 and 6: the save screen saves under the proposed name; after a later quick save, the menu's resume
+        /// loads the newest, the save screen loads the chosen one, and deletes it.</summary>
+        [Fact]
+        public void SaveScreenSavesLoadsAndDeletesAChosenGameAndResumeTakesTheLatest()
+        {
+            Host.Engine.Boot();
+            Run(Skirmish);
+            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.Save");
+            var game1 = State();
+            Run("frames 60", "key Pause", "key QuickSave");
+            var quick = State();
+            Assert.True(System.IO.File.Exists(File("game_1.save")) && System.IO.File.Exists(File("game_1.save.desc")));
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.ResumeGame", "frames 200");
+            Assert.Equal((SceneNames.MainScene, quick), (Scene, State()));
+            Host.Engine.Boot();
+            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Load", "frames 200");
+            Assert.Equal((SceneNames.MainScene, game1), (Scene, State()));
+            Host.Engine.Boot();
+            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Delete");
+            Assert.False(System.IO.File.Exists(File("game_1.save")) || System.IO.File.Exists(File("game_1.save.desc")));
+        }
+
+        /// <summary>Job 5: the smallest campaign with the second loadout; the world map's islands and links; island 0 is played
+        /// on a map made from its modifiers, won, and left with its cargo and colonists; the world map auto-saves, and
+        /// resuming that save brings the world map back with island 0 visited.</summary>
+        [Fact]
+        public void CampaignIslandIsPlayedFromItsModifiersAndItsCargoComesBackToTheWorldMap()
+        {
+            Host.Engine.Boot();
+            Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2", "click Size.0", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
+            var info = Resolve<GlobalInfo>();
+            Assert.Equal((SceneNames.WorldMap, "2*SettlerMale,8*Wood", 7), (Scene, info.SelectedLoadout.Content, info.worldMap.islands.Count));
+            Assert.All(info.worldMap.islands, i => Assert.NotEmpty(i.linkedIslands));
+            Assert.Equal(new[] { true, false }, info.worldMap.islands.Take(2).Select(i => i.CanBeReached()));
+            var island = info.worldMap.islands[0];
+            Run("point -9 -3.5", "frames 2", "key Mouse0", "frames 200", "key space", "frames 100");
+            Assert.Equal(SceneNames.MainScene, Scene);
+            var map = Resolve<MapInfo>();
+            Assert.Same(island.CreateMap(), map);
+            Assert.Subset(map.elements.OfType<ModifierInfo>().Select(m => m.Description).ToHashSet(), new[] { "Modifier.TerrainShapeFlat", "Modifier.ResourcesBasic", "Modifier.MapGoalEarnMoney" }.ToHashSet());
+            Assert.Equal(48 * 48, TileManager.tiles.Length);
+            var wood = Resolve<TagRepo>().Items.Count(i => i.GetObjectType().name == "Wood");
+            var settlers = Object.FindObjectsOfType<ActorCC>().Count(a => a.faction == Faction.Player);
+            Run("click Leave map", "click VictoryScreenController/Leave map", "frames 100");
+            Assert.Equal((SceneNames.WorldMap, true), (Scene, island.visited));
+            Assert.True(info.GetCargo().Count(t => t.name == "Wood") >= wood && wood > 0);
+            Assert.Equal(settlers, info.colonistData.Count);
+            Assert.True(JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(File("worldmapautosave.save.desc"))).worldMapSave);
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.ResumeGame", "frames 100");
+            Assert.Equal((SceneNames.WorldMap, 7, true), (Scene, Resolve<GlobalInfo>().worldMap.islands.Count, Resolve<GlobalInfo>().worldMap.islands[0].visited));
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Settler life (issue 15): needs, task loop, tools, recruitment and the settler screen, from typed input.</summary>
+    [Collection("Engine")]
+    public class SettlerJobTests
+    {
+        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
+
+        static ActorCC[] Settlers() => Object.FindObjectsOfType<ActorCC>();
+
+        static void StartMap(int frames)
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames " + frames);
+        }
+
+        /// <summary>Jobs 50 and 49: the task loop puts low needs first; the hungry settlers eat the berries, one moves into the house and sleeps there.</summary>
+        [Fact]
+        public void HungrySettlersEatAndATiredOneSleepsInTheHouse()
+        {
+            StartMap(600);
+            var settlers = Settlers();
+            Assert.True(Object.FindObjectsOfType<GameObject>().Count(g => g.name.StartsWith("Berries")) < 4); // some were eaten
+            Assert.Contains(settlers, a => a.needCollection.Get("Food").fulfillment >= 90); // Food started below lowBelow (30)
+            var sleeper = Assert.Single(settlers, a => a.house != null);
+            Assert.True(sleeper.IsSleeping);
+            Assert.Equal("Sleep", sleeper.workSystem.currentTask.name);
+            Assert.Equal(100, sleeper.needCollection.Get("Housing").fulfillment);
+        }
+
+        /// <summary>Jobs 52 and 22: a banner whose claim reaches the recruiting flag recruits the neutral settler (assisted mode gives
+        /// it all its task groups); Reset on the settler screen turns every settler's selectable task groups off.</summary>
+        [Fact]
+        public void ClaimingTheFlagRecruitsASettlerAndTheScreenResetsTasks()
+        {
+            StartMap(30);
+            var recruit = Assert.Single(Settlers(), a => a.faction == Faction.Neutral);
+            Run("invoke BuildPanel.OnClickBuildingType Banner", "point 8 8", "frames 10", "point 8 8", "key Mouse0", "frames 40");
+            Assert.Empty(Object.FindObjectsOfType<RecruitingCC>()); // the flag is gone
+            Assert.Equal(Faction.Player, recruit.faction);
+            Assert.True(recruit.workSystem.preference.GetTaskPriority("Mining"));
+
+            Run("invoke SettlerManagementScreen.ResetTasks", "frames 1"); // the screen's Reset button
+            Assert.All(Settlers(), a => Assert.False(a.workSystem.preference.WantsToHaveTool("Mining")));
+        }
+    }
+}
