@@ -72,8 +72,8 @@ namespace Game.Tests
             StartMap();
             var zone = CrateStockpile(out _);
             Run("invoke ShipIPC.UnloadAll");
-            RunUntil(() => zone.GetStoredAmount(zone.GetTypeFilter().acceptedtypes[0]) == 2, 3000);
-            Assert.Equal(2, Crates().Count(c => c.GetTile() == zone.tiles[0]));
+            RunUntil(() => Crates().Count(c => c.GetTile() == zone.tiles[0]) == 3, 3000);
+            Assert.Equal(3, Crates().Count(c => c.GetTile() == zone.tiles[0])); // all three unloaded crates
         }
 
         /// <summary>Job 34: with the ship selected, a right-click on the stockpile links it as the ship's output; settlers then unload crates into it unasked.</summary>

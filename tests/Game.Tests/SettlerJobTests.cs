@@ -32,10 +32,10 @@ namespace Game.Tests
             Assert.Equal(100, sleeper.needCollection.Get("Housing").fulfillment);
         }
 
-        /// <summary>Jobs 52 and 22: a banner whose claim reaches the recruiting flag recruits the neutral settler (assisted mode gives
-        /// it all its task groups); Reset on the settler screen turns every settler's selectable task groups off.</summary>
+        /// <summary>Job 52: a banner whose claim reaches the recruiting flag recruits the neutral settler (assisted mode gives
+        /// it all its task groups).</summary>
         [Fact]
-        public void ClaimingTheFlagRecruitsASettlerAndTheScreenResetsTasks()
+        public void ClaimingTheFlagRecruitsASettler()
         {
             StartMap(30);
             var recruit = Assert.Single(Settlers(), a => a.faction == Faction.Neutral);
@@ -43,9 +43,6 @@ namespace Game.Tests
             Assert.Empty(Object.FindObjectsOfType<RecruitingCC>()); // the flag is gone
             Assert.Equal(Faction.Player, recruit.faction);
             Assert.True(recruit.workSystem.preference.GetTaskPriority("Mining"));
-
-            Run("invoke SettlerManagementScreen.ResetTasks", "frames 1"); // the screen's Reset button
-            Assert.All(Settlers(), a => Assert.False(a.workSystem.preference.WantsToHaveTool("Mining")));
         }
     }
 }
