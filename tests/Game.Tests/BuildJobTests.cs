@@ -2,16 +2,14 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Jobs 26-31 (building, construction, territory), typed as a player gives them.</summary>
     [Collection("Engine")]
     public class BuildJobTests
     {
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
-
-        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
-
         /// <summary>Boots like the host, reaches a running skirmish map and picks the Hut from the build panel, opened by its button
         /// or by the Misc category key (which also focuses the panel's search box, locking the other keys).</summary>
         static void StartMapAndPickHut(string open = "invoke BuildPanel.ActivatePanel")

@@ -4,14 +4,14 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Issue 17: the starting ship's cargo, stockpiles, the harbour's money.</summary>
     [Collection("Engine")]
     public class LogisticsJobTests
     {
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
-
         static void StartMap()
         {
             Host.Engine.Boot();

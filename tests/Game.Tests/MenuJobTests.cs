@@ -7,22 +7,15 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Jobs 1-4, 8, 9, 11, 12, 14, 15: the main menu, new maps, settings and session control, typed as a player
     /// gives them. HOME points at a temp folder, so settings.ini and CompletedTutorials.dat start fresh.</summary>
     [Collection("Engine")]
-    public class MenuJobTests : IDisposable
+    public class MenuJobTests : TempHome
     {
-        readonly string home = Directory.CreateTempSubdirectory("menujob").FullName, oldHome = Environment.GetEnvironmentVariable("HOME");
-        public MenuJobTests() => Environment.SetEnvironmentVariable("HOME", home);
-        public void Dispose() { Environment.SetEnvironmentVariable("HOME", oldHome); Directory.Delete(home, true); }
-
-        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
-        static string Scene => SceneManager.GetActiveScene().name;
-        static string File(string name) => Path.Combine(Application.persistentDataPath, name);
-
         /// <summary>Jobs 1, 11, 12: the menu loads its queue, builds the diorama from its DioramaInfo, shows the newest patch
         /// note and knows the tips; F7 builds the diorama again.</summary>
         [Fact]
@@ -51,7 +44,7 @@ namespace Game.Tests
             Assert.NotEqual(7, seed); // Islet's own seed, replaced
             Assert.Equal(new[] { "TerrainGrassland", "SpawnSettlers", "MapSizeSmall" }, settings.modifiers.Select(m => m.name));
             Run("click PanelControls/Start", "frames 150");
-            Assert.Equal(SceneNames.MainScene, Scene);
+            Assert.Equal(SceneNames.MainScene, ActiveScene);
             var map = Resolve<MapInfo>();
             Assert.Equal((32, seed), (map.CINN<MapSizeInfo>().Size, map.MapSeed));
             Assert.Equal(32 * 32, TileManager.tiles.Cast<Tile>().Count(t => t.type.name == "Floor_Grass"));
@@ -79,9 +72,9 @@ namespace Game.Tests
             Host.Engine.Boot();
             Run("invoke TutorialSelectionScreen.ActivatePanel", "click Moving the camera", "frames 100", "key space", "frames 180");
             Assert.Equal(GlobalInfo.GameType.Tutorial, Resolve<GlobalInfo>().gameType);
-            Assert.False(System.IO.File.Exists(File("CompletedTutorials.dat")));
+            Assert.False(System.IO.File.Exists(UserFile("CompletedTutorials.dat")));
             Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 180");
-            Assert.Equal(new[] { "Tutorial1" }, System.IO.File.ReadAllLines(File("CompletedTutorials.dat")));
+            Assert.Equal(new[] { "Tutorial1" }, System.IO.File.ReadAllLines(UserFile("CompletedTutorials.dat")));
         }
 
         /// <summary>Job 4: "one big map" starts the AllTheBiomes scenario.</summary>
@@ -101,11 +94,11 @@ namespace Game.Tests
         {
             Host.Engine.Boot();
             Run("invoke SettingsScreenController.ActivatePanel", "frames 1", "click Interface size/ImageRight");
-            Assert.Contains("UIScale=11", System.IO.File.ReadAllLines(File("settings.ini")));
+            Assert.Contains("UIScale=11", System.IO.File.ReadAllLines(UserFile("settings.ini")));
             Assert.Equal(1920f * 10 / 11, Object.FindObjectOfType<UnityEngine.UI.CanvasScaler>().referenceResolution.x, 2);
             bool englishFirst = Resolve<LocalizationRepo>().AvailableLanguages.IndexOf("English") == 0;
             Run("click Language/" + (englishFirst ? "ImageRight" : "ImageLeft"));
-            Assert.Contains("Language=Deutsch", System.IO.File.ReadAllLines(File("settings.ini")));
+            Assert.Contains("Language=Deutsch", System.IO.File.ReadAllLines(UserFile("settings.ini")));
             Assert.Equal("Starten", Resolve<Localization>().Get("UI.Start"));
         }
 
@@ -128,11 +121,11 @@ namespace Game.Tests
             Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 100", "key space");
             var first = Object.FindObjectOfType<Zenject.SceneContext>();
             Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 100");
-            Assert.Equal(SceneNames.MainScene, Scene);
+            Assert.Equal(SceneNames.MainScene, ActiveScene);
             Assert.True(first == null); // a new scene
             Assert.Equal((8, 7), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed));
             Run("key space", "invoke GameController.GoToMainMenu", "invoke ConfirmationController.Yes", "frames 300");
-            Assert.Equal(SceneNames.MainMenu, Scene);
+            Assert.Equal(SceneNames.MainMenu, ActiveScene);
             Assert.Null(Object.FindObjectOfType<LoadingScreenController>());
             Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelControls/Start", "frames 100", "key space", "invoke GameController.QuitGame");
             Assert.False(Host.Engine.Run("invoke ConfirmationController.Yes"));

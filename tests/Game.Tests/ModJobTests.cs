@@ -5,17 +5,15 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Job 10: mods from the user's MyMods folder and the workshop stand-in. HOME points at a temp folder, so
     /// Application.persistentDataPath (and MyMods, Workshop) lives there; each test writes its own mods.</summary>
     [Collection("Engine")]
-    public class ModJobTests : IDisposable
+    public class ModJobTests : TempHome
     {
-        readonly string home = Directory.CreateTempSubdirectory("modjob").FullName, oldHome = Environment.GetEnvironmentVariable("HOME");
-        public ModJobTests() => Environment.SetEnvironmentVariable("HOME", home);
-        public void Dispose() { Environment.SetEnvironmentVariable("HOME", oldHome); Directory.Delete(home, true); }
-
         string Mods => Path.Combine(Application.persistentDataPath, "MyMods");
         static readonly string Vox = Path.Combine(AppContext.BaseDirectory, "Assets/StreamingAssets/ObjectType/Min/Wood/Wood.vox");
 
@@ -35,10 +33,6 @@ namespace Game.Tests
             }
             return dir;
         }
-
-        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
-
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
 
         /// <summary>Two mods load by priority (the later one's Wood stack wins), add a buildable type and delete another
         /// (in the menu); in a skirmish map started from the menu the Wood field is changed and the new type is placed from the build panel.</summary>

@@ -2,14 +2,14 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Jobs 42-48 (production, mining, farming, animals) from the program's start, with a player's typed input.</summary>
     [Collection("Engine")]
     public class ProductionJobTests
     {
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
-
         static int Count(string type) => Object.FindObjectsOfType<Transform>().Count(t => t.gameObject.HasMeta() && t.gameObject.GetObjectType().name == type);
 
         /// <summary>Boots like the host, reaches a running skirmish map and sets the game speed to 4.</summary>

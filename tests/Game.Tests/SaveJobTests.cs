@@ -6,21 +6,15 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Jobs 7, 6, 5: saving, loading and the campaign world map, typed as a player gives them. HOME points at a temp
     /// folder, so the saves go there.</summary>
     [Collection("Engine")]
-    public class SaveJobTests : IDisposable
+    public class SaveJobTests : TempHome
     {
-        readonly string home = Directory.CreateTempSubdirectory("savejob").FullName, oldHome = Environment.GetEnvironmentVariable("HOME");
-        public SaveJobTests() => Environment.SetEnvironmentVariable("HOME", home);
-        public void Dispose() { Environment.SetEnvironmentVariable("HOME", oldHome); Directory.Delete(home, true); }
-
-        static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c), c); }
-        static string Scene => SceneManager.GetActiveScene().name;
-        static string File(string name) => Path.Combine(Application.persistentDataPath, name);
         static readonly string[] Skirmish = { "invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 100" };
 
         /// <summary>The map's tiles, the saved objects (settlers among them) where they stand, and the money.</summary>
@@ -38,13 +32,13 @@ namespace Game.Tests
             var start = Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList();
             Run("frames 100", "key Pause", "key QuickSave");
             Assert.NotEqual(start, Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList()); // the settlers moved
-            var desc = JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(File("quicksave.save.desc")));
+            var desc = JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(UserFile("quicksave.save.desc")));
             Assert.Equal(("Quick save", false), (desc.name, desc.worldMapSave));
             var saved = State();
             Run("key Pause", "frames 100");
             Assert.NotEqual(saved, State());
             Run("key QuickLoad", "invoke ConfirmationController.Yes", "frames 200");
-            Assert.Equal((SceneNames.MainScene, true, saved), (Scene, Resolve<WorldController>().loadedFromFile, State()));
+            Assert.Equal((SceneNames.MainScene, true, saved), (ActiveScene, Resolve<WorldController>().loadedFromFile, State()));
         }
 
         /// <summary>Jobs 7 and 6: the save screen saves under the proposed name; after a later quick save, the menu's resume
@@ -58,16 +52,16 @@ namespace Game.Tests
             var game1 = State();
             Run("frames 60", "key Pause", "key QuickSave");
             var quick = State();
-            Assert.True(System.IO.File.Exists(File("game_1.save")) && System.IO.File.Exists(File("game_1.save.desc")));
+            Assert.True(System.IO.File.Exists(UserFile("game_1.save")) && System.IO.File.Exists(UserFile("game_1.save.desc")));
             Host.Engine.Boot();
             Run("invoke MainMenuController.ResumeGame", "frames 200");
-            Assert.Equal((SceneNames.MainScene, quick), (Scene, State()));
+            Assert.Equal((SceneNames.MainScene, quick), (ActiveScene, State()));
             Host.Engine.Boot();
             Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Load", "frames 200");
-            Assert.Equal((SceneNames.MainScene, game1), (Scene, State()));
+            Assert.Equal((SceneNames.MainScene, game1), (ActiveScene, State()));
             Host.Engine.Boot();
             Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Delete");
-            Assert.False(System.IO.File.Exists(File("game_1.save")) || System.IO.File.Exists(File("game_1.save.desc")));
+            Assert.False(System.IO.File.Exists(UserFile("game_1.save")) || System.IO.File.Exists(UserFile("game_1.save.desc")));
         }
 
         /// <summary>Job 5: the smallest campaign with the second loadout; the world map's islands and links; island 0 is played
@@ -79,12 +73,12 @@ namespace Game.Tests
             Host.Engine.Boot();
             Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2", "click Size.0", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
             var info = Resolve<GlobalInfo>();
-            Assert.Equal((SceneNames.WorldMap, "2*SettlerMale,8*Wood", 7), (Scene, info.SelectedLoadout.Content, info.worldMap.islands.Count));
+            Assert.Equal((SceneNames.WorldMap, "2*SettlerMale,8*Wood", 7), (ActiveScene, info.SelectedLoadout.Content, info.worldMap.islands.Count));
             Assert.All(info.worldMap.islands, i => Assert.NotEmpty(i.linkedIslands));
             Assert.Equal(new[] { true, false }, info.worldMap.islands.Take(2).Select(i => i.CanBeReached()));
             var island = info.worldMap.islands[0];
             Run("point -9 -3.5", "frames 2", "key Mouse0", "frames 200", "key space", "frames 100");
-            Assert.Equal(SceneNames.MainScene, Scene);
+            Assert.Equal(SceneNames.MainScene, ActiveScene);
             var map = Resolve<MapInfo>();
             Assert.Same(island.CreateMap(), map);
             Assert.Subset(map.elements.OfType<ModifierInfo>().Select(m => m.Description).ToHashSet(), new[] { "Modifier.TerrainShapeFlat", "Modifier.ResourcesBasic", "Modifier.MapGoalEarnMoney" }.ToHashSet());
@@ -92,13 +86,13 @@ namespace Game.Tests
             var wood = Resolve<TagRepo>().Items.Count(i => i.GetObjectType().name == "Wood");
             var settlers = Object.FindObjectsOfType<ActorCC>().Count(a => a.faction == Faction.Player);
             Run("click Leave map", "click VictoryScreenController/Leave map", "frames 100");
-            Assert.Equal((SceneNames.WorldMap, true), (Scene, island.visited));
+            Assert.Equal((SceneNames.WorldMap, true), (ActiveScene, island.visited));
             Assert.True(info.GetCargo().Count(t => t.name == "Wood") >= wood && wood > 0);
             Assert.Equal(settlers, info.colonistData.Count);
-            Assert.True(JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(File("worldmapautosave.save.desc"))).worldMapSave);
+            Assert.True(JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(UserFile("worldmapautosave.save.desc"))).worldMapSave);
             Host.Engine.Boot();
             Run("invoke MainMenuController.ResumeGame", "frames 100");
-            Assert.Equal((SceneNames.WorldMap, 7, true), (Scene, Resolve<GlobalInfo>().worldMap.islands.Count, Resolve<GlobalInfo>().worldMap.islands[0].visited));
+            Assert.Equal((SceneNames.WorldMap, 7, true), (ActiveScene, Resolve<GlobalInfo>().worldMap.islands.Count, Resolve<GlobalInfo>().worldMap.islands[0].visited));
         }
     }
 }

@@ -2,14 +2,14 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+using static Game.Tests.Play;
+
 namespace Game.Tests
 {
     /// <summary>Settler life (issue 15): needs, task loop, tools, recruitment and the settler screen, from typed input.</summary>
     [Collection("Engine")]
     public class SettlerJobTests
     {
-        static void Run(params string[] commands) { foreach (var c in commands) Assert.True(Host.Engine.Run(c)); }
-
         static ActorCC[] Settlers() => Object.FindObjectsOfType<ActorCC>();
 
         static void StartMap(int frames)
