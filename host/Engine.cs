@@ -41,7 +41,7 @@ namespace Host
                         Output($"[host] ran {i} frames; frame {Time.frameCount}, scene {Scene()}{(loading != null ? $"; loading screen shows '{loading.textLoading?.text}'" : "")}{Settlers()}");
                         break;
                     case "key":
-                        Input.Press(parts[1]);
+                        foreach (var k in parts[1].Split('+')) Input.Press(k); // A+B: keys held together (e.g. LeftShift+ScreenPosition1)
                         EngineLoop.Step();
                         Output($"[host] key {parts[1]} pressed for one frame; scene {Scene()}");
                         break;
@@ -49,6 +49,23 @@ namespace Host
                         float px = float.Parse(parts[1], CultureInfo.InvariantCulture), pz = float.Parse(parts[2], CultureInfo.InvariantCulture);
                         Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(px, 0.1f, pz)); // the ground plane the game's cursor reads
                         Output($"[host] mouse over ({px}, {pz}); scene {Scene()}");
+                        break;
+                    case "drag": // drag X1 Z1 X2 Z2 [KEY]: the left button pressed over the ground at (X1, Z1), held while the mouse moves to (X2, Z2), released there; KEY (e.g. LeftControl) held throughout
+                        var v = parts.Skip(1).Take(4).Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+                        for (int f = 0; f < 26; f++) // the cursor settles on the start, the button goes down, the mouse moves, the button comes up
+                        {
+                            Input.mousePosition = Camera.main.WorldToScreenPoint(f < 13 ? new Vector3(v[0], 0.1f, v[1]) : new Vector3(v[2], 0.1f, v[3]));
+                            foreach (var k in f >= 5 && f < 25 ? parts.Skip(5).Append("Mouse0") : parts.Skip(5)) Input.Press(k);
+                            EngineLoop.Step();
+                        }
+                        Output($"[host] dragged from ({v[0]}, {v[1]}) to ({v[2]}, {v[3]}){(parts.Length > 5 ? " holding " + parts[5] : "")}; scene {Scene()}");
+                        break;
+                    case "type": // type LABEL TEXT: the player types TEXT into the input field whose placeholder reads LABEL, then leaves the field
+                        var field = Object.FindObjectsOfType<TMPro.TMP_InputField>().FirstOrDefault(x => x.transform.Find("Text Area/Placeholder")?.GetComponent<TMPro.TextMeshProUGUI>()?.text == parts[1])
+                                    ?? throw new ArgumentException("no input field " + parts[1]);
+                        field.text = string.Join(" ", parts.Skip(2));
+                        field.onEndEdit.Invoke(field.text);
+                        Output($"[host] typed '{field.text}' into {parts[1]}; scene {Scene()}");
                         break;
                     case "click":
                         Output($"[host] {Click(line.Trim().Substring(6).Split('/'))}; scene {Scene()}");
@@ -60,7 +77,7 @@ namespace Host
                         Application.Quit();
                         break;
                     default:
-                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, point X Z, invoke Type.Method [args], click LABEL, quit)");
+                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, point X Z, drag X1 Z1 X2 Z2 [KEY], invoke Type.Method [args], click LABEL, type LABEL TEXT, quit)");
                         break;
                 }
             }
@@ -81,7 +98,7 @@ namespace Host
             var type = typeof(SceneNames).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName)
                        ?? throw new ArgumentException("no type " + typeName);
             var obj = Object.FindObjectsOfType(type, true).FirstOrDefault() ?? throw new ArgumentException("no " + typeName + " in the scene");
-            var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            var m = AndBases(type).SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) // a base's private method too
                         .FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
                     ?? throw new ArgumentException("no method " + target + " taking " + args.Length + " arguments");
             var ps = m.GetParameters().Select((p, i) => i < args.Length
@@ -90,6 +107,8 @@ namespace Host
             var r = m.Invoke(obj, ps);
             return $"invoked {typeName}.{method}({string.Join(", ", args)}){(r != null ? " = " + r : "")}; scene {Scene()}";
         }
+
+        static System.Collections.Generic.IEnumerable<Type> AndBases(Type t) { for (; t != null; t = t.BaseType) yield return t; }
 
         /// <summary>
         /// Clicks the first active button whose label or object name holds the last part of the path, each earlier part
@@ -104,7 +123,8 @@ namespace Host
                     ?? Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Where(x => x.GetComponent<WelmeraButton>() == null && Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
                         .Select(x => x.GetComponentInParent<WelmeraButton>()).FirstOrDefault(x => x != null) // a plain text inside a button: the click goes to the button
                     ?? throw new ArgumentException("no active button " + string.Join("/", path));
-            b.OnPointerDown(new UnityEngine.EventSystems.PointerEventData());
+            Input.Press("Mouse0"); // the left button is down while the button takes the click
+            try { b.OnPointerDown(new UnityEngine.EventSystems.PointerEventData()); } finally { Input.Release("Mouse0"); }
             return $"clicked {(b.transform.parent != null ? b.transform.parent.name + "/" : "")}{b.name} '{b.GetComponent<TMPro.TextMeshProUGUI>()?.text}'";
         }
 

@@ -54,11 +54,23 @@ namespace Host
                 Add<DayNight>("DayNight");
                 Add<WeatherController>("WeatherController");
                 Add<SettlerManagementScreen>("SettlerManagementScreen");
+                Add<ScreenPositionManager>("ScreenPositionManager"); // the saved screen positions (keys ScreenPosition 1-4)
+                Add<DoFollow>("DoFollow"); // the Follow key
+                Add<MessageSystem>("MessageSystem").prefab = Resources.Load<GameObject>(MessagePath); // the messages down the screen's side
+                var log = Add<MessageLogController>("MessageLog"); // the message log, opened by its key
+                log.prefab = Resources.Load<GameObject>(MessagePath);
+                log.gameObject.SetActive(false);
+                Object.FindObjectOfType<SceneContext>().gameObject.AddComponent<SceneBindings>().components = new Component[] { log }; // no [Bind] names it; the MessageLog key injects it
+                Add<DebugPanelShower>("DebugPanelShower"); // the debug tools: the Debug key's build panel and the DebugReveal key's menu
+                Add<DebugMenuPanel>("DebugMenuPanel");
+                Add<WinLossTracker>("WinLossTracker").prefabObjectiveGroup = Resources.Load<GameObject>(GroupPath); // the objective groups' panel, also the debug menu's
+                Add<WarningCountUpdater>("WarningCount").gameObject.AddComponent<TMPro.TextMeshProUGUI>(); // the status bar's count of warning flags
                 Add<IntervalTimer>("IntervalTimer"); // fires the EverySecond (and quarter, two and five second) signals; nothing resolves its lazy binding
-                Add<VictoryScreenController>("VictoryScreenController").gameObject.SetActive(false); // a modal panel, shown on victory
-                Add<WinLossTracker>("WinLossTracker");
+                var victory = Add<VictoryScreenController>("VictoryScreenController");
+                victory.victoryPanel = Add<RectTransform>("VictoryList").gameObject; // the list it fills while closed (level-ups, camps) lies outside it: an inactive hierarchy hides its texts
+                victory.gameObject.SetActive(false); // a modal panel, shown on victory
                 Add<ProductionTreeWindowCC>("ProductionTreeWindow").gameObject.SetActive(false);
-                foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
+                foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer"), Add<InventoryTrackerScreen>("InventoryTrackerScreen"), Add<DebugBuildPanel>("DebugBuildPanel"), Add<DebugSoundPanel>("DebugSoundPanel") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
                 var menu = Add<GameController>("GameMenu"); // the in-game menu (Escape), its tips page and the confirmation dialog
                 menu.RestartButton = Add<RectTransform>("RestartButton").gameObject;
                 menu.ReturnButton = Add<RectTransform>("ReturnButton").gameObject;
@@ -69,7 +81,7 @@ namespace Host
                 var speeds = new[] { 0, 1, 2, 4 }.Select(speed => { var c = Add<GameSpeedController>("Speed" + speed); c.speed = speed; return c.gameObject; }).ToList(); // the speed buttons
                 WireAll();
                 foreach (var button in speeds.Append(menu.RestartButton).Append(menu.ReturnButton)) button.AddComponent<WelmeraButton>(); // after the wiring, as in the menu
-                foreach (var id in new[] { "Build", "Road" }) Add<WelmeraButton>(id + "Button").Identifier = id; // the buttons the build and road panels light up
+                foreach (var id in new[] { "Build", "Road", "Mine", "Grove", "Farm", "Pasture", "Stockpile", "ClearZone", "CancelOrder", "SettlerMenu", "InventoryMenu", "MessageLog" }) Add<WelmeraButton>(id + "Button").Identifier = id; // the buttons the panels and tools light up
             });
             SceneManager.RegisterScene(SceneNames.WorldMap, () =>
             {
@@ -85,6 +97,8 @@ namespace Host
                 WireAll();
             });
             // The UI element prefabs UIRepo clones and the UI prefabs loaded by path: one plain widget holding the components the UI code looks for.
+            UI(GroupPath, typeof(UnityEngine.UI.VerticalLayoutGroup)); // an objective group: a column
+            Resources.RegisterPrefab(MessagePath, go => { Widget(go); go.AddComponent<MessagePanelController>(); }); // a message: its text, and the click it takes
             foreach (var path in new[] { WidgetPath, "ui/InfoBasePanel", "ui/SettlerLine", "ui/CloseButton", "ui/TooltipPopup" }) UI(path);
             // Prefab resources bound by [Bind(From.PrefabInstance)] and the installers: the blank prefab gets its component, wired.
             foreach (var t in typeof(SceneNames).Assembly.GetTypes())
@@ -101,11 +115,20 @@ namespace Host
             foreach (var o in new[] { ("ui/BuildableOverlay", typeof(BuildableOverlay)), ("ui/ZoneColorOverlay", typeof(ZoneColorOverlay)), ("ui/DecorationColorOverlay", typeof(DecorationColorOverlay)) })
                 Prefab(o.Item1, o.Item2, typeof(MeshRenderer)); // the tile overlays draw on a quad's renderer
             Prefab("mapgenerator/WorldMapIslandGenerator", typeof(WorldMapIslandGenerator));
+            Prefab("ui/ArrowRenderer", typeof(ArrowRenderer)); // the pooled arrows from a selected settler to its task
         }
 
-        static void UI(string path) => Resources.RegisterPrefab(path, go =>
+        /// <summary>The scene file's bindings of its own objects (Zenject's ZenjectBinding): each bound as itself.</summary>
+        class SceneBindings : MonoInstaller
+        {
+            public Component[] components;
+            public override void InstallBindings() { foreach (var c in components) Container.Bind(c.GetType()).FromInstance(c); }
+        }
+
+        static void UI(string path, Type with = null) => Resources.RegisterPrefab(path, go =>
         {
             Widget(go);
+            if (with != null) go.AddComponent(with);
             // the children the UI code finds by name, each a widget too
             foreach (var child in new[] { "Text Area", "Text Area/Placeholder", "Highlight", "Background", "Icon", "Text", "MainText", "IconPanel", "SettlerIcon", "IdleIcon", "ImageLeft", "ImageRight",
                                            "Help", "IntroText", "Standard", "ActionHint", "Column1", "Column2" })
@@ -168,6 +191,8 @@ namespace Host
         }
 
         const string WidgetPath = "host/widget";
+        const string MessagePath = "host/message";
+        const string GroupPath = "host/objectivegroup";
 
         /// <summary>
         /// Fills what a scene or prefab file would: serialized class fields get instances (as Unity's serializer does) and

@@ -25,7 +25,7 @@ public class DoFarm : AbstractZoneDo
     /// </summary>
     public override Func<Tile, bool> TileValidBool()
     {
-        return t => t != null && t.IsFertile && t.faction == Faction.Neutral
+        return t => t != null && t.IsFertile && t.faction == Faction.Player
                                               && t.CanPlaceZone;
     }
 

@@ -65,7 +65,7 @@ public class DoGrove : DoFarm
             return Color.black;
         }
 
-        if (t != null && t.IsFertile && t.faction == Faction.Neutral && t.CanPlaceZone)
+        if (t != null && t.IsFertile && t.faction == Faction.Player && t.CanPlaceZone)
         {
             // Only tiles with both coordinates even show as fully buildable; other valid tiles
             // show the warning color.

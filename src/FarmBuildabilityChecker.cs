@@ -9,7 +9,7 @@ public class FarmBuildabilityChecker
 	public bool TileValid([NotNull] Tile t, bool tree)
 	{
 		return t.type.Walkable &&
-			t.faction == Faction.Neutral &&
+			t.faction == Faction.Player &&
 			t.CanPlaceZoneAllowPlants &&
 			t.IsFertile &&
 			(t.plant == null || t.plant.type.IsTree == tree);

@@ -55,6 +55,7 @@ namespace UnityEngine
                 Broadcast(live, "LateUpdate");
                 foreach (var mb in live) // each enabled camera "renders": OnPostRender on the behaviours beside it
                     if (mb.m_Started && mb.m_Enabled && !mb.m_Destroyed && FindMethod(mb.GetType(), "OnPostRender") != null && mb.GetComponent<Camera>() is Camera c && c.isActiveAndEnabled) CallMessage(mb, "OnPostRender");
+                Broadcast(live, "OnGUI"); // the immediate-mode GUI pass (it draws nothing here)
                 RunCoroutines(true);
                 var eof = s_EndOfFrame; s_EndOfFrame = null; eof?.Invoke();
                 foreach (var p in s_PendingDestroy.ToArray())

@@ -23,6 +23,8 @@ namespace UnityEngine
 
         /// <summary>Host: the named key, button or KeyCode ("Cancel", "return", "LeftShift", "Mouse0") is down during the next frame only.</summary>
         public static void Press(string keyOrButtonName) => s_Down.Add(Norm(keyOrButtonName));
+        /// <summary>Host: the key or button is no longer down (a button held only during a UI click).</summary>
+        public static void Release(string keyOrButtonName) => s_Down.Remove(Norm(keyOrButtonName));
         /// <summary>Host: the value an axis ("Mouse X", "Mouse ScrollWheel") reads during the next frame.</summary>
         public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
         static string Norm(string n) => n.Replace(" ", "");
@@ -37,8 +39,8 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_Down.Contains(Name(key));
         public static bool GetKeyDown(string name) => GetKey(name);
         public static bool GetKeyDown(KeyCode key) => GetKey(key);
-        public static bool GetKeyUp(string name) => s_Up.Contains(Norm(name));
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(Name(key));
+        public static bool GetKeyUp(string name) => s_Up.Contains(Norm(name)) && !GetKey(name); // down last frame, not now
+        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(Name(key)) && !GetKey(key);
         public static bool GetButton(string buttonName) => GetKey(buttonName);
         public static bool GetButtonDown(string buttonName) => GetKey(buttonName);
         public static bool GetButtonUp(string buttonName) => GetKeyUp(buttonName);

@@ -1,6 +1,7 @@
 // Stand-in for Unity's rendering types (Mesh, Material, Shader, textures, renderers, lights, settings): they hold their values and draw nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -190,7 +191,13 @@ namespace UnityEngine
             tex.Resize(Be(16), Be(20));
             return true;
         }
-        public static byte[] EncodeToPNG(this Texture2D tex) => throw new NotSupportedException("The Unity stand-in does not encode PNG files.");
+        // Writes only the PNG signature and its size (the IHDR chunk; checksums left zero): what LoadImage reads back.
+        public static byte[] EncodeToPNG(this Texture2D tex)
+        {
+            byte[] Be(int v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+            return new byte[] { 137, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }
+                .Concat(Be(tex.width)).Concat(Be(tex.height)).Concat(new byte[] { 8, 6, 0, 0, 0, 0, 0, 0, 0 }).ToArray();
+        }
     }
 
     public class RenderTexture : Texture

@@ -41,16 +41,59 @@ namespace Game.Tests
             Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8));
         }
 
+        /// <summary>Job 26: the Outpost (five variations) is turned and its variation cycled before it is placed; an Alt-click on
+        /// it picks its type and variation again (the cloner), and the next click places the copy.</summary>
+        [Fact]
+        public void Job26_AnOutpostIsRotatedAndVariedAndAnAltClickClonesIt()
+        {
+            StartMapAndPickHut();
+            Run("invoke BuildPanel.OnClickBuildingType Outpost");
+            int variation = ((DoBuild)Object.FindObjectOfType<InputManager>().currentAction).variation;
+            Run("key RotateRight", "key CycleVariation");
+            Click(6, 8);
+            var outpost = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
+            Assert.Equal((90, (variation + 1) % 5), (Mathf.RoundToInt(outpost.transform.eulerAngles.y), outpost.Meta().prefabNum));
+            Run("key Cancel", "drag 6 8 6 8 LeftAlt", "frames 6");
+            Click(9, 8);
+            var clone = TileManager.Get(9, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
+            Assert.Equal(outpost.Meta().prefabNum, clone.Meta().prefabNum);
+        }
+
+        /// <summary>Job 30: the bonfire's zone is given colour 1 from its panel; the settlers, assigned colour 0 only, may not build
+        /// there, until one selected settler is given colour 1 from its panel.</summary>
+        [Fact]
+        public void Job30_AColourZoneIsWorkedOnlyBySettlersAssignedItsColour()
+        {
+            StartMapAndPickHut();
+            var bonfire = TileManager.Get(Object.FindObjectOfType<PlayerClaimCC>());
+            Run("key Cancel");
+            Click(bonfire.x, bonfire.y); // selects the bonfire: its panel offers the five colours
+            Run("invoke PlayerClaimCC.SetColor 1", "frames 2"); // the panel's second colour
+            Assert.Equal(1, TileManager.Get(6, 8).claim.color);
+            Run("invoke BuildPanel.OnClickBuildingType Hut");
+            Click(6, 8);
+            var job = JobAt(6, 8);
+            Assert.True(job.Warning().Item1); // no worker may reach it
+            var settler = Object.FindObjectsOfType<ActorCC>().First(a => a.faction == Faction.Player).transform.position;
+            Run("key Cancel", $"point {settler.x} {settler.z}", "frames 3", "key Mouse0", "frames 2");
+            var selected = Object.FindObjectOfType<InfoPanelController>().selectedGameObject.GetComponent<ActorCC>();
+            Run("invoke ColorZoneAssignmentIPC.ColorToggle 1"); // the settler panel's second colour
+            Assert.False(job.Warning().Item1);
+            Assert.Equal(new[] { selected }, Object.FindObjectsOfType<ActorCC>().Where(a => a.CanAccess(job)));
+        }
+
         [Fact]
         public void Job30_AnOutpostBeyondTheBorderGrowsTheTerritory()
         {
             StartMapAndPickHut();
             var outside = Enumerable.Range(0, 32).Select(x => TileManager.Get(x, 5)).First(t => t != null && t.faction == Faction.Neutral && t.IsBuildable && !t.stuffOnTile.Any());
+            Assert.False(outside.visible); // under the fog of war
             int before = Enumerable.Range(0, 32 * 32).Count(i => TileManager.Get(i % 32, i / 32)?.faction == Faction.Player);
             Run("invoke BuildPanel.OnClickBuildingType Outpost"); // may be built outside the territory; built at once
             Click(outside.x, outside.y);
             Run("frames 2"); // the claim reassigns the tiles around it the next frame
             Assert.Equal(Faction.Player, outside.faction);
+            Assert.True(outside.visible && Object.FindObjectOfType<FogOfWarController>().revealed[outside.y * 32 + outside.x]); // its sight reveals the fog
             Assert.True(Enumerable.Range(0, 32 * 32).Count(i => TileManager.Get(i % 32, i / 32)?.faction == Faction.Player) > before);
         }
 
@@ -62,6 +105,27 @@ namespace Game.Tests
             Click(3, 2); // the road's start
             Click(8, 2); // its end: the path between is laid
             Assert.All(Enumerable.Range(3, 6), x => Assert.NotNull(TileManager.Get(x, 2).road));
+        }
+
+        /// <summary>Job 28: the Remove zone tool over a Hut blueprint cancels it outright; over the Outpost (built at once from one
+        /// Wood) it deconstructs it at once and gives the Wood back.</summary>
+        [Fact]
+        public void Job28_RemoveZoneCancelsABlueprintAndDeconstructsAnOutpostWithItsWoodBack()
+        {
+            StartMapAndPickHut();
+            Click(6, 8);
+            var wood = Resolve<ObjectTypeRepo>().Get("Wood");
+            int before = Resolve<TagRepo>().CountItems(wood);
+            Run("invoke BuildPanel.OnClickBuildingType Outpost");
+            Click(9, 8);
+            var outpost = TileManager.Get(9, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
+            Assert.Equal(before - 1, Resolve<TagRepo>().CountItems(wood));
+            Run("key RemoveZone");
+            Click(6, 8);
+            Click(9, 8);
+            Assert.Null(JobAt(6, 8));
+            Assert.True(outpost == null);
+            Assert.Equal(before, Resolve<TagRepo>().CountItems(wood));
         }
 
         [Fact]

@@ -101,5 +101,139 @@ namespace Game.Tests
             for (int i = 0; i < 3; i++) Assert.Same(belts[i + 1], belts[i].outs.Single().nextBelt);
             Assert.Empty(belts[3].outs);
         }
+
+        static GameObject[] Items(string type) => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == type).Select(kv => kv.Key).ToArray();
+
+        /// <summary>Selects the ship with a click on it.</summary>
+        static void SelectShip()
+        {
+            var ship = ShipCC.instance.transform.position;
+            Run($"point {ship.x} {ship.z}", "frames 3", "key Mouse0", "frames 3");
+        }
+
+        /// <summary>Job 32: the crate button in the ship's cargo panel orders one crate out; the barrels stay in the hold.</summary>
+        [Fact]
+        public void TheCrateButtonUnloadsOneCrateOnly()
+        {
+            StartMap();
+            var hold = ShipCC.instance.cargoHold;
+            Assert.Equal(2, hold.Get("Barrel").content); // Barrel.DefaultCargo
+            SelectShip();
+            Run("click ShipIPC/3"); // the crate button shows its count, 3
+            Assert.Equal(1, hold.Get("Crate").tounload);
+            RunUntil(() => Items("Crate").Any(c => c.GetTile() != null), 3000);
+            Assert.Equal(2, hold.Get("Crate").content);
+            Assert.Equal(2, hold.Get("Barrel").content);
+            Assert.Empty(Items("Barrel"));
+        }
+
+        /// <summary>Job 41: a trade caravan placed in the territory offers its goods; its crate offer takes one crate and
+        /// returns goods worth 25% more (for barrels 10 * 1.25 / 4, rounded: 3).</summary>
+        [Fact]
+        public void TheCaravanTradesACrateForBarrels()
+        {
+            StartMap();
+            Run("invoke ShipIPC.UnloadAll");
+            RunUntil(() => Items("Crate").Any(c => c.GetTile()?.faction == Faction.Player), 3000);
+            Run("invoke ShipIPC.HaltUnloadAll", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TradeCaravan",
+                "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 3", "key Mouse0", "frames 3");
+            var offer = Object.FindObjectOfType<TradeCaravanCC>().TradeOffers().Single(o => o.offer.name == "Crate");
+            var price = Resolve<ItemInfoTool>();
+            Assert.Equal(Mathf.RoundToInt(Mathf.Min(50f, price.Price(offer.offer) * 1.25f / price.Price(offer.receive))), offer.ReceiveGoodsPerOfferGoods);
+            int crates = Items("Crate").Length, goods = Items(offer.receive.name).Length;
+            Run("click TradeCaravanIPC/Crate", "frames 3");
+            Assert.Equal(crates - 1, Items("Crate").Length);
+            Assert.Equal(goods + offer.ReceiveGoodsPerOfferGoods, Items(offer.receive.name).Length);
+        }
+
+        /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards +z).</summary>
+        static Tile WoodTile(int free, out int count, int side = 0)
+        {
+            var wood = Items("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, free).All(d => Enumerable.Range(-side, 2 * side + 1)
+                .All(x => TileManager.Get(t.x + x, t.y + d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
+            count = wood.itemsOnTile.Count();
+            return wood;
+        }
+
+        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z).</summary>
+        static void Build(string type, int x, int z)
+        {
+            if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1"); // the button toggles the panel
+            Run($"invoke BuildPanel.OnClickBuildingType {type}");
+            // A settler walking over the tile refuses the click; the player clicks again.
+            for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 2", "key Mouse0", "frames 1");
+            Run("key Cancel", "frames 1");
+            Assert.Contains(TileManager.Get(x, z).stuffOnTile, o => o.GetObjectType().name == type);
+        }
+
+        /// <summary>Job 35: belts laid beyond an inserter take the wood it lifts off the ground and carry it to their far end
+        /// (laying a belt over the wood itself would clear the tile).</summary>
+        [Fact]
+        public void BeltsCarryWoodToTheirFarEnd()
+        {
+            StartMap();
+            var wood = WoodTile(5, out int count);
+            Run("key Conv", $"point {wood.x} {wood.y + 2}", "frames 3", "key Mouse0", "frames 3", $"point {wood.x} {wood.y + 5}", "frames 3", "key Mouse0", "frames 3", "key Cancel");
+            Build("Inserter", wood.x, wood.y + 1);
+            var far = TileManager.Get(wood.x, wood.y + 5);
+            RunUntil(() => far.itemsOnTile.Count() == count, 1500);
+            Assert.Empty(wood.itemsOnTile);
+        }
+
+        /// <summary>Job 36: an inserter placed after a tile with wood lifts the wood over itself onto the tile beyond.</summary>
+        [Fact]
+        public void AnInserterMovesWoodOverItself()
+        {
+            StartMap();
+            var wood = WoodTile(2, out int count);
+            Build("Inserter", wood.x, wood.y + 1);
+            Assert.NotNull(TileManager.Get(wood.x, wood.y + 1).stuffOnTile.FirstComponent<InserterCC>());
+            var beyond = TileManager.Get(wood.x, wood.y + 2);
+            RunUntil(() => beyond.itemsOnTile.Count() == count, 1500);
+            Assert.Empty(wood.itemsOnTile);
+        }
+
+        /// <summary>Job 36: wood an inserter lifts onto a depot's entry hopper is carried by the depot's crane to its exit hopper,
+        /// once the exit hopper's filter is set to wood.</summary>
+        [Fact]
+        public void ADepotCranesWoodFromItsEntryToItsExitHopper()
+        {
+            StartMap();
+            var wood = WoodTile(4, out int count, 1);
+            Build("Depot", wood.x, wood.y + 3);
+            var depot = Object.FindObjectOfType<DepotStorageCC>();
+            RunUntil(() => depot.GetComponent<ConstructionJobCC>() == null, 3000); // settlers build it; its crane comes with the finished building
+            Build("EntryHopper", wood.x, wood.y + 2);
+            Build("ExitHopper", wood.x + 1, wood.y + 2);
+            var exit = TileManager.Get(wood.x + 1, wood.y + 2);
+            // Selects the exit hopper (a settler passing by may take the click: the player clicks again) and ticks wood in its filter.
+            for (int i = 0; i < 5 && Object.FindObjectOfType<InfoPanelController>().selectedGameObject != exit.hopper.gameObject; i++)
+                Run($"point {exit.x} {exit.y}", "frames 2", "key Mouse0", "frames 3");
+            Run("invoke TypeFilterIPC.ToggleGood Wood");
+            Assert.Contains(Resolve<ObjectTypeRepo>().Get("Wood"), exit.hopper.GetComponent<ExitHopperCC>().typeFilter.acceptedtypes);
+            Build("Inserter", wood.x, wood.y + 1);
+            RunUntil(() => exit.itemsOnTile.Count() == count, 2000);
+            Assert.Empty(wood.itemsOnTile);
+        }
+
+        /// <summary>Job 36: a filter inserter with wood unticked in its filter leaves the wood an inserter hands it.</summary>
+        [Fact]
+        public void AFilterInserterSetAgainstWoodLeavesIt()
+        {
+            StartMap();
+            var wood = WoodTile(4, out int count);
+            Build("FilterInserter", wood.x, wood.y + 3);
+            var filter = TileManager.Get(wood.x, wood.y + 3).stuffOnTile.FirstComponent<FilterInserterCC>();
+            for (int i = 0; i < 5 && Object.FindObjectOfType<InfoPanelController>().selectedGameObject != filter.gameObject; i++)
+                Run($"point {wood.x} {wood.y + 3}", "frames 2", "key Mouse0", "frames 3");
+            Run("invoke TypeFilterIPC.ToggleGood Wood"); // the filter starts with every type ticked
+            Assert.DoesNotContain(Resolve<ObjectTypeRepo>().Get("Wood"), filter.typeFilter.acceptedtypes);
+            Build("Inserter", wood.x, wood.y + 1);
+            var between = TileManager.Get(wood.x, wood.y + 2);
+            RunUntil(() => between.itemsOnTile.Count() == count, 1500);
+            Run("frames 300");
+            Assert.Equal(count, between.itemsOnTile.Count());
+            Assert.Empty(TileManager.Get(wood.x, wood.y + 4).itemsOnTile);
+        }
     }
 }

@@ -51,6 +51,30 @@ namespace Game.Tests
             Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a.faction == Faction.Player);
         }
 
+        /// <summary>Job 2: a seed typed into the seed field becomes the seed of the map started (the text's hash).</summary>
+        [Fact]
+        public void TypedSeedIsTheMapsSeed()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "type Seed 42");
+            Assert.Equal("42".GetHashCode(), Resolve<SkirmishSettings>().MapSeed);
+            Run("click PanelControls/Start", "frames 150");
+            Assert.Equal("42".GetHashCode(), Resolve<MapInfo>().MapSeed);
+        }
+
+        /// <summary>Job 12: in a map, the Stockpile tool dragged over 8x8 tiles with Ctrl held saves them as a diorama
+        /// (diorama1.xml in the user's data, one serialized tile each) instead of making a stockpile.</summary>
+        [Fact]
+        public void CtrlDragWithTheStockpileToolCapturesADiorama()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30",
+                "key Stockpile", "drag 4 9 11 16 LeftControl"); // ends where the pointing ray meets no object (the stand-in's ground has no collider)
+            var content = File.ReadAllText(UserFile("diorama1.xml"));
+            Assert.Equal(64, content.Split("<Content>")[1].Split("</Content>")[0].Split(';').Length);
+            Assert.Empty(Object.FindObjectsOfType<StockpileZoneCC>());
+        }
+
         /// <summary>The Randomize button makes a random scenario of normal size with settlers and one terrain.</summary>
         [Fact]
         public void RandomizeMakesANormalSizedScenarioWithSettlersAndATerrain()

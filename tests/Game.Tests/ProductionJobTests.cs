@@ -30,17 +30,79 @@ namespace Game.Tests
             return done();
         }
 
-        /// <summary>Job 45: the mine tool marks a tree and a rock; settlers mine out a log and an ore.</summary>
+        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z) and puts the build tool away.</summary>
+        static void Build(string type, int x, int z) => Run("invoke BuildPanel.ActivatePanel", "frames 1", $"invoke BuildPanel.OnClickBuildingType {type}",
+            $"point {x} {z}", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 1");
+
+        /// <summary>Job 42: the Plank is picked in the Sawmill's production selector; settlers carry in 2 Wood and 1 Plank comes out.</summary>
         [Fact]
-        public void MineToolMinesALogAndAnOre()
+        public void ASawmillTurnsTwoWoodIntoAPlank()
         {
             StartMap();
-            int wood = Count("Wood"), ore = Count("IronOre");
+            int wood = Count("Wood");
+            Build("Sawmill", 6, 8);
+            var sawmill = Object.FindObjectOfType<ManualWorkshopCC>();
+            Assert.Empty(sawmill.jobs); // two recipes: none runs until one is picked
+            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1");
+            Assert.Equal("Wood,Wood=>Plank", Assert.Single(sawmill.jobs).ToString());
+            Assert.True(RunUntil(() => Count("Plank") == 1, 3000), $"planks {Count("Plank")}");
+            Assert.Equal(wood - 2, Count("Wood"));
+        }
+
+        /// <summary>Job 43: a stockpile for Wood is drawn and, selected, right-clicked onto an AutoSawmill as its input; settlers fill the
+        /// stockpile and supply the workshop, which turns 2 Wood into a Plank by itself.</summary>
+        [Fact]
+        public void AnAutoSawmillFedFromItsInputStockpileMakesAPlank()
+        {
+            StartMap();
+            int wood = Count("Wood");
+            Build("AutoSawmill", 6, 8);
+            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 4 8", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Wood");
+            Run("point 6 8", "frames 3", "key Mouse1", "frames 3");
+            var workshop = Object.FindObjectOfType<AutomaticWorkshopCC>();
+            Assert.Contains(Object.FindObjectOfType<StockpileZoneCC>(), workshop.inputStockpiles);
+            Assert.True(RunUntil(() => Count("Plank") == 1, 4000), $"planks {Count("Plank")}");
+            Assert.Equal(wood - 2, Count("Wood"));
+        }
+
+        /// <summary>Job 45: the mine tool marks a tree; settlers cut it down to a log (the ore half is in the job 51 test: rocks need a pickaxe).</summary>
+        [Fact]
+        public void MineToolCutsATreeToALog()
+        {
+            StartMap();
+            int wood = Count("Wood");
             Run("key Mine", PointAtOwn("Tree"), "frames 10", "key Mouse0", "frames 1");
-            Run("key Mine", PointAtOwn("Rock"), "frames 10", "key Mouse0", "frames 1");
-            Assert.Equal(2, Object.FindObjectsOfType<MiningJobCC>().Length);
-            Assert.True(RunUntil(() => Count("Wood") > wood && Count("IronOre") > ore, 3000), $"wood {Count("Wood")}/{wood} ore {Count("IronOre")}/{ore}");
+            Assert.Single(Object.FindObjectsOfType<MiningJobCC>());
+            Assert.True(RunUntil(() => Count("Wood") > wood, 3000), $"wood {Count("Wood")}/{wood}");
             Assert.Empty(Object.FindObjectsOfType<MiningJobCC>());
+        }
+
+        /// <summary>Job 51: a marked rock needs tool level 2; a settler equips the pickaxe (level 2) and only then is the rock mined to an ore.</summary>
+        [Fact]
+        public void APickaxeEquippedUnlocksMiningTheRock()
+        {
+            StartMap();
+            int ore = Count("IronOre");
+            Run("key Mine", PointAtOwn("Rock"), "frames 10", "key Mouse0", "frames 1");
+            var pickaxe = Object.FindObjectOfType<ToolCC>();
+            Assert.True(RunUntil(() => Count("IronOre") > ore, 4000), $"ore {Count("IronOre")}/{ore}, pickaxe owner {pickaxe.owner}");
+            Assert.Equal(2, pickaxe.owner.workSystem.skillEvaluator.GetToolLevel("Mining"));
+            Assert.All(Resolve<FactionUtil>().All(Faction.Player).Where(a => a != pickaxe.owner), a => Assert.Equal(1, a.workSystem.skillEvaluator.GetToolLevel("Mining")));
+        }
+
+        /// <summary>Job 44: a Treadmill is built; a settler takes the Power task and works it, stepping the generator's frames.
+        /// (No power consumer exists in the game's code, so the generator's ticks are the result.)</summary>
+        [Fact]
+        public void ASettlerWorksTheTreadmill()
+        {
+            StartMap();
+            Build("Treadmill", 6, 8);
+            var generator = Object.FindObjectOfType<PowerGeneratorCC>().GetComponent<AnimationCC>();
+            Assert.True(RunUntil(() => Resolve<FactionUtil>().All(Faction.Player).Any(a => a.workSystem.task?.activetask is Actions.Power), 3000));
+            var frames = new System.Collections.Generic.HashSet<int>();
+            for (int i = 0; i < 60; i++) { Run("frames 1"); frames.Add(generator.currentFrame); }
+            Assert.True(frames.Count > 1, "the generator's frame never moved");
         }
     }
 }

@@ -22,19 +22,21 @@ namespace Game.Tests
             string.Join(",", Resolve<TagRepo>().ALLTHEOBJECTS.Where(go => go != null && go.Meta().type.baseInfo.Serializable)
                 .Select(go => $"{go.Meta().type.name}@{go.transform.position.x:0.00};{go.transform.position.z:0.00}").OrderBy(s => s));
 
-        /// <summary>Jobs 7 and 6: a paused game is quick-saved (.save and .save.desc), played on, then quick-loaded: the same map,
+        /// <summary>Jobs 7 and 6: after an Outpost is built, a paused game is quick-saved (.save and .save.desc), played on, then quick-loaded: the same map,
         /// objects, settlers and money are back.</summary>
         [Fact]
         public void QuickSaveThenQuickLoadRestoresMapObjectsSettlersAndMoney()
         {
             Host.Engine.Boot();
             Run(Skirmish);
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Outpost", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Cancel"); // built at once
             var start = Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList();
             Run("frames 100", "key Pause", "key QuickSave");
             Assert.NotEqual(start, Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList()); // the settlers moved
             var desc = JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(UserFile("quicksave.save.desc")));
             Assert.Equal(("Quick save", false), (desc.name, desc.worldMapSave));
             var saved = State();
+            Assert.Contains("Outpost@", saved);
             Run("key Pause", "frames 100");
             Assert.NotEqual(saved, State());
             Run("key QuickLoad", "invoke ConfirmationController.Yes", "frames 200");

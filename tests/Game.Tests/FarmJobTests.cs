@@ -1,0 +1,81 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+using static Game.Tests.Play;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 46-48 (farms, groves, pastures) from the program's start, with a player's typed input.</summary>
+    [Collection("Engine")]
+    public class FarmJobTests
+    {
+        static int Count(string type) => MetaRepository.Dict.Count(kv => kv.Key != null && kv.Value.type.name == type);
+
+        /// <summary>Boots like the host, reaches a running skirmish map and sets the game speed to 4.</summary>
+        static void StartMap() { Host.Engine.Boot(); Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 200", "key Speed4"); }
+
+        /// <summary>Draws a zone with the tool's key from tile (x0, z0) to (x1, z1), leaves the tool and selects the zone with a click
+        /// (the mouse first leaves the tile: repeated clicks on one tile alternate between the zone and what stands on it).</summary>
+        static void DrawZone(string tool, int x0, int z0, int x1, int z1) =>
+            Run($"key {tool}", $"drag {x0} {z0} {x1} {z1}", "frames 3", "key Cancel", $"point {x0 - 1} {z0 - 1}", "frames 3", $"point {x0} {z0}", "frames 10", "key Mouse0", "frames 3");
+
+        /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out.</summary>
+        static bool RunUntil(System.Func<bool> done, int maxFrames)
+        {
+            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
+            return done();
+        }
+
+        /// <summary>Job 46: a farm zone set to Wheat is tilled, watered with the water unloaded from the ship, planted, grown and harvested into Grain.</summary>
+        [Fact]
+        public void AFarmTillsWatersPlantsGrowsAndHarvestsWheat()
+        {
+            StartMap();
+            DrawZone("Farm", 5, 2, 5, 2);
+            var farm = Object.FindObjectOfType<FarmZoneCC>();
+            Assert.NotNull(farm);
+            Assert.Single(farm.tiles);
+            Run("invoke FarmProductionSelectorIPC.SetProduction Wheat", "invoke ShipIPC.UnloadAll");
+            Assert.Equal("Wheat", farm.planttype.name);
+            var tile = farm.tiles[0];
+            Assert.True(RunUntil(() => tile.plant != null, 3000), $"farmland {tile.farmLand} water {tile.farmLand?.water} waterItems {Count("Water")} tasks {string.Join(" | ", Object.FindObjectsOfType<ActorCC>().Select(a => a.workSystem.task?.tasktype?.name + ":" + a.workSystem.task?.activetask))} gen {Resolve<BehavioursAgriculture>().PlantCrop(Object.FindObjectOfType<ActorCC>())}");
+            Assert.True(RunUntil(() => Count("Grain") > 0, 3000), $"growth {tile.plant?.growth}");
+            Assert.Equal(1, Count("Grain"));
+            Assert.NotNull(tile.farmLand);
+        }
+
+        /// <summary>Job 47: a grove set to Oak has an oak planted on its even tile, grown and harvested into Wood, without tilling or water.</summary>
+        [Fact]
+        public void AGrovePlantsGrowsAndHarvestsAnOak()
+        {
+            StartMap();
+            int wood = Count("Wood");
+            DrawZone("Grove", 4, 2, 5, 2);
+            var grove = Object.FindObjectOfType<GroveZoneCC>();
+            Assert.Equal(2, grove.tiles.Count);
+            Run("invoke FarmProductionSelectorIPC.SetProduction Oak");
+            Assert.True(RunUntil(() => TileManager.Get(4, 2).plant != null, 2000), "not planted");
+            Assert.Null(TileManager.Get(5, 2).plant); // odd tiles stay free
+            Assert.True(RunUntil(() => Count("Wood") > wood, 2000), $"growth {TileManager.Get(4, 2).plant?.growth}");
+            Assert.Null(TileManager.Get(4, 2).farmLand);
+        }
+
+        /// <summary>Job 48: a pasture set to Cow has the cow of the start tamed into it; linked to a stockpile taking Milk, the cow yields Milk.</summary>
+        [Fact]
+        public void APastureTamesTheCowAndItYieldsMilk()
+        {
+            StartMap();
+            var cow = Object.FindObjectOfType<PastureAnimalCC>();
+            DrawZone("Stockpile", 8, 1, 8, 1);
+            var stockpile = Object.FindObjectOfType<StockpileZoneCC>();
+            DrawZone("Pasture", 4, 0, 6, 1);
+            var pasture = Object.FindObjectOfType<PastureZoneCC>();
+            Assert.True(pasture.CapacityTotal == 1, $"cow at {cow.GetTile().x},{cow.GetTile().y}; pasture {pasture.tiles.Count} tiles");
+            Run("invoke PastureIPC.SetProduction Cow", "point 8 1", "frames 10", "key Mouse1", "frames 3"); // with the pasture selected, a right-click on the stockpile links it
+            Assert.True(pasture.outputStockpiles.Contains(stockpile), $"stockpile {stockpile?.tiles.Count} sel {Resolve<SelectionController>().SelectedObject?.name}");
+            Assert.True(RunUntil(() => cow.pasture == pasture, 2000), "not tamed");
+            Assert.True(RunUntil(() => Count("Milk") > 0, 2000), "no milk");
+        }
+    }
+}

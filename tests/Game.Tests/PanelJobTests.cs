@@ -1,0 +1,149 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+using static Game.Tests.Play;
+
+namespace Game.Tests
+{
+    /// <summary>Input, camera, selection, objectives and the game's panels (issue 20) and the settler screen (job 22), from typed input.</summary>
+    [Collection("Engine")]
+    public class PanelJobTests
+    {
+        static void StartMap()
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 3");
+        }
+
+        static Vector3 CameraTarget => Object.FindObjectOfType<CameraTarget>().transform.position;
+
+        /// <summary>Jobs 16 and 19: tutorial 2 locks the Mine key; scrolling completes the first objective group, the next one
+        /// starts and unlocks it, so the key starts its tool; zooming completes the last group and the map is won.</summary>
+        [Fact]
+        public void ObjectivesUnlockTheMineToolAndWinTheMap()
+        {
+            Host.Engine.Boot();
+            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Zoom and mine", "frames 100", "key space", "frames 60", "key Mine");
+            var input = Object.FindObjectOfType<InputManager>();
+            Assert.Null(input.currentAction); // blocked by the map's LockButtonInfo
+            Assert.False(Object.FindObjectsOfType<WelmeraButton>().Single(b => b.Identifier == "Mine").enabled);
+            Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 300", "key Mine");
+            Assert.Equal(new[] { "Mine" }, Resolve<ObjectiveWatchdog>().UnlockedButtons);
+            Assert.IsType<DoMine>(input.currentAction);
+            Assert.False(Resolve<GlobalInfo>().won);
+            Run("key ZoomInCamera", "key ZoomOutCamera", "frames 200");
+            Assert.True(Resolve<GlobalInfo>().won);
+            Assert.True(Object.FindObjectOfType<VictoryScreenController>().gameObject.activeSelf);
+        }
+
+        /// <summary>Job 17: Follow keeps the camera's target on the selected settler; the scroll keys move the target,
+        /// Shift+ScreenPosition1 saves the spot and ScreenPosition1 returns to it.</summary>
+        [Fact]
+        public void TheCameraFollowsScrollsAndReturnsToASavedSpot()
+        {
+            StartMap();
+            Run("point 3 3", "frames 3", "key Mouse0", "frames 2", "key Follow", "frames 30");
+            var settler = ToolAndTaskAndWorkshopPriorityIPC.selectedActor.transform.position;
+            Assert.Equal(settler.x, CameraTarget.x, 1); // the target moved onto it in the last frame
+            Assert.Equal(settler.z, CameraTarget.z, 1);
+            var start = CameraTarget;
+            Run("key ScrollRight", "key LeftShift+ScreenPosition1", "key ScrollUp", "key ScrollUp");
+            Assert.True(CameraTarget.x > start.x && CameraTarget.z > start.z);
+            var saved = CameraTarget.x;
+            Run("key ScreenPosition1");
+            Assert.Equal(saved, CameraTarget.x);
+            Assert.True(CameraTarget.z < start.z + 0.5f);
+        }
+
+        /// <summary>Job 18: a click on a settler selects it and shows its panels; the name panel renames it.</summary>
+        [Fact]
+        public void ASelectedSettlerShowsItsPanelsAndIsRenamed()
+        {
+            StartMap();
+            Run("point 3 3", "frames 3", "key Mouse0", "frames 2");
+            var panels = Object.FindObjectOfType<InfoPanelController>();
+            var actor = panels.selectedGameObject.GetComponent<ActorCC>();
+            Assert.NotNull(actor);
+            Assert.Equal(Vector3.one, panels.transform.Find("ActorIPC").localScale); // shown panels have full scale, hidden ones none
+            Run("invoke NameIPC.UpdateName Bob");
+            Assert.Equal("Bob", actor.GetName());
+        }
+
+        static string Texts(Component c) => string.Join("|", c.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+
+        /// <summary>Jobs 23 and 24: the Inventory key opens the tracker with the counted wood; its row opens the wood in the
+        /// production tree, which lists the plank made from it; the plank's button shows the plank, the back button the wood again.</summary>
+        [Fact]
+        public void TheInventoryCountsWoodAndItsRowOpensTheProductionTree()
+        {
+            StartMap();
+            Run("key Inventory");
+            Assert.Contains("<alpha=#FF>Wood", Texts(Object.FindObjectOfType<InventoryTrackerScreen>())); // the loadout's wood is counted: the row is not dimmed
+            Run("click InventoryTrackerScreen/Wood");
+            var tree = Object.FindObjectOfType<ProductionTreeWindowCC>();
+            Assert.StartsWith("Wood", Texts(tree.MainPanel.transform));
+            Assert.Contains("Sawmill", Texts(tree.InputPanel.transform)); // processed in
+            Run("click InputPanel/Plank");
+            Assert.StartsWith("Plank", Texts(tree.MainPanel.transform));
+            Run("invoke ProductionTreeWindowCC.TryGoBackward"); // the back button's call
+            Assert.StartsWith("Wood", Texts(tree.MainPanel.transform));
+        }
+
+        /// <summary>Jobs 22 and 21: the settler screen (open after loading: the world's loading builds its head row) lists the
+        /// settlers; Reset turns their task groups off, so a new hut
+        /// raises a warning flag (no worker) that the status bar counts; automatic assignment gives the groups back and the
+        /// flag goes. The map's win message is in the message log.</summary>
+        [Fact]
+        public void TheSettlerScreenResetsAndAssignsTasksAndAWarningIsCounted()
+        {
+            StartMap();
+            Run("frames 300"); // the screen refreshes its rows every second; assisted mode hands out the professions once, in the first five seconds
+            var screen = Object.FindObjectOfType<SettlerManagementScreen>();
+            var settlers = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player).ToList();
+            Assert.Equal(settlers.Count, screen.SettlerPanel.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            Run("invoke SettlerManagementScreen.ResetTasks", "key ColonistScreen"); // Reset, then the key closes the screen
+            Assert.All(settlers, a => Assert.False(a.workSystem.preference.GetTaskPriority("Construction")));
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Hut", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Escape", "frames 130");
+            Assert.NotEmpty(Object.FindObjectsOfType<ConstructionJobCC>()); // the hut waits for a builder
+            var warnings = Object.FindObjectOfType<WarningCountUpdater>().GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("1", warnings.text);
+            Run("invoke SettlerManagementScreen.AssignAutomatically", "frames 70");
+            Assert.Contains(settlers, a => a.workSystem.preference.GetTaskPriority("Construction"));
+            Assert.Equal("0", warnings.text); // a builder exists again: the flag is taken down
+            Run("key MessageLog");
+            Assert.Contains("Mission complete", Texts(Object.FindObjectOfType<MessageLogController>()));
+        }
+
+        /// <summary>Job 20: the map shows the recommendation to build an outpost; once one stands, its reward is paid and a message says so.</summary>
+        [Fact]
+        public void ABuiltOutpostEarnsItsRecommendationsReward()
+        {
+            StartMap();
+            Run("frames 70");
+            var recommendations = Resolve<Recommendations.RecommendationSystem>();
+            var outpost = Assert.Single(recommendations.currentRecommendations, r => r.Items == "Outpost");
+            var money = Resolve<GlobalInfo>().Money;
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Outpost", "point 10 10", "frames 10", "key Mouse0", "frames 1", "key Escape", "frames 70");
+            Assert.Contains(outpost, recommendations.pastRecommendations);
+            Assert.Equal(money + 50, Resolve<GlobalInfo>().Money);
+            Assert.Contains("Recommendation done: Build", Texts(Object.FindObjectOfType<MessageSystem>())); // job 21: a side message
+        }
+
+        /// <summary>Job 25: the Debug key opens the debug build panel, which places a finished hut where clicked; DebugReveal
+        /// opens the debug menu; Ctrl+Screenshot takes a screenshot and says where.</summary>
+        [Fact]
+        public void TheDebugToolsPlaceAnythingOpenTheMenuAndTakeAScreenshot()
+        {
+            StartMap();
+            Run("key Debug");
+            Assert.True(Object.FindObjectOfType<DebugBuildPanel>().gameObject.activeSelf);
+            Run("invoke DebugBuildPanel.OnClickBuildingType Hut", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Escape");
+            var hut = Assert.Single(MetaRepository.Dict.Keys, g => g != null && g.GetObjectType().name == "Hut");
+            Assert.Null(hut.GetComponent<ConstructionJobCC>()); // finished at once
+            Run("key DebugReveal", "key LeftControl+Screenshot", "frames 10");
+            Assert.Contains("Debug:", Texts(Object.FindObjectOfType<WinLossTracker>()));
+            Assert.Contains("Screenshot saved to", Texts(Object.FindObjectOfType<MessageSystem>()));
+        }
+    }
+}
