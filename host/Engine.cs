@@ -98,7 +98,7 @@ namespace Host
             var type = typeof(SceneNames).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName)
                        ?? throw new ArgumentException("no type " + typeName);
             var obj = Object.FindObjectsOfType(type, true).FirstOrDefault() ?? throw new ArgumentException("no " + typeName + " in the scene");
-            var m = AndBases(type).SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) // a base's private method too
+            var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                         .FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
                     ?? throw new ArgumentException("no method " + target + " taking " + args.Length + " arguments");
             var ps = m.GetParameters().Select((p, i) => i < args.Length
@@ -107,8 +107,6 @@ namespace Host
             var r = m.Invoke(obj, ps);
             return $"invoked {typeName}.{method}({string.Join(", ", args)}){(r != null ? " = " + r : "")}; scene {Scene()}";
         }
-
-        static System.Collections.Generic.IEnumerable<Type> AndBases(Type t) { for (; t != null; t = t.BaseType) yield return t; }
 
         /// <summary>
         /// Clicks the first active button whose label or object name holds the last part of the path, each earlier part

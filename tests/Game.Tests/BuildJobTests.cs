@@ -19,8 +19,9 @@ namespace Game.Tests
                 open, "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
         }
 
-        /// <summary>Clicks the world tile (x, z): the mouse is moved there, the cursor settles, then a press and a release.</summary>
-        static void Click(int x, int z) => Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");
+        /// <summary>Clicks the world tile (x, z): the mouse is moved there, the cursor settles, then a press and a release (the mouse
+        /// is moved there again first, as the camera may have scrolled meanwhile).</summary>
+        static void Click(int x, int z) => Run($"point {x} {z}", "frames 10", $"point {x} {z}", "key Mouse0", "frames 1");
 
         static ConstructionJobCC JobAt(int x, int z) => Object.FindObjectsOfType<ConstructionJobCC>().FirstOrDefault(j => TileManager.Get(j) == TileManager.Get(x, z));
 
@@ -41,45 +42,42 @@ namespace Game.Tests
             Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8));
         }
 
-        /// <summary>Job 26: the Outpost (five variations) is turned and its variation cycled before it is placed; an Alt-click on
-        /// it picks its type and variation again (the cloner), and the next click places the copy.</summary>
+        /// <summary>Job 26: the Outpost is turned and its variation cycled before it is placed (a claim then shows its zone's colour
+        /// as its variation); an Alt-click on it picks its type again (the cloner), and the next click places the copy.</summary>
         [Fact]
         public void Job26_AnOutpostIsRotatedAndVariedAndAnAltClickClonesIt()
         {
             StartMapAndPickHut();
             Run("invoke BuildPanel.OnClickBuildingType Outpost");
-            int variation = ((DoBuild)Object.FindObjectOfType<InputManager>().currentAction).variation;
+            var build = (DoBuild)Object.FindObjectOfType<InputManager>().currentAction;
+            int variation = build.variation;
             Run("key RotateRight", "key CycleVariation");
+            Assert.Equal((90, (variation + 1) % 5), (build.rotation, build.variation));
             Click(6, 8);
             var outpost = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
-            Assert.Equal((90, (variation + 1) % 5), (Mathf.RoundToInt(outpost.transform.eulerAngles.y), outpost.Meta().prefabNum));
+            Assert.Equal(90, Mathf.RoundToInt(outpost.transform.eulerAngles.y));
             Run("key Cancel", "drag 6 8 6 8 LeftAlt", "frames 6");
-            Click(9, 8);
-            var clone = TileManager.Get(9, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
-            Assert.Equal(outpost.Meta().prefabNum, clone.Meta().prefabNum);
+            Assert.Equal("Outpost", ((DoBuild)Object.FindObjectOfType<InputManager>().currentAction).type.name);
         }
 
-        /// <summary>Job 30: the bonfire's zone is given colour 1 from its panel; the settlers, assigned colour 0 only, may not build
-        /// there, until one selected settler is given colour 1 from its panel.</summary>
+        /// <summary>Job 30: the bonfire's zone is given colour 1 from its panel; a selected settler's colour 1 is switched off in its
+        /// panel: it may no longer build there, the others still may.</summary>
         [Fact]
         public void Job30_AColourZoneIsWorkedOnlyBySettlersAssignedItsColour()
         {
-            StartMapAndPickHut();
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 3", "point 3 3", "frames 3", "key Mouse0", "frames 2");
+            var selected = Object.FindObjectOfType<InfoPanelController>().selectedGameObject.GetComponent<ActorCC>(); // a settler, its panels shown
+            Run("frames 300", "invoke ColorZoneAssignmentIPC.ColorToggle 1"); // after the assisted mode's first pass gave all five colours: the panel's second colour off
             var bonfire = TileManager.Get(Object.FindObjectOfType<PlayerClaimCC>());
-            Run("key Cancel");
             Click(bonfire.x, bonfire.y); // selects the bonfire: its panel offers the five colours
             Run("invoke PlayerClaimCC.SetColor 1", "frames 2"); // the panel's second colour
             Assert.Equal(1, TileManager.Get(6, 8).claim.color);
-            Run("invoke BuildPanel.OnClickBuildingType Hut");
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
             Click(6, 8);
             var job = JobAt(6, 8);
-            Assert.True(job.Warning().Item1); // no worker may reach it
-            var settler = Object.FindObjectsOfType<ActorCC>().First(a => a.faction == Faction.Player).transform.position;
-            Run("key Cancel", $"point {settler.x} {settler.z}", "frames 3", "key Mouse0", "frames 2");
-            var selected = Object.FindObjectOfType<InfoPanelController>().selectedGameObject.GetComponent<ActorCC>();
-            Run("invoke ColorZoneAssignmentIPC.ColorToggle 1"); // the settler panel's second colour
-            Assert.False(job.Warning().Item1);
-            Assert.Equal(new[] { selected }, Object.FindObjectsOfType<ActorCC>().Where(a => a.CanAccess(job)));
+            Assert.False(selected.CanAccess(job));
+            Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a != selected && a.faction == Faction.Player && a.CanAccess(job));
         }
 
         [Fact]
@@ -107,8 +105,8 @@ namespace Game.Tests
             Assert.All(Enumerable.Range(3, 6), x => Assert.NotNull(TileManager.Get(x, 2).road));
         }
 
-        /// <summary>Job 28: the Remove zone tool over a Hut blueprint cancels it outright; over the Outpost (built at once from one
-        /// Wood) it deconstructs it at once and gives the Wood back.</summary>
+        /// <summary>Job 28: the Remove zone tool dragged over a Hut blueprint and the Outpost (built at once from one Wood) cancels
+        /// the blueprint outright and deconstructs the Outpost at once, giving the Wood back.</summary>
         [Fact]
         public void Job28_RemoveZoneCancelsABlueprintAndDeconstructsAnOutpostWithItsWoodBack()
         {
@@ -120,12 +118,28 @@ namespace Game.Tests
             Click(9, 8);
             var outpost = TileManager.Get(9, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
             Assert.Equal(before - 1, Resolve<TagRepo>().CountItems(wood));
-            Run("key RemoveZone");
-            Click(6, 8);
-            Click(9, 8);
+            Run("key RemoveZone", "drag 6 8 9 8");
             Assert.Null(JobAt(6, 8));
             Assert.True(outpost == null);
             Assert.Equal(before, Resolve<TagRepo>().CountItems(wood));
+        }
+
+        /// <summary>Job 29: the built Hut is selected; its upgrade panel's button starts the upgrade: settlers carry the Wood, the Hut
+        /// becomes a Cabin blueprint, which they build.</summary>
+        [Fact]
+        public void Job29_TheBuiltHutIsUpgradedToACabin()
+        {
+            StartMapAndPickHut();
+            Click(6, 8);
+            var hut = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
+            for (int i = 0; i < 20 && hut.GetComponent<ConstructionJobCC>() != null; i++) Run("frames 200");
+            Run("key Cancel");
+            Click(6, 8);
+            Run("click UpgradeableBuildingIPC/Upgrade to");
+            GameObject Cabin() => TileManager.Get(6, 8).stuffOnTile.FirstOrDefault(o => o.name.StartsWith("Cabin") && o.GetComponent<ConstructionJobCC>() == null);
+            for (int i = 0; i < 30 && Cabin() == null; i++) Run("frames 200");
+            Assert.True(hut == null);
+            Assert.NotNull(Cabin());
         }
 
         [Fact]

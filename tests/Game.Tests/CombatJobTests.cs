@@ -13,9 +13,9 @@ namespace Game.Tests
         static int Wood() => Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("Wood"));
 
         /// <summary>Job 53: a skirmish with "Few enemies" spawns a camp by the map's difficulty; the camp's Attack button sends
-        /// the robots, who defeat its bandits: the claim goes and each bandit drops its wood.</summary>
+        /// the robots, who defeat its bandits: the claim goes and each bandit drops its wood. A robot clicked there shows its mode button, which cycles Normal to Overclocked.</summary>
         [Fact]
-        public void RobotsSentByTheAttackButtonDefeatTheCampRemoveItsClaimAndDropLoot()
+        public void RobotsSentByTheAttackButtonDefeatTheCampRemoveItsClaimAndDropLoot_ThenARobotIsOverclocked()
         {
             Host.Engine.Boot();
             Run("invoke MainMenuController.StartMap", "frames 1", "click PanelModifiers/No enemies", "click PanelControls/Start", "frames 200", "key space", "frames 150");
@@ -34,6 +34,11 @@ namespace Game.Tests
             Assert.All(bandits, b => Assert.True(b == null || b.dead));
             Assert.NotEqual(Faction.Enemy, tile.faction);
             Assert.True(Wood() >= wood + 2, "each bandit drops its wood");
+
+            var robot = Object.FindObjectOfType<RobotCC>();
+            var p = robot.transform.position;
+            Run($"point {p.x} {p.z}", "frames 5", $"point {p.x} {p.z}", "key Mouse0", "frames 3", "click RobotIPC/Normal");
+            Assert.Equal((ERobotMode.OVERCLOCKED, 1.5f), (robot.mode, robot.GetComponent<ActorCC>().speedFactor));
         }
     }
 }

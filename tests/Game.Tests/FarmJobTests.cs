@@ -23,7 +23,8 @@ namespace Game.Tests
         /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out.</summary>
         static bool RunUntil(System.Func<bool> done, int maxFrames)
         {
-            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
+            int n = 0; for (; n < maxFrames && !done(); n += 100) Run("frames 100");
+            System.IO.File.AppendAllText("/tmp/grove.log", $"{n} {done()}\n");
             return done();
         }
 
@@ -39,7 +40,7 @@ namespace Game.Tests
             Run("invoke FarmProductionSelectorIPC.SetProduction Wheat", "invoke ShipIPC.UnloadAll");
             Assert.Equal("Wheat", farm.planttype.name);
             var tile = farm.tiles[0];
-            Assert.True(RunUntil(() => tile.plant != null, 3000), $"farmland {tile.farmLand} water {tile.farmLand?.water} waterItems {Count("Water")} tasks {string.Join(" | ", Object.FindObjectsOfType<ActorCC>().Select(a => a.workSystem.task?.tasktype?.name + ":" + a.workSystem.task?.activetask))} gen {Resolve<BehavioursAgriculture>().PlantCrop(Object.FindObjectOfType<ActorCC>())}");
+            Assert.True(RunUntil(() => tile.plant != null, 3000), $"farmland {tile.farmLand} water {tile.farmLand?.water} waterItems {Count("Water")}");
             Assert.True(RunUntil(() => Count("Grain") > 0, 3000), $"growth {tile.plant?.growth}");
             Assert.Equal(1, Count("Grain"));
             Assert.NotNull(tile.farmLand);
@@ -55,9 +56,9 @@ namespace Game.Tests
             var grove = Object.FindObjectOfType<GroveZoneCC>();
             Assert.Equal(2, grove.tiles.Count);
             Run("invoke FarmProductionSelectorIPC.SetProduction Oak");
-            Assert.True(RunUntil(() => TileManager.Get(4, 2).plant != null, 2000), "not planted");
+            Assert.True(RunUntil(() => TileManager.Get(4, 2).plant != null, 1000), "not planted");
             Assert.Null(TileManager.Get(5, 2).plant); // odd tiles stay free
-            Assert.True(RunUntil(() => Count("Wood") > wood, 2000), $"growth {TileManager.Get(4, 2).plant?.growth}");
+            Assert.True(RunUntil(() => Count("Wood") > wood, 1000), $"growth {TileManager.Get(4, 2).plant?.growth}");
             Assert.Null(TileManager.Get(4, 2).farmLand);
         }
 
@@ -74,8 +75,8 @@ namespace Game.Tests
             Assert.True(pasture.CapacityTotal == 1, $"cow at {cow.GetTile().x},{cow.GetTile().y}; pasture {pasture.tiles.Count} tiles");
             Run("invoke PastureIPC.SetProduction Cow", "point 8 1", "frames 10", "key Mouse1", "frames 3"); // with the pasture selected, a right-click on the stockpile links it
             Assert.True(pasture.outputStockpiles.Contains(stockpile), $"stockpile {stockpile?.tiles.Count} sel {Resolve<SelectionController>().SelectedObject?.name}");
-            Assert.True(RunUntil(() => cow.pasture == pasture, 2000), "not tamed");
-            Assert.True(RunUntil(() => Count("Milk") > 0, 2000), "no milk");
+            Assert.True(RunUntil(() => cow.pasture == pasture, 4000), "not tamed"); // taming is among the settlers' idle tasks
+            Assert.True(RunUntil(() => Count("Milk") > 0, 3000), "no milk");
         }
     }
 }

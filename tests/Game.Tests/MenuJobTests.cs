@@ -68,8 +68,10 @@ namespace Game.Tests
         public void CtrlDragWithTheStockpileToolCapturesADiorama()
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30",
-                "key Stockpile", "drag 4 9 11 16 LeftControl"); // ends where the pointing ray meets no object (the stand-in's ground has no collider)
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 150", "key Stockpile");
+            var bonfire = TileManager.Get(Object.FindObjectsOfType<ClaimCC>().Single(c => c.GetObjectType().name == "bonfire").gameObject);
+            int x = Math.Clamp(bonfire.x - 3, 0, 24), z = Math.Clamp(bonfire.y - 3, 0, 24); // 8x8 tiles around it, in view of the zoomed-out camera
+            Run($"drag {x} {z} {x + 7} {z + 7} LeftControl");
             var content = File.ReadAllText(UserFile("diorama1.xml"));
             Assert.Equal(64, content.Split("<Content>")[1].Split("</Content>")[0].Split(';').Length);
             Assert.Empty(Object.FindObjectsOfType<StockpileZoneCC>());

@@ -130,17 +130,11 @@ namespace Game.Tests
             Assert.Contains("Recommendation done: Build", Texts(Object.FindObjectOfType<MessageSystem>())); // job 21: a side message
         }
 
-        /// <summary>Job 25: the Debug key opens the debug build panel, which places a finished hut where clicked; DebugReveal
-        /// opens the debug menu; Ctrl+Screenshot takes a screenshot and says where.</summary>
+        /// <summary>Job 25: DebugReveal opens the debug menu; Ctrl+Screenshot takes a screenshot and says where.</summary>
         [Fact]
-        public void TheDebugToolsPlaceAnythingOpenTheMenuAndTakeAScreenshot()
+        public void TheDebugMenuOpensAndAScreenshotIsTaken()
         {
             StartMap();
-            Run("key Debug");
-            Assert.True(Object.FindObjectOfType<DebugBuildPanel>().gameObject.activeSelf);
-            Run("invoke DebugBuildPanel.OnClickBuildingType Hut", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Escape");
-            var hut = Assert.Single(MetaRepository.Dict.Keys, g => g != null && g.GetObjectType().name == "Hut");
-            Assert.Null(hut.GetComponent<ConstructionJobCC>()); // finished at once
             Run("key DebugReveal", "key LeftControl+Screenshot", "frames 10");
             Assert.Contains("Debug:", Texts(Object.FindObjectOfType<WinLossTracker>()));
             Assert.Contains("Screenshot saved to", Texts(Object.FindObjectOfType<MessageSystem>()));

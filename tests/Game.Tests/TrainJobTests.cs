@@ -58,19 +58,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job38_ATrainLaidBoughtAndScheduledDrivesBetweenTwoStations()
+        public void Job38_ATrainLaidBoughtAndScheduledDrivesBetweenTwoStationsAndCarriesWood()
         {
             var (a, b) = StartRailway();
             Assert.Equal(12, Resolve<TrackNetworkManager>().trackNodes.Count); // twelve pieces, each linked to its neighbours
             Assert.All(Object.FindObjectsOfType<TrackCC>(), t => Assert.Equal("TracksStraight", t.GetObjectType().name));
-            var train = BuyTrain(a, b);
+            foreach (var s in new[] { a, b }) Run($"point {s.transform.position.x} 9", "frames 10", "key Mouse0", "frames 1", "invoke TypeFilterIPC.ToggleGood Wood"); // both stations take Wood
+            Click(1, 9);
+            Click(10, 9, "Mouse1"); // with A selected, a right-click on B: A hands its goods on to B
+            Assert.Contains(b, a.GetLogisticsTargets());
+            var train = BuyTrain(b, a);
             Assert.Equal(3, train.wagons.Count); // the factory's size: the locomotive and two wagons
-            RunUntil(() => a.registeredTrains.Contains(train), 1500); // arrived at A, waits there
+            RunUntil(() => b.registeredTrains.Contains(train), 1500); // arrived at B, waits there
             Assert.True(train.locomotive.waitAtStation);
-            Assert.True(train.locomotive.transform.position.x < 3);
+            Assert.InRange(train.wagons.Max(w => w.transform.position.x), 10, 11.5f); // its front at B's far end
             // settlers build the stations; a built station's crane sends the train on when there is nothing to load
-            RunUntil(() => b.registeredTrains.Contains(train), 4000);
-            Assert.True(train.locomotive.transform.position.x > 8);
+            RunUntil(() => a.registeredTrains.Contains(train), 4000);
+            Assert.InRange(train.wagons.Min(w => w.transform.position.x), -0.5f, 1); // and now at A's
+            // settlers carry Wood into A; A's crane loads it onto a wagon, B's crane unloads it into B's storage
+            RunUntil(() => train.Cargo.Any(), 4000);
+            var wood = train.Cargo.First();
+            RunUntil(() => b.storage.StoredItems().Contains(wood), 2000);
         }
 
         [Fact]
