@@ -23,8 +23,7 @@ namespace Game.Tests
         /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out.</summary>
         static bool RunUntil(System.Func<bool> done, int maxFrames)
         {
-            int n = 0; for (; n < maxFrames && !done(); n += 100) Run("frames 100");
-            System.IO.File.AppendAllText("/tmp/grove.log", $"{n} {done()}\n");
+            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
             return done();
         }
 
