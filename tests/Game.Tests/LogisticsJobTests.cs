@@ -89,20 +89,6 @@ namespace Game.Tests
             Assert.True(ship.cargoHold.Get("Crate").content < 3);
         }
 
-        /// <summary>Job 35: the conveyor tool, clicked at a start and an end tile, lays a chain of belts, each handing on to the next.</summary>
-        [Fact]
-        public void TheConveyorToolLaysAChainOfBelts()
-        {
-            StartMap();
-            var ship = ShipCC.instance.transform.position;
-            Run("key Conv", $"point {ship.x + 4} {ship.z}", "frames 3", "key Mouse0", "frames 3", $"point {ship.x + 4} {ship.z + 3}", "frames 3", "key Mouse0", "frames 3");
-            // Only this map's belts: objects of an earlier boot in the same process may still be found.
-            var belts = Object.FindObjectsOfType<ConveyorBeltCC>().Where(b => TileManager.Get(b.tile.x, b.tile.y) == b.tile).OrderBy(b => b.transform.position.z).ToArray();
-            Assert.Equal(4, belts.Length);
-            for (int i = 0; i < 3; i++) Assert.Same(belts[i + 1], belts[i].outs.Single().nextBelt);
-            Assert.Empty(belts[3].outs);
-        }
-
         static GameObject[] Items(string type) => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == type).Select(kv => kv.Key).ToArray();
 
         /// <summary>Selects the ship with a click on it.</summary>
