@@ -13,11 +13,7 @@ namespace Game.Tests
         /// <summary>Boots like the host, reaches a running skirmish map and picks the Hut from the build panel, opened by its button
         /// or by the Misc category key (which also focuses the panel's search box, locking the other keys).</summary>
         static void StartMapAndPickHut(string open = "invoke BuildPanel.ActivatePanel")
-        {
-            Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30",
-                open, "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
-        }
+            => StartSkirmish("frames 30", open, "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
 
         /// <summary>Clicks the world tile (x, z): the mouse is moved there, the cursor settles, then a press and a release (the mouse
         /// is moved there again first, as the camera may have scrolled meanwhile).</summary>

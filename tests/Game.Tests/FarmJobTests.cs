@@ -10,22 +10,15 @@ namespace Game.Tests
     [Collection("Engine")]
     public class FarmJobTests
     {
-        static int Count(string type) => MetaRepository.Dict.Count(kv => kv.Key != null && kv.Value.type.name == type);
+        static int Count(string type) => Objects(type).Length;
 
         /// <summary>Boots like the host, reaches a running skirmish map and sets the game speed to 4.</summary>
-        static void StartMap() { Host.Engine.Boot(); Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 200", "key Speed4"); }
+        static void StartMap() => StartSkirmish("frames 200", "key Speed4");
 
         /// <summary>Draws a zone with the tool's key from tile (x0, z0) to (x1, z1), leaves the tool and selects the zone with a click
         /// (the mouse first leaves the tile: repeated clicks on one tile alternate between the zone and what stands on it).</summary>
         static void DrawZone(string tool, int x0, int z0, int x1, int z1) =>
             Run($"key {tool}", $"drag {x0} {z0} {x1} {z1}", "frames 3", "key Cancel", $"point {x0 - 1} {z0 - 1}", "frames 3", $"point {x0} {z0}", "frames 10", "key Mouse0", "frames 3");
-
-        /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out.</summary>
-        static bool RunUntil(System.Func<bool> done, int maxFrames)
-        {
-            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
-            return done();
-        }
 
         /// <summary>Job 46: a farm zone set to Wheat is tilled, watered with the water unloaded from the ship, planted, grown and harvested into Grain.</summary>
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -14,6 +15,24 @@ namespace Game.Tests
         public static T Resolve<T>() => Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<T>();
         public static string ActiveScene => SceneManager.GetActiveScene().name;
         public static string UserFile(string name) => Path.Combine(Application.persistentDataPath, name);
+
+        /// <summary>Boots like the host and starts a skirmish map from the main menu past its loading screen, then types <paramref name="then"/>.</summary>
+        public static void StartSkirmish(params string[] then)
+        {
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space");
+            Run(then);
+        }
+
+        /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out; tells whether it holds.</summary>
+        public static bool RunUntil(Func<bool> done, int maxFrames)
+        {
+            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
+            return done();
+        }
+
+        /// <summary>The registered objects of the named type.</summary>
+        public static GameObject[] Objects(string type) => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == type).Select(kv => kv.Key).ToArray();
     }
 
     /// <summary>HOME points at a temp folder for the test, so the user's data (settings, saves, mods) starts fresh.</summary>

@@ -12,20 +12,12 @@ namespace Game.Tests
     [Collection("Engine")]
     public class LogisticsJobTests
     {
-        static void StartMap()
-        {
-            Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 30", "key Speed4");
-        }
+        static void StartMap() => StartSkirmish("frames 30", "key Speed4");
 
         /// <summary>Runs frames in steps of 100 until the condition holds (at most <paramref name="max"/> frames).</summary>
-        static void RunUntil(Func<bool> done, int max)
-        {
-            for (int n = 0; n < max && !done(); n += 100) Run("frames 100");
-            Assert.True(done());
-        }
+        static void RunUntil(Func<bool> done, int max) => Assert.True(Play.RunUntil(done, max));
 
-        static GameObject[] Crates() => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == "Crate").Select(kv => kv.Key).ToArray();
+        static GameObject[] Crates() => Objects("Crate");
 
         /// <summary>Job 32: "unload all" on the ship's panel orders every crate out; settlers carry them onto the ground.</summary>
         [Fact]
@@ -89,8 +81,6 @@ namespace Game.Tests
             Assert.True(ship.cargoHold.Get("Crate").content < 3);
         }
 
-        static GameObject[] Items(string type) => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == type).Select(kv => kv.Key).ToArray();
-
         /// <summary>Selects the ship with a click on it.</summary>
         static void SelectShip()
         {
@@ -108,10 +98,10 @@ namespace Game.Tests
             SelectShip();
             Run("click ShipIPC/3"); // the crate button shows its count, 3
             Assert.Equal(1, hold.Get("Crate").tounload);
-            RunUntil(() => Items("Crate").Any(c => c.GetTile() != null), 3000);
+            RunUntil(() => Objects("Crate").Any(c => c.GetTile() != null), 3000);
             Assert.Equal(2, hold.Get("Crate").content);
             Assert.Equal(2, hold.Get("Barrel").content);
-            Assert.Empty(Items("Barrel"));
+            Assert.Empty(Objects("Barrel"));
         }
 
         /// <summary>Job 41: a trade caravan placed in the territory offers its goods; its crate offer takes one crate and
@@ -121,21 +111,21 @@ namespace Game.Tests
         {
             StartMap();
             Run("invoke ShipIPC.UnloadAll");
-            RunUntil(() => Items("Crate").Any(c => c.GetTile()?.faction == Faction.Player), 3000);
+            RunUntil(() => Objects("Crate").Any(c => c.GetTile()?.faction == Faction.Player), 3000);
             Run("invoke ShipIPC.HaltUnloadAll", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TradeCaravan",
                 "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 3", "key Mouse0", "frames 3");
             var offer = Object.FindObjectOfType<TradeCaravanCC>().TradeOffers().Single(o => o.offer.name == "Crate");
             Assert.True(offer.ReceiveGoodsPerOfferGoods > 0);
-            int crates = Items("Crate").Length, goods = Items(offer.receive.name).Length;
+            int crates = Objects("Crate").Length, goods = Objects(offer.receive.name).Length;
             Run("click TradeCaravanIPC/Crate", "frames 3");
-            Assert.Equal(crates - 1, Items("Crate").Length);
-            Assert.Equal(goods + offer.ReceiveGoodsPerOfferGoods, Items(offer.receive.name).Length);
+            Assert.Equal(crates - 1, Objects("Crate").Length);
+            Assert.Equal(goods + offer.ReceiveGoodsPerOfferGoods, Objects(offer.receive.name).Length);
         }
 
         /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards +z).</summary>
         static Tile WoodTile(int free, out int count, int side = 0)
         {
-            var wood = Items("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, free).All(d => Enumerable.Range(-side, 2 * side + 1)
+            var wood = Objects("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, free).All(d => Enumerable.Range(-side, 2 * side + 1)
                 .All(x => TileManager.Get(t.x + x, t.y + d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
             count = wood.itemsOnTile.Count();
             return wood;

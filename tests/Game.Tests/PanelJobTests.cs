@@ -10,11 +10,7 @@ namespace Game.Tests
     [Collection("Engine")]
     public class PanelJobTests
     {
-        static void StartMap()
-        {
-            Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 3");
-        }
+        static void StartMap() => StartSkirmish("frames 3");
 
         static Vector3 CameraTarget => Object.FindObjectOfType<CameraTarget>().transform.position;
 

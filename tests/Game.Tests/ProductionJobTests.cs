@@ -13,7 +13,7 @@ namespace Game.Tests
         static int Count(string type) => Object.FindObjectsOfType<Transform>().Count(t => t.gameObject.HasMeta() && t.gameObject.GetObjectType().name == type);
 
         /// <summary>Boots like the host, reaches a running skirmish map and sets the game speed to 4.</summary>
-        static void StartMap() { Host.Engine.Boot(); Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames 200", "key Speed4"); }
+        static void StartMap() => StartSkirmish("frames 200", "key Speed4");
 
         /// <summary>Points the mouse at the first object of the type standing in the player's territory.</summary>
         static string PointAtOwn(string type)
@@ -21,13 +21,6 @@ namespace Game.Tests
             var go = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                            .First(g => g.HasMeta() && g.GetObjectType().name == type && TileManager.Get(g)?.faction == Faction.Player);
             return $"point {Mathf.Round(go.transform.position.x)} {Mathf.Round(go.transform.position.z)}";
-        }
-
-        /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out.</summary>
-        static bool RunUntil(System.Func<bool> done, int maxFrames)
-        {
-            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
-            return done();
         }
 
         /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z) and puts the build tool away.</summary>

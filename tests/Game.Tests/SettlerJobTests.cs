@@ -12,11 +12,7 @@ namespace Game.Tests
     {
         static ActorCC[] Settlers() => Object.FindObjectsOfType<ActorCC>();
 
-        static void StartMap(int frames)
-        {
-            Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "invoke SkirmishSettingsScreen.StartMap", "frames 200", "key space", "frames " + frames);
-        }
+        static void StartMap(int frames) => StartSkirmish("frames " + frames);
 
         /// <summary>Jobs 50 and 49: the task loop puts low needs first; the hungry settlers eat the berries, one moves into the house and sleeps there.</summary>
         [Fact]

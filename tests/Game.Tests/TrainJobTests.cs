@@ -17,11 +17,7 @@ namespace Game.Tests
         /// <summary>Clicks the world tile (x, z): the mouse is moved there, the cursor settles, then a press.</summary>
         static void Click(float x, float z, string key = "Mouse0") => Run($"point {x} {z}", "frames 10", $"key {key}", "frames 1");
 
-        static void RunUntil(Func<bool> done, int max)
-        {
-            for (int n = 0; n < max && !done(); n += 100) Run("frames 100");
-            Assert.True(done());
-        }
+        static void RunUntil(Func<bool> done, int max) => Assert.True(Play.RunUntil(done, max));
 
         /// <summary>
         /// A small map with the Railway modifier (track parts lying about); once the camera has zoomed out, the track tool lays
