@@ -58,7 +58,7 @@ namespace Host
                             foreach (var k in f >= 5 && f < 25 ? parts.Skip(5).Append("Mouse0") : parts.Skip(5)) Input.Press(k);
                             EngineLoop.Step();
                         }
-                        Output($"[host] dragged from ({v[0]}, {v[1]}) to ({v[2]}, {v[3]}){(parts.Length > 5 ? " holding " + parts[5] : "")}; scene {Scene()}");
+                        Output($"[host] dragged from ({v[0]}, {v[1]}) to ({v[2]}, {v[3]}){(parts.Length > 5 ? " holding " + string.Join(" ", parts.Skip(5)) : "")}; scene {Scene()}");
                         break;
                     case "type": // type LABEL TEXT: the player types TEXT into the input field whose placeholder reads LABEL, then leaves the field
                         var field = Object.FindObjectsOfType<TMPro.TMP_InputField>().FirstOrDefault(x => x.transform.Find("Text Area/Placeholder")?.GetComponent<TMPro.TextMeshProUGUI>()?.text == parts[1])

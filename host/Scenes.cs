@@ -62,6 +62,7 @@ namespace Host
                 log.gameObject.SetActive(false);
                 Object.FindObjectOfType<SceneContext>().gameObject.AddComponent<SceneBindings>().components = new Component[] { log }; // no [Bind] names it; the MessageLog key injects it
                 Add<DebugMenuPanel>("DebugMenuPanel"); // the debug tools: the DebugReveal key's menu
+                Add<DebugPanelShower>("DebugPanelShower"); // the Debug key's build panel of any type (DoDebugBuild)
                 Add<WinLossTracker>("WinLossTracker").prefabObjectiveGroup = Resources.Load<GameObject>(GroupPath); // the objective groups' panel, also the debug menu's
                 Add<WarningCountUpdater>("WarningCount").gameObject.AddComponent<TMPro.TextMeshProUGUI>(); // the status bar's count of warning flags
                 Add<IntervalTimer>("IntervalTimer"); // fires the EverySecond (and quarter, two and five second) signals; nothing resolves its lazy binding
@@ -69,7 +70,7 @@ namespace Host
                 victory.victoryPanel = Add<RectTransform>("VictoryList").gameObject; // the list it fills while closed (level-ups, camps) lies outside it: an inactive hierarchy hides its texts
                 victory.gameObject.SetActive(false); // a modal panel, shown on victory
                 Add<ProductionTreeWindowCC>("ProductionTreeWindow").gameObject.SetActive(false);
-                foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer"), Add<InventoryTrackerScreen>("InventoryTrackerScreen"), Add<DebugSoundPanel>("DebugSoundPanel") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
+                foreach (var panel in new ModalPanel[] { Add<BuildPanel>("BuildPanel"), Add<BuildTools.RoadLayer>("RoadLayer"), Add<InventoryTrackerScreen>("InventoryTrackerScreen"), Add<DebugSoundPanel>("DebugSoundPanel"), Add<DebugBuildPanel>("DebugBuildPanel") }) panel.gameObject.SetActive(false); // the build and road panels, opened by their keys
                 var menu = Add<GameController>("GameMenu"); // the in-game menu (Escape), its tips page and the confirmation dialog
                 menu.RestartButton = Add<RectTransform>("RestartButton").gameObject;
                 menu.ReturnButton = Add<RectTransform>("ReturnButton").gameObject;

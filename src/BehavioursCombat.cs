@@ -15,6 +15,7 @@ public partial class BehavioursCombat
     [Inject] [NotNull] private Localization localization;
     [Inject] [NotNull] private TaskFactory taskFactory;
     [Inject] [NotNull] private NavigationUtil navigationUtil;
+    [Inject] [NotNull] private List<TrainingDummyCC> trainingDummies;
 
     /// <returns>Returns null if actor cannot attack.</returns>
     [CanBeNull]
@@ -75,5 +76,17 @@ public partial class BehavioursCombat
         }
 
         return null;
+    }
+
+    /// <summary>
+    /// Colony actors practise at the nearest enabled, unreserved training dummy; null when there
+    /// is none.
+    /// </summary>
+    [CanBeNull]
+    public Task CombatTrain([NotNull] ActorCC actor)
+    {
+        var dummy = trainingDummies.AvailableElements().Where(d => d.active && actor.CanAccess(d)).OrderByDistanceTo(actor).FirstOrDefault();
+        if (dummy == null || actor.faction != Faction.Player) return null;
+        return taskFactory.Task().Init(taskFactory.Goto().Init(dummy.gameObject), taskFactory.CombatTrain().Init(dummy));
     }
 }

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, lazy: false, scene: Bind.SceneMain)]
 public class CargoShipSpawner : MonoBehaviour {
     [Zenject.Inject] [NotNull] [ItemNotNull] private List<HarbourCC> harbours = null!;
 

@@ -65,6 +65,15 @@ public class HitpointCC : WorldObjectController<HitpointInfo>
 
         // Zero change still fires HitpointsChanged and syncs the Health need once actor is known.
         ChangeHitpoints(0);
+        everySecondManager.Register(Regen, gameObject, "Regen");
+    }
+
+    void Regen()
+    {
+        if (this == null || actor == null || !actor.IsSleeping || hitpoints >= type.MaxHitpoints) return;
+        int regen = Mathf.Min(type.RegenPerSecond, type.MaxHitpoints - hitpoints);
+        ChangeHitpoints(regen);
+        popupFactory.Create(gameObject.SafePosition(), Color.green, "+" + regen);
     }
 
     void Update()

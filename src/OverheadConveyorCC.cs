@@ -69,6 +69,7 @@ public class OverheadConveyorCC : BuildingCC<OverheadConveyorInfo>, GraphNode<Ov
         // Pieces created without going through InjectFrom (nodes still null) fall back to full
         // injection here.
         if (nodes == null) this.Inject();
+        Initialize(); // nothing else calls it on a built piece
 
         if (type.Station) everySecond.Register(CheckForJobs, gameObject, "OCCCheckForJobs");
 

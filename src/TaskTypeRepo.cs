@@ -18,6 +18,7 @@ public class TaskTypeRepo
     {
         // Combat
         Add("Attack", behavioursCombat.Attack, taskGroupRepo.Get("Combat"));
+        Add("CombatTrain", behavioursCombat.CombatTrain, taskGroupRepo.Get("Combat"));
 
         // Construction
         Add("Construct", behavioursConstruction.Construct, taskGroupRepo.Get("Construction"));

@@ -40,5 +40,36 @@ namespace Game.Tests
             Run($"point {p.x} {p.z}", "frames 5", $"point {p.x} {p.z}", "key Mouse0", "frames 3", "click RobotIPC/Normal");
             Assert.Equal((ERobotMode.OVERCLOCKED, 1.5f), (robot.mode, robot.GetComponent<ActorCC>().speedFactor));
         }
+
+        /// <summary>Job 53: a TrainingDummy is placed from the build panel and "Assign automatically" hands Combat to settlers.
+        /// At night a sleeping settler hit as a bandit's Attack hits (HitpointCC.Damage) regains RegenPerSecond (1) hit points a
+        /// second, each with a popup, up to its maximum; after waking a settler trains at the dummy and the finished task raises
+        /// its Combat level.</summary>
+        [Fact]
+        public void ASettlerHealsWhileSleepingAndTrainsAtADummy()
+        {
+            StartSkirmish("key Speed4", "frames 40");
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainingDummy", "point 6 8", "frames 5", "point 6 8",
+                "key Mouse0", "frames 1", "key Cancel", "frames 1", "invoke SettlerManagementScreen.AssignAutomatically");
+            Assert.NotNull(Object.FindObjectOfType<TrainingDummyCC>());
+            var settlers = Resolve<FactionUtil>().All(Faction.Player).ToList();
+
+            for (int i = 0; i < 15 && !settlers.Any(a => a.IsSleeping); i++) Run("frames 20");
+            var hp = settlers.First(a => a.IsSleeping).GetComponent<HitpointCC>();
+            int popups = Object.FindObjectsOfType<Transform>().Count(t => t.name == "RegenPopup");
+            hp.Damage(2);
+            Assert.Equal(48, hp.hitpoints);
+            Run("frames 100"); // at least three passes of the every-second manager
+            Assert.Equal((50, popups + 2), (hp.hitpoints, Object.FindObjectsOfType<Transform>().Count(t => t.name == "RegenPopup")));
+
+            var combat = Resolve<TaskGroupRepo>().Get("Combat");
+            ActorCC Trainee() => settlers.FirstOrDefault(a => a.workSystem.task?.activetask is Actions.CombatTrain);
+            for (int i = 0; i < 30 && Trainee() == null; i++) Run("frames 20");
+            Assert.NotNull(Trainee());
+            var levels = Trainee().workSystem.levels;
+            float level = levels.GetTaskGroupLevelBaseUnprocessed(combat);
+            for (int i = 0; i < 10 && levels.GetTaskGroupLevelBaseUnprocessed(combat) == level; i++) Run("frames 20");
+            Assert.True(levels.GetTaskGroupLevelBaseUnprocessed(combat) > level);
+        }
     }
 }

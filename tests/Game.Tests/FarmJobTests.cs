@@ -54,6 +54,23 @@ namespace Game.Tests
             Assert.Null(TileManager.Get(4, 2).farmLand);
         }
 
+        /// <summary>Job 47: an AutoFarm is built by the settlers and, selected, set to Wheat; its crane plants a wheat on its field tile,
+        /// harvests it grown and sets the Grain on its exit tile.</summary>
+        [Fact]
+        public void AnAutoFarmPlantsGrowsAndHarvestsWheatByItself()
+        {
+            StartMap();
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType AutoFarm", "point 4 8", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 1");
+            var farm = Object.FindObjectOfType<AutoFarmCC>();
+            Assert.True(RunUntil(() => farm.GetComponent<ConstructionJobCC>() == null, 3000), "not built");
+            Run("point 4 8", "frames 10", "key Mouse0", "frames 3", "invoke FarmProductionSelectorIPC.SetProduction Wheat");
+            Assert.Equal("Wheat", farm.plantType?.name);
+            var field = farm.storage.allTiles[3]; // after the seed, water and exit tiles
+            Assert.True(RunUntil(() => field.plant != null, 1000), "not planted");
+            Assert.True(RunUntil(() => farm.exitTile.itemsOnTile.Any(), 1000), $"growth {field.plant?.growth}, grain {Count("Grain")}");
+            Assert.Equal("Grain", Assert.Single(farm.exitTile.itemsOnTile).GetObjectType().name);
+        }
+
         /// <summary>Job 48: a pasture set to Cow has the cow of the start tamed into it; linked to a stockpile taking Milk, the cow yields Milk.</summary>
         [Fact]
         public void APastureTamesTheCowAndItYieldsMilk()
@@ -69,6 +86,19 @@ namespace Game.Tests
             Assert.True(pasture.outputStockpiles.Contains(stockpile), $"stockpile {stockpile?.tiles.Count} sel {Resolve<SelectionController>().SelectedObject?.name}");
             Assert.True(RunUntil(() => cow.pasture == pasture, 4000), "not tamed"); // taming is among the settlers' idle tasks
             Assert.True(RunUntil(() => Count("Milk") > 0, 3000), "no milk");
+        }
+
+        /// <summary>Job 48 (pets): the Debug key (the Debug setting is on by default) opens the debug build panel; a SettlerMale picked
+        /// there and placed holding Ctrl+Shift becomes a pet: its ActorCC gives way to a PetCC, drawn at 0.6 size, owned by a player settler.</summary>
+        [Fact]
+        public void ASettlerPlacedWithCtrlShiftFromTheDebugPanelBecomesAPet()
+        {
+            StartSkirmish("frames 200");
+            Run("key Debug", "click DebugBuildPanel/SettlerMale", "drag 6 8 6 8 LeftControl LeftShift", "frames 3");
+            var pet = Assert.Single(Objects("SettlerMale"), o => o.GetComponent<PetCC>() != null).GetComponent<PetCC>();
+            Assert.Null(pet.GetComponent<ActorCC>());
+            Assert.Equal(0.6f, pet.transform.localScale.x, 3);
+            Assert.Equal(Faction.Player, pet.owner.faction);
         }
     }
 }

@@ -49,23 +49,44 @@ namespace Game.Tests
         {
             var ship = ShipCC.instance.transform.position;
             at = $"point {ship.x + 3} {ship.z}";
-            Run("key Stockpile", at, "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3");
-            var zone = Object.FindObjectOfType<StockpileZoneCC>();
+            var zone = Stockpile("Crate", at, at, "frames 3", "key Mouse0");
             Assert.Single(zone.tiles);
-            Assert.Empty(zone.GetTypeFilter().acceptedtypes); // the filter starts empty
-            Run("invoke TypeFilterIPC.ToggleGood Crate");
             return zone;
         }
 
-        /// <summary>Job 33: a stockpile set to accept crates receives the unloaded crates, stacked on its one tile.</summary>
+        /// <summary>Draws a stockpile with the Stockpile tool by <paramref name="draw"/>, selects it by a click at <paramref name="select"/>
+        /// and ticks <paramref name="type"/> in its filter.</summary>
+        static StockpileZoneCC Stockpile(string type, string select, params string[] draw)
+        {
+            Run("key Stockpile");
+            Run(draw);
+            Run("frames 3", "key Cancel");
+            // Clicks on a zone tile alternate between the zone and what stands on it, and the camera may still be zooming out
+            // (moving the ground under the mouse): the player points and clicks again.
+            StockpileZoneCC zone = null;
+            for (int i = 0; i < 3 && zone == null; i++)
+            {
+                Run("frames 3", select, "frames 3", "key Mouse0", "frames 3");
+                zone = Object.FindObjectOfType<InfoPanelController>().selectedGameObject?.GetComponent<StockpileZoneCC>();
+            }
+            Assert.NotNull(zone);
+            Assert.Empty(zone.GetTypeFilter().acceptedtypes); // the filter starts empty
+            Run($"invoke TypeFilterIPC.ToggleGood {type}");
+            return zone;
+        }
+
+        /// <summary>Job 33: a stockpile set to accept crates receives the unloaded crates, stacked on its one tile (Crate's
+        /// StackType Pyramid: each in its own place); its filter keeps the unloaded barrels out.</summary>
         [Fact]
         public void AStockpileSetToCratesReceivesTheUnloadedCrates()
         {
             StartMap();
             var zone = CrateStockpile(out _);
             Run("invoke ShipIPC.UnloadAll");
-            RunUntil(() => Crates().Count(c => c.GetTile() == zone.tiles[0]) == 3, 3000);
-            Assert.Equal(3, Crates().Count(c => c.GetTile() == zone.tiles[0])); // all three unloaded crates
+            RunUntil(() => Crates().Count(c => c.GetTile() == zone.tiles[0]) == 3 && Objects("Barrel").Count(b => b.GetTile() != null) == 2, 3000);
+            Assert.Equal(3, Crates().Select(c => c.transform.position).Distinct().Count());
+            Run("frames 200");
+            Assert.All(Objects("Barrel"), b => Assert.Null(b.GetTile().zone));
         }
 
         /// <summary>Job 34: with the ship selected, a right-click on the stockpile links it as the ship's output; settlers then unload crates into it unasked.</summary>
@@ -192,6 +213,25 @@ namespace Game.Tests
             Assert.Empty(wood.itemsOnTile);
         }
 
+        /// <summary>Job 36: wood an inserter lifts onto an entry hopper standing on a garbage dump is craned in as garbage,
+        /// which decomposes (after its DecompositionTime, 20 s) until nothing of it is left.</summary>
+        [Fact]
+        public void AGarbageDumpTurnsWoodIntoGarbageThatDecomposes()
+        {
+            StartMap();
+            var wood = WoodTile(4, out int count, 1);
+            var items = wood.itemsOnTile.ToList();
+            Build("GarbageDump", wood.x, wood.y + 3);
+            var dump = Object.FindObjectOfType<GarbageDumpCC>();
+            RunUntil(() => dump.GetComponent<ConstructionJobCC>() == null, 3000);
+            Build("EntryHopper", wood.x, wood.y + 2);
+            Assert.Contains(TileManager.Get(wood.x, wood.y + 2).hopper.GetComponent<EntryHopperCC>(), dump.hoppers.EntryHoppers);
+            Build("Inserter", wood.x, wood.y + 1);
+            RunUntil(() => Objects("Garbage").Any(g => g.GetTile()?.garbageDump == dump), 2000); // the first wood came in as garbage
+            Assert.True(items.Count(i => i == null) >= 1);
+            RunUntil(() => items.All(i => i == null) && Objects("Garbage").Length == 0, 2000); // all wood taken in, all garbage gone
+        }
+
         /// <summary>Job 36: a filter inserter with wood unticked in its filter leaves the wood an inserter hands it.</summary>
         [Fact]
         public void AFilterInserterSetAgainstWoodLeavesIt()
@@ -210,6 +250,59 @@ namespace Game.Tests
             Run("frames 300");
             Assert.Equal(count, between.itemsOnTile.Count());
             Assert.Empty(TileManager.Get(wood.x, wood.y + 4).itemsOnTile);
+        }
+
+        /// <summary>Job 34: wood lying in a stockpile that takes wood stays there until the player, with that stockpile
+        /// selected, right-clicks a second wood stockpile: the logistics system then has settlers carry it over.</summary>
+        [Fact]
+        public void AStockpileLinkedToAnotherSendsItsWoodThere()
+        {
+            StartMap();
+            var wood = WoodTile(3, out _);
+            var items = wood.itemsOnTile.ToList();
+            string At(int d) => $"point {wood.x} {wood.y + d}";
+            var from = Stockpile("Wood", At(1), $"drag {wood.x} {wood.y + 1} {wood.x} {wood.y}"); // over the wood and the tile after it (a click away from a drag's start selects an area)
+            Assert.Same(from, wood.zone);
+            var to = Stockpile("Wood", At(3), At(3), "frames 3", "key Mouse0");
+            Run(At(1), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse1", "frames 3");
+            Assert.Contains(to, from.GetLogisticsTargets());
+            RunUntil(() => items.All(i => i.GetTile() == to.tiles[0]), 2000);
+        }
+
+        /// <summary>Job 35: the height key in the conveyor tool sends the belt up a ramp and, pressed again, down one; the wood
+        /// an inserter lifts on rides up, along the high belt and down to the far end.</summary>
+        [Fact]
+        public void BeltsCarryWoodUpAndDownRamps()
+        {
+            StartMap();
+            var wood = WoodTile(7, out int count);
+            string At(int d) => $"point {wood.x} {wood.y + d}";
+            Run("key Conv", At(2), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse0", "frames 3", // two low belts
+                "key CycleVariation", At(5), "frames 3", "key Mouse0", "frames 3", // a ramp up and a high belt
+                "key CycleVariation", At(7), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a ramp down and a low belt
+            Assert.Equal(new[] { "ConveyorBeltRampUp", "ConveyorBeltHigh", "ConveyorBeltRampDown", "ConveyorBeltStraight" },
+                Enumerable.Range(4, 4).Select(d => TileManager.Get(wood.x, wood.y + d).belt?.GetObjectType().name));
+            Build("Inserter", wood.x, wood.y + 1);
+            var far = TileManager.Get(wood.x, wood.y + 7);
+            RunUntil(() => far.itemsOnTile.Count() == count, 1500);
+        }
+
+        /// <summary>Job 35: a belt laid from the middle of another turns that tile into a distributor with two outputs, the belt
+        /// on and the branch; it hands the wood on to one of them.</summary>
+        [Fact]
+        public void ABranchMakesADistributorThatPassesTheWoodOn()
+        {
+            StartMap();
+            var wood = WoodTile(4, out _, 1);
+            string At(int dx, int d) => $"point {wood.x + dx} {wood.y + d}";
+            Run("key Conv", At(0, 2), "frames 3", "key Mouse0", "frames 3", At(0, 4), "frames 3", "key Mouse0", "frames 3", "key Cancel", // a belt along z
+                "key Conv", At(0, 3), "frames 3", "key Mouse0", "frames 3", At(1, 3), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a branch from its middle
+            var distributor = TileManager.Get(wood.x, wood.y + 3).belt;
+            Assert.Equal("ConveyorDistributor", distributor?.GetObjectType().name);
+            Tile end = TileManager.Get(wood.x, wood.y + 4), branch = TileManager.Get(wood.x + 1, wood.y + 3);
+            Assert.Equal(new[] { end, branch }.OrderBy(t => t.x), distributor.outs.Select(o => o.nextBelt.tile).OrderBy(t => t.x));
+            Build("Inserter", wood.x, wood.y + 1);
+            RunUntil(() => end.itemsOnTile.Any() || branch.itemsOnTile.Any(), 1500);
         }
     }
 }

@@ -59,6 +59,29 @@ namespace Game.Tests
             Assert.Equal(wood - 2, Count("Wood"));
         }
 
+        /// <summary>Job 43: a Sawmill makes a Plank from 2 Wood; a Plank stockpile linked as the RecyclingWorkshop's input and a Wood
+        /// stockpile as its output; with the Sawmill stopped, a settler recycles the Plank back into the 2 Wood of its recipe.</summary>
+        [Fact]
+        public void ARecyclingWorkshopTurnsAPlankBackIntoTwoWood()
+        {
+            StartMap();
+            int wood = Count("Wood");
+            Build("Sawmill", 6, 8);
+            Build("RecyclingWorkshop", 6, 11);
+            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 4 8", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Plank",
+                "point 6 11", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 8 11", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Wood",
+                "point 6 11", "frames 3", "key Mouse0", "frames 3", "point 8 11", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
+            var recycler = Object.FindObjectOfType<RecyclingWorkshopCC>();
+            Assert.Single(recycler.inputStockpiles);
+            Assert.Single(recycler.outputStockpiles);
+            Assert.True(RunUntil(() => Count("Plank") == 1, 3000), $"planks {Count("Plank")}");
+            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Assert.True(RunUntil(() => Count("Plank") == 0, 3000), $"planks {Count("Plank")}");
+            Assert.Equal(wood, Count("Wood"));
+        }
+
         /// <summary>Job 45: the mine tool marks a tree; settlers cut it down to a log (the ore half is in the job 51 test: rocks need a pickaxe).</summary>
         [Fact]
         public void MineToolCutsATreeToALog()

@@ -26,9 +26,7 @@ namespace Game.Tests
         /// </summary>
         static (TrainStationCC a, TrainStationCC b) StartRailway()
         {
-            Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelModifiers/Railway", "click PanelControls/Start", "frames 200", "key space", "key Speed4", "frames 330");
-            Run("key Track", "key RotateRight");
+            StartTrackTool();
             Click(0, 9);
             Click(11.3f, 9); // the cursor right of the tile's centre: the last piece points on along x
             Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainStation");
@@ -42,13 +40,23 @@ namespace Game.Tests
             return (stations[0], stations[1]);
         }
 
-        /// <summary>Selects the factory, buys a train there and, with its locomotive selected, right-clicks the given stations into its schedule.</summary>
-        static Train BuyTrain(params TrainStationCC[] schedule)
+        /// <summary>Starts the small Railway map; once the camera has zoomed out, takes the track tool turned to run along x.</summary>
+        static void StartTrackTool()
         {
-            Click(4, 9);
+            Host.Engine.Boot();
+            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelModifiers/Railway", "click PanelControls/Start", "frames 200", "key space", "key Speed4", "frames 330");
+            Run("key Track", "key RotateRight");
+        }
+
+        /// <summary>Selects the factory at x, buys a train there and, with its locomotive selected, right-clicks the given stations into its schedule.</summary>
+        static Train BuyTrain(params TrainStationCC[] schedule) => BuyTrainAt(4, schedule);
+
+        static Train BuyTrainAt(float x, params TrainStationCC[] schedule)
+        {
+            Click(x, 9);
             Run("invoke TrainFactoryIPC.BuildTrain TrainLocomotive", "frames 2");
             var train = Object.FindObjectsOfType<LocomotiveCC>().Select(l => l.train).Single(t => !t.GetSchedule().Any());
-            foreach (var s in schedule) Click(s.transform.position.x, 9, "Mouse1");
+            foreach (var s in schedule) Click(s.transform.position.x, s.transform.position.z, "Mouse1");
             Assert.Equal(schedule, train.GetSchedule());
             return train;
         }
@@ -97,6 +105,77 @@ namespace Game.Tests
             Assert.Equal(0, second.locomotive.speed);
             Assert.InRange(second.locomotive.transform.position.x, 2.5f, 5.5f); // still on the factory's track, B not reached
             Assert.DoesNotContain(second, b.registeredTrains);
+        }
+
+        /// <summary>
+        /// The track tool lays, along z 9, three straights (the factory's), then with the height toggled a ramp up (two halves) and a
+        /// bridge, with it toggled back a ramp down, then a left curve, a straight and a left curve back along z 11, where station B
+        /// stands; the train bought at the factory drives up, over the bridge, down and round both curves to B.
+        /// </summary>
+        [Fact]
+        public void Job38_ATrainDrivesOverARampABridgeAndTwoCurvesToTheStation()
+        {
+            StartTrackTool();
+            Click(0, 9);
+            Click(2.3f, 9);
+            Run("key CycleVariation");
+            Click(5.3f, 9);
+            Run("key CycleVariation");
+            Click(7.3f, 9);
+            Click(7.7f, 11); // up to (8, 11), the last piece pointing on to -x
+            Click(3.7f, 11);
+            Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainStation");
+            Click(5, 11);
+            Run("invoke BuildPanel.OnClickBuildingType TrainFactory");
+            Click(1, 9);
+            Run("key Cancel", "frames 2");
+            var laid = Enumerable.Range(0, 9).Select(x => TileManager.Get(x, 9).stuffOnTile.Single(o => o.GetComponent<TrackCC>() != null).GetObjectType().name);
+            Assert.Equal(new[] { "TracksStraight", "TracksStraight", "TracksStraight", "TracksRamp1", "TracksRamp2", "TracksBridge", "TracksRamp2", "TracksRamp1", "TracksCurve" }, laid);
+            Assert.Equal("TracksCurve", TileManager.Get(8, 11).stuffOnTile.Single(o => o.GetComponent<TrackCC>() != null).GetObjectType().name);
+            var b = Object.FindObjectOfType<TrainStationCC>();
+            var train = BuyTrainAt(1, b);
+            float top = 0; // the locomotive's greatest height on the way
+            for (int i = 0; i < 60 && !b.registeredTrains.Contains(train); i++, top = Math.Max(top, train.locomotive.transform.position.y)) Run("frames 5");
+            Assert.Contains(train, b.registeredTrains);
+            Assert.InRange(top, 1, 1.1f); // over the bridge, a tile high
+            Assert.InRange(train.wagons.Min(w => w.transform.position.x), 3.5f, 4.5f); // its front at B's far end, x 4
+            Assert.All(train.wagons, w => Assert.Equal(11, w.transform.position.z, 1));
+        }
+
+        /// <summary>
+        /// A road laid across the line at x 6 crosses the track; a railway crossing set beside it at (5, 8), facing the line, stands
+        /// open and closes its gate while the bought train holds the line. With a semaphore at x 8 before B (where that train
+        /// waits) and a pre-signal at x 7 before it, a second train sets the pre-signal to yellow, which holds it.
+        /// </summary>
+        [Fact]
+        public void Job38_ARailwayCrossingClosesForATrainAndAPreSignalHoldsTheNextTrain()
+        {
+            var (_, b) = StartRailway();
+            Run("key Road", "invoke BuildTools.RoadLayer.StartNewRoad Road");
+            Click(6, 7);
+            Click(6, 11);
+            Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType RailwayCrossing");
+            Assert.True(TileManager.Get(6, 9).road != null && TileManager.Get(6, 9).HasTrack); // the road crosses the track
+            Click(5, 8);
+            Run("key Cancel", "frames 30");
+            var gate = Object.FindObjectOfType<RailwayCrossingCC>().transform.GetChild(0);
+            Assert.Equal(75, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // open
+            var first = BuyTrain(b);
+            RunUntil(() => b.registeredTrains.Contains(first), 1500); // over the crossing to B
+            Assert.Equal(0, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // closed while the train holds the line
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TracksSemaphore", "key RotateRight");
+            Click(8, 9);
+            Run("invoke BuildPanel.OnClickBuildingType TracksSemaphorePre", "key RotateRight");
+            Click(7, 9);
+            Run("key Cancel", "frames 2");
+            var pre = Object.FindObjectsOfType<SemaphoreCC>().Single(s => s.GetObjectType().name == "TracksSemaphorePre");
+            Assert.True(pre.Green());
+            var second = BuyTrain(b);
+            Run("frames 100");
+            Assert.True(pre.Yellow()); // the section after the next one is held by the first train
+            Assert.False(pre.Green(second));
+            Assert.Equal(0, second.locomotive.speed);
+            Assert.InRange(second.locomotive.transform.position.x, 2.5f, 5.5f);
         }
     }
 }

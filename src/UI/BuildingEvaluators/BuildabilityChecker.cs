@@ -90,12 +90,13 @@ namespace UI.BuildingEvaluators
             if (checkGround && requiredground == null && !t.IsBuildable &&
                 !buildOnAnyFlatLand)
                 return false;
-            // Entry and exit depots must sit inside a depot or harbour storage area, with at most
-            // one depot object already there.
+            // Entry and exit depots must sit inside a depot, harbour or garbage dump storage area, with
+            // at most one depot object already there.
             if (isDepot)
                 return
                     (t.depotStorage != null && t.depotStorage.storage.allTiles.Contains(t)
-                     || t.harbour != null && t.harbour.storage.allTiles.Contains(t))
+                     || t.harbour != null && t.harbour.storage.allTiles.Contains(t)
+                     || t.garbageDump != null && t.garbageDump.storage.allTiles.Contains(t))
                     && t.stuffOnTile.Count(s => s != null
                                                 && s.HasMeta()
                                                 && s.GetObjectType().depotInfo != null)

@@ -1,0 +1,52 @@
+using System.Linq;
+using Xunit;
+using Object = UnityEngine.Object;
+
+using static Game.Tests.Play;
+
+namespace Game.Tests
+{
+    /// <summary>Issue 18: overhead conveyors and their cart between stations.</summary>
+    [Collection("Engine")]
+    public class CartJobTests
+    {
+        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z), or dragged along to (x, z2).</summary>
+        static void Build(string type, int x, int z, int z2 = -1)
+        {
+            if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1");
+            Run($"invoke BuildPanel.OnClickBuildingType {type}");
+            if (z2 >= 0) Run($"drag {x} {z} {x} {z2}", "frames 2");
+            // A settler walking over the tile refuses the click; the player clicks again.
+            for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");
+            Run("key Cancel", "frames 1");
+            Assert.Contains(TileManager.Get(x, z).stuffOnTile, o => o.GetObjectType().name == type);
+        }
+
+        /// <summary>
+        /// Job 37: beyond a tile with wood, the overhead line is dragged out first (its cart appears on its first piece), then a
+        /// station at each end; with station A selected, a right-click on B links them. An inserter lifts wood onto A; the cart
+        /// fetches it and lowers it onto B.
+        /// </summary>
+        [Fact]
+        public void Job37_ACartCarriesWoodFromOneStationToTheLinkedOne()
+        {
+            StartSkirmish("key Speed4", "frames 330"); // the camera zooms out before the mouse points at tiles
+            var wood = Objects("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, 5)
+                .All(d => TileManager.Get(t.x, t.y + d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player));
+            int x = wood.x, z = wood.y;
+            Build("OverheadConveyor", x, z + 3, z + 4);
+            Build("OverheadConveyorStation", x, z + 2);
+            Build("OverheadConveyorStation", x, z + 5);
+            Run("frames 10");
+            var cart = Assert.Single(Object.FindObjectsOfType<OverheadConveyorCartCC>()); // one network, one cart
+            Run($"point {x} {z + 2}", "frames 10", "key Mouse0", "frames 1", $"point {x} {z + 5}", "frames 10", "key Mouse1", "frames 1");
+            var a = TileManager.Get(x, z + 2).stuffOnTile.FirstComponent<OverheadConveyorCC>();
+            var b = TileManager.Get(x, z + 5);
+            Assert.Equal(b.stuffOnTile.FirstComponent<OverheadConveyorCC>(), Assert.Single(a.linkedStations));
+            Build("Inserter", x, z + 1);
+            Assert.True(RunUntil(() => b.itemsOnTile.Any(), 1000));
+            Assert.Equal("Wood", b.itemsOnTile.Single().GetObjectType().name);
+            Assert.Equal(b, TileManager.Get(cart));
+        }
+    }
+}
