@@ -18,13 +18,6 @@ namespace Game.Tests
         static Tile FreeStretch(int length) => TileManager.tiles.Cast<Tile>().Where(t => t != null && Enumerable.Range(-1, 3).All(dx => Enumerable.Range(-1, length + 2)
             .All(dz => TileManager.Get(t.x + dx, t.y + dz) is Tile f && !f.stuffOnTile.Any() && !f.itemsOnTile.Any() && f.faction == Faction.Player))).MaxBy(t => t.x);
 
-        /// <summary>Clicks tile (x, z) until <paramref name="target"/> is selected (a settler walking over it takes the click).</summary>
-        static void Select(Component target, int x, int z)
-        {
-            for (int i = 0; i < 5 && Resolve<SelectionController>().SelectedObject != target.gameObject; i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 3");
-            Assert.Equal(target.gameObject, Resolve<SelectionController>().SelectedObject);
-        }
-
         /// <summary>Places stations of <paramref name="type"/> from the build panel at A = (x, z) and B = (x, z + 4) and, with A
         /// selected, ticks Wood in its filter and right-clicks B: A hands its goods on to B.</summary>
         static (T a, T b) Stations<T>(string type, Tile at) where T : DepotStorageCC

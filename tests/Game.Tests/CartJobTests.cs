@@ -10,18 +10,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CartJobTests
     {
-        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z), or dragged along to (x, z2).</summary>
-        static void Build(string type, int x, int z, int z2 = -1)
-        {
-            if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1");
-            Run($"invoke BuildPanel.OnClickBuildingType {type}");
-            if (z2 >= 0) Run($"drag {x} {z} {x} {z2}", "frames 2");
-            // A settler walking over the tile refuses the click; the player clicks again.
-            for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");
-            Run("key Cancel", "frames 1");
-            Assert.Contains(TileManager.Get(x, z).stuffOnTile, o => o.GetObjectType().name == type);
-        }
-
         /// <summary>
         /// Job 37: beyond a tile with wood, the overhead line is dragged out first (its cart appears on its first piece), then a
         /// station at each end; with station A selected, a right-click on B links them. An inserter lifts wood onto A; the cart

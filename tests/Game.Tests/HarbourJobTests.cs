@@ -36,8 +36,7 @@ namespace Game.Tests
             // The harbour selected, a right-click on the barrel stockpile makes it the imports' destination; the crate
             // stockpile selected, a right-click on the harbour makes it the exports' source.
             Run("key Cancel", "frames 3", "key Cancel", "frames 3");
-            for (int i = 0; i < 5 && Resolve<SelectionController>().SelectedObject != harbour.gameObject; i++) Run("point 25 2", "frames 10", "key Mouse0", "frames 3");
-            Assert.True(Resolve<SelectionController>().SelectedObject == harbour.gameObject, $"{TileManager.Get(25, 2).building} {Resolve<SelectionController>().SelectedObject}");
+            Select(harbour, 25, 2);
             Run("point 10 8", "frames 10", "key Mouse1", "frames 3", "key Cancel", "frames 3",
                 "point 9 10", "frames 10", "key Mouse0", "frames 3", "point 25 2", "frames 10", "key Mouse1", "frames 3", "key Cancel", "frames 3");
             Assert.Equal((barrels, crates), (harbour.outputStockpiles.Single(), harbour.inputStockpiles.Single()));

@@ -31,6 +31,25 @@ namespace Game.Tests
             return done();
         }
 
+        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z), or dragged along to (x, z2).</summary>
+        public static void Build(string type, int x, int z, int z2 = -1)
+        {
+            if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1"); // the button toggles the panel
+            Run($"invoke BuildPanel.OnClickBuildingType {type}");
+            if (z2 >= 0) Run($"drag {x} {z} {x} {z2}", "frames 2");
+            // A settler walking over the tile refuses the click; the player clicks again.
+            for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");
+            Run("key Cancel", "frames 1");
+            Assert.Contains(TileManager.Get(x, z).stuffOnTile, o => o.GetObjectType().name == type);
+        }
+
+        /// <summary>Clicks tile (x, z) until <paramref name="target"/> is selected (a settler walking over it takes the click).</summary>
+        public static void Select(Component target, int x, int z)
+        {
+            for (int i = 0; i < 5 && Resolve<SelectionController>().SelectedObject != target.gameObject; i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 3");
+            Assert.Equal(target.gameObject, Resolve<SelectionController>().SelectedObject);
+        }
+
         /// <summary>The registered objects of the named type.</summary>
         public static GameObject[] Objects(string type) => MetaRepository.Dict.Where(kv => kv.Key != null && kv.Value.type.name == type).Select(kv => kv.Key).ToArray();
     }

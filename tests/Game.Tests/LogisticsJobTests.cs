@@ -152,17 +152,6 @@ namespace Game.Tests
             return wood;
         }
 
-        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z).</summary>
-        static void Build(string type, int x, int z)
-        {
-            if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1"); // the button toggles the panel
-            Run($"invoke BuildPanel.OnClickBuildingType {type}");
-            // A settler walking over the tile refuses the click; the player clicks again.
-            for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 2", "key Mouse0", "frames 1");
-            Run("key Cancel", "frames 1");
-            Assert.Contains(TileManager.Get(x, z).stuffOnTile, o => o.GetObjectType().name == type);
-        }
-
         /// <summary>Job 35: belts laid beyond an inserter take the wood it lifts off the ground and carry it to their far end
         /// (laying a belt over the wood itself would clear the tile).</summary>
         [Fact]
