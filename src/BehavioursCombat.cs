@@ -85,8 +85,9 @@ public partial class BehavioursCombat
     [CanBeNull]
     public Task CombatTrain([NotNull] ActorCC actor)
     {
+        if (actor.faction != Faction.Player) return null;
         var dummy = trainingDummies.AvailableElements().Where(d => d.active && actor.CanAccess(d)).OrderByDistanceTo(actor).FirstOrDefault();
-        if (dummy == null || actor.faction != Faction.Player) return null;
+        if (dummy == null) return null;
         return taskFactory.Task().Init(taskFactory.Goto().Init(dummy.gameObject), taskFactory.CombatTrain().Init(dummy));
     }
 }
