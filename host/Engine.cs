@@ -109,15 +109,17 @@ namespace Host
         }
 
         /// <summary>
-        /// Clicks the first active button whose label or object name holds the last part of the path, each earlier part
-        /// held by an ancestor (e.g. "Music/ImageRight": the right arrow of the Music row), as the player's click does;
-        /// else the button holding a plain text that holds it.
+        /// Clicks the first active button whose label is the last part of the path, else whose label or object name holds it,
+        /// each earlier part held by an ancestor (e.g. "Music/ImageRight": the right arrow of the Music row), as the player's
+        /// click does; else the button holding a plain text that holds it.
         /// </summary>
         static string Click(string[] path)
         {
             bool Has(Transform t, string part) => t.name.Contains(part, StringComparison.OrdinalIgnoreCase) || (t.GetComponent<TMPro.TextMeshProUGUI>()?.text?.Contains(part, StringComparison.OrdinalIgnoreCase) ?? false);
             bool Under(Transform t, int i) => i < 0 || (t != null && (Has(t, path[i]) ? Under(t.parent, i - 1) : Under(t.parent, i)));
-            var b = Object.FindObjectsOfType<WelmeraButton>().FirstOrDefault(x => Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
+            bool Is(Transform t) => string.Equals(t.GetComponent<TMPro.TextMeshProUGUI>()?.text, path[^1], StringComparison.OrdinalIgnoreCase); // the label exactly
+            var b = Object.FindObjectsOfType<WelmeraButton>().FirstOrDefault(x => Is(x.transform) && Under(x.transform.parent, path.Length - 2))
+                    ?? Object.FindObjectsOfType<WelmeraButton>().FirstOrDefault(x => Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
                     ?? Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Where(x => x.GetComponent<WelmeraButton>() == null && Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
                         .Select(x => x.GetComponentInParent<WelmeraButton>()).FirstOrDefault(x => x != null) // a plain text inside a button: the click goes to the button
                     ?? throw new ArgumentException("no active button " + string.Join("/", path));

@@ -34,10 +34,12 @@ namespace Host
                 credits.textMesh.transform.SetParent(credits.transform);
                 foreach (var panel in new[] { skirmish, credits.gameObject, Add<TutorialSelectionScreen>("TutorialSelectionScreen").gameObject, Add<SettingsScreenController>("SettingsScreen").gameObject, Add<ModInfoScreen>("ModInfoScreen").gameObject }) panel.SetActive(false);
                 foreach (var panel in new ModalPanel[] { Add<CampaignSettingsScreen>("CampaignSettingsScreen"), Add<SaveScreenController>("SaveScreen") }) panel.gameObject.SetActive(false); // opened by their buttons
-                Add<VersionInfoDisplay>("VersionInfo").gameObject.AddComponent<PageSelectionController>(); // the patch notes, paged
+                var notes = Add<VersionInfoDisplay>("VersionInfo").gameObject.AddComponent<PageSelectionController>(); // the patch notes, paged
                 var link = Add<WebLinkOpener>("WebLink");
                 link.URL = "https://example.org/";
+                Add<ConfirmationController>("ConfirmationDialog"); // asks before a save is deleted, as in the map
                 WireAll();
+                notes.transform.SetParent(Object.FindObjectOfType<Canvas>().transform); // on the canvas, as UI is: the pager names its parent
                 link.gameObject.AddComponent<WelmeraButton>(); // buttons join after the wiring, which would hand them to other behaviours' button fields
             });
             SceneManager.RegisterScene(SceneNames.GameLoader, () =>
@@ -94,6 +96,7 @@ namespace Host
                 Add<WMFogOfWarController>("WMFogOfWarController");
                 Add<WorldMapFogOfWarRevealer>("WorldMapFogOfWarRevealer");
                 Add<VolumetricFogAndMist.VolumetricFog>("Fog"); // the islands' selectors come from WorldMapScreenController
+                Add<WorldMapInventoryScreen>("WorldMapInventoryScreen").gameObject.SetActive(false); // the cargo screen, opened by its button; its pager a child
                 WireAll();
             });
             // The UI element prefabs UIRepo clones and the UI prefabs loaded by path: one plain widget holding the components the UI code looks for.
@@ -196,7 +199,8 @@ namespace Host
 
         /// <summary>
         /// Fills what a scene or prefab file would: serialized class fields get instances (as Unity's serializer does) and
-        /// null object references get blank objects: the scene's own behaviour of that type if there is one, else a blank child
+        /// null object references get blank objects: the scene's own behaviour of that type if there is one (a root object; a blank
+        /// child made for one field, such as a button or text, is never handed to another), else a blank child
         /// (within a prefab: a component on the prefab itself), wired in turn to <paramref name="depth"/> levels.
         /// </summary>
         static void Wire(Object c, GameObject prefab, int depth)
@@ -214,7 +218,7 @@ namespace Host
                         f.SetValue(c, comp == null || prefab != null || f.Name.ToLower().Contains("prefab") ? Resources.Load<GameObject>(WidgetPath) : Child(comp, f.Name));
                     else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0 && (comp != null || prefab != null))
                     {
-                        var inScene = prefab == null && ft.Assembly == typeof(SceneNames).Assembly ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == comp.gameObject.scene) : null;
+                        var inScene = prefab == null && ft.Assembly == typeof(SceneNames).Assembly ? Object.FindObjectsOfType(ft, true).Cast<Component>().FirstOrDefault(x => x.gameObject.scene == comp.gameObject.scene && x.transform.parent == null) : null;
                         var n = inScene ?? (prefab != null ? prefab.AddComponent(ft) : Child(comp, f.Name).AddComponent(ft));
                         f.SetValue(c, n);
                         if (inScene == null) Wire(n, prefab, depth - 1);

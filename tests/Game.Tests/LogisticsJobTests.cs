@@ -109,20 +109,20 @@ namespace Game.Tests
             Run($"point {ship.x} {ship.z}", "frames 3", "key Mouse0", "frames 3");
         }
 
-        /// <summary>Job 32: the crate button in the ship's cargo panel orders one crate out; the barrels stay in the hold.</summary>
+        /// <summary>Job 32: a button in the ship's cargo panel orders one of its goods out: the crate button one crate,
+        /// the barrel button one barrel.</summary>
         [Fact]
-        public void TheCrateButtonUnloadsOneCrateOnly()
+        public void TheCargoButtonsUnloadOneEach()
         {
             StartMap();
             var hold = ShipCC.instance.cargoHold;
             Assert.Equal(2, hold.Get("Barrel").content); // Barrel.DefaultCargo
             SelectShip();
-            Run("click ShipIPC/3"); // the crate button shows its count, 3
-            Assert.Equal(1, hold.Get("Crate").tounload);
-            RunUntil(() => Objects("Crate").Any(c => c.GetTile() != null), 3000);
-            Assert.Equal(2, hold.Get("Crate").content);
-            Assert.Equal(2, hold.Get("Barrel").content);
-            Assert.Empty(Objects("Barrel"));
+            Run("click ShipIPC/3", "click ShipIPC/2"); // the crate button shows its count, 3, the barrel button 2
+            Assert.Equal((1, 1), (hold.Get("Crate").tounload, hold.Get("Barrel").tounload));
+            RunUntil(() => Objects("Crate").Any(c => c.GetTile() != null) && Objects("Barrel").Any(c => c.GetTile() != null), 3000);
+            Assert.Equal((2, 1), (hold.Get("Crate").content, hold.Get("Barrel").content));
+            Assert.Single(Objects("Barrel"));
         }
 
         /// <summary>Job 41: a trade caravan placed in the territory offers its goods; its crate offer takes one crate and

@@ -133,6 +133,10 @@ namespace Game.Tests
         public void CreditsPatchNotesAndQuit()
         {
             Host.Engine.Boot();
+            var notes = Object.FindObjectOfType<VersionInfoDisplay>();
+            Assert.Equal("0.1\nminimal", notes.patchnoteDisplay.text); // the newest
+            Run("click VersionInfo/LeftButton");
+            Assert.Equal(("0.0\nfirst", "1 / 2"), (notes.patchnoteDisplay.text, notes.GetComponent<PageSelectionController>().Text.text));
             Run("invoke CreditsScreenController.ActivatePanel", "click WebLink");
             Assert.Equal("Made by the team.\n\nBackers: <nobr>Ada</nobr>, <nobr>Bo</nobr>\n", Object.FindObjectOfType<CreditsScreenController>().textMesh.text);
             Assert.False(Host.Engine.Run("invoke MainMenuController.Quit"));
@@ -168,6 +172,8 @@ namespace Game.Tests
                 new[] { "key Speed2", "key Pause", "key Pause", "key Speed4", "key Speed1", "key Speed0", "click Speed4", "click Speed0", "click Speed1" }.Select(Speed));
             Run("invoke TipOfTheDayDisplay.Open", "frames 1"); // job 11: the game menu's tips page
             Assert.Equal("Tip: Pause the game to plan your next steps.", Object.FindObjectOfType<TipOfTheDayDisplay>().text.text);
+            Run("click TipOfTheDay/RightButton");
+            Assert.Equal("Tip: A faster game speed makes the day pass sooner.", Object.FindObjectOfType<TipOfTheDayDisplay>().text.text);
         }
     }
 }

@@ -43,19 +43,24 @@ namespace Game.Tests
             Assert.Equal((SceneNames.MainScene, true, saved), (ActiveScene, Resolve<WorldController>().loadedFromFile, State()));
         }
 
-        /// <summary>Jobs 7 and 6: the save screen saves under the proposed name; after a later quick save, the menu's resume
-        /// loads the newest, the save screen loads the chosen one, and deletes it.</summary>
+        /// <summary>Jobs 7 and 6: the save screen saves under the proposed name (Save on, Load and Delete off while no such file
+        /// exists); after a later quick save, the menu's resume (on) loads the newest, the save screen loads the chosen one,
+        /// and deletes it once confirmed.</summary>
         [Fact]
         public void SaveScreenSavesLoadsAndDeletesAChosenGameAndResumeTakesTheLatest()
         {
             Host.Engine.Boot();
             Run(Skirmish);
-            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.Save");
+            Run("invoke SaveScreenController.ActivatePanel");
+            var screen = Object.FindObjectOfType<SaveScreenController>();
+            Assert.Equal((true, false, false), (screen.saveButton.enabled, screen.loadButton.enabled, screen.deleteButton.enabled));
+            Run("invoke SaveScreenController.Save");
             var game1 = State();
             Run("frames 60", "key Pause", "key QuickSave");
             var quick = State();
             Assert.True(System.IO.File.Exists(UserFile("game_1.save")) && System.IO.File.Exists(UserFile("game_1.save.desc")));
             Host.Engine.Boot();
+            Assert.True(Object.FindObjectOfType<MainMenuController>().resumeButton.enabled);
             Run("invoke MainMenuController.ResumeGame", "frames 200");
             Assert.Equal((SceneNames.MainScene, quick), (ActiveScene, State()));
             Host.Engine.Boot();
@@ -63,12 +68,14 @@ namespace Game.Tests
             Assert.Equal((SceneNames.MainScene, game1), (ActiveScene, State()));
             Host.Engine.Boot();
             Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Delete");
+            Assert.True(System.IO.File.Exists(UserFile("game_1.save"))); // asked first
+            Run("invoke ConfirmationController.Yes");
             Assert.False(System.IO.File.Exists(UserFile("game_1.save")) || System.IO.File.Exists(UserFile("game_1.save.desc")));
         }
 
         /// <summary>Job 5: the smallest campaign with the second loadout; the world map's islands and links; island 0 is played
         /// on a map made from its modifiers, won, and left with its cargo and colonists; the world map auto-saves, and
-        /// resuming that save brings the world map back with island 0 visited.</summary>
+        /// its cargo screen lists the goods; resuming that save brings the world map back with island 0 visited.</summary>
         [Fact]
         public void CampaignIslandIsPlayedFromItsModifiersAndItsCargoComesBackToTheWorldMap()
         {
@@ -92,6 +99,9 @@ namespace Game.Tests
             Assert.True(info.GetCargo().Count(t => t.name == "Wood") >= wood && wood > 0);
             Assert.Equal(settlers, info.colonistData.Count);
             Assert.True(JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(UserFile("worldmapautosave.save.desc"))).worldMapSave);
+            Run("invoke WorldMapInventoryScreen.ActivatePanel", "frames 1"); // the cargo screen's pager shows its page: the item types, in rows of 12
+            Assert.Equal(0, Object.FindObjectOfType<WorldMapInventoryScreen>().Container.transform.childCount % 12);
+            Assert.NotEqual(0, Object.FindObjectOfType<WorldMapInventoryScreen>().Container.transform.childCount);
             Host.Engine.Boot();
             Run("invoke MainMenuController.ResumeGame", "frames 100");
             Assert.Equal((SceneNames.WorldMap, 7, true), (ActiveScene, Resolve<GlobalInfo>().worldMap.islands.Count, Resolve<GlobalInfo>().worldMap.islands[0].visited));
