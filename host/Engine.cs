@@ -50,12 +50,16 @@ namespace Host
                         Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(px, 0.1f, pz)); // the ground plane the game's cursor reads
                         Output($"[host] mouse over ({px}, {pz}); scene {Scene()}");
                         break;
-                    case "drag": // drag X1 Z1 X2 Z2 [KEY]: the left button pressed over the ground at (X1, Z1), held while the mouse moves to (X2, Z2), released there; KEY (e.g. LeftControl) held throughout
+                    case "drag": // drag X1 Z1 X2 Z2 [KEY]: the left button (or a KEY Mouse1, Mouse2 instead) pressed over the ground at (X1, Z1), held while the mouse moves to (X2, Z2), released there; KEY (e.g. LeftControl) held throughout
                         var v = parts.Skip(1).Take(4).Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+                        var button = parts.Skip(5).LastOrDefault(k => k.StartsWith("Mouse", StringComparison.OrdinalIgnoreCase)) ?? "Mouse0";
+                        var held = parts.Skip(5).Where(k => k != button).ToList();
                         for (int f = 0; f < 26; f++) // the cursor settles on the start, the button goes down, the mouse moves, the button comes up
                         {
-                            Input.mousePosition = Camera.main.WorldToScreenPoint(f < 13 ? new Vector3(v[0], 0.1f, v[1]) : new Vector3(v[2], 0.1f, v[3]));
-                            foreach (var k in f >= 5 && f < 25 ? parts.Skip(5).Append("Mouse0") : parts.Skip(5)) Input.Press(k);
+                            var at = Camera.main.WorldToScreenPoint(f < 13 ? new Vector3(v[0], 0.1f, v[1]) : new Vector3(v[2], 0.1f, v[3]));
+                            Input.SetAxis("Mouse X", (at.x - Input.mousePosition.x) * 0.1f); // the mouse's move this frame, at the engine's axis sensitivity
+                            Input.mousePosition = at;
+                            foreach (var k in f >= 5 && f < 25 ? held.Append(button) : held) Input.Press(k);
                             EngineLoop.Step();
                         }
                         Output($"[host] dragged from ({v[0]}, {v[1]}) to ({v[2]}, {v[3]}){(parts.Length > 5 ? " holding " + string.Join(" ", parts.Skip(5)) : "")}; scene {Scene()}");

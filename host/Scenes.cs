@@ -56,6 +56,9 @@ namespace Host
                 Add<SettlerManagementScreen>("SettlerManagementScreen");
                 Add<ScreenPositionManager>("ScreenPositionManager"); // the saved screen positions (keys ScreenPosition 1-4)
                 Add<DoFollow>("DoFollow"); // the Follow key
+                var orbit = Add<Cinemachine.CinemachineVirtualCamera>("VirtualCamera").gameObject.AddComponent<Cinemachine.CinemachineOrbitalTransposer>(); // the camera's orbit: its master sync turns it on a middle-button drag
+                var sync = orbit.gameObject.AddComponent<CameraRotationSync>();
+                (sync.master, sync.cam) = (true, orbit);
                 Add<MessageSystem>("MessageSystem").prefab = Resources.Load<GameObject>(MessagePath); // the messages down the screen's side
                 var log = Add<MessageLogController>("MessageLog"); // the message log, opened by its key
                 log.prefab = Resources.Load<GameObject>(MessagePath);

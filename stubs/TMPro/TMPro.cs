@@ -45,6 +45,9 @@ namespace TMPro
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public void ActivateInputField() { }
+        /// <summary>Focus gained and lost: leaving the field ends its edit.</summary>
+        public override void OnSelect(UnityEngine.EventSystems.BaseEventData eventData) => onSelect.Invoke(m_Text);
+        public override void OnDeselect(UnityEngine.EventSystems.BaseEventData eventData) { onEndEdit.Invoke(m_Text); onDeselect.Invoke(m_Text); }
     }
 
     public class TMP_TextElement_Legacy

@@ -11,7 +11,7 @@ namespace Game.Tests
     public class BuildJobTests
     {
         /// <summary>Boots like the host, reaches a running skirmish map and picks the Hut from the build panel, opened by its button
-        /// or by the Misc category key (which also focuses the panel's search box, locking the other keys).</summary>
+        /// or by the Misc category key (which also focuses the panel's search box, locking the other keys until a click elsewhere).</summary>
         static void StartMapAndPickHut(string open = "invoke BuildPanel.ActivatePanel")
             => StartSkirmish("frames 30", open, "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
 
@@ -26,9 +26,11 @@ namespace Game.Tests
         {
             StartMapAndPickHut("key BuildCatMisc");
             Assert.IsType<DoBuild>(Object.FindObjectOfType<InputManager>().currentAction);
+            Assert.True(Object.FindObjectOfType<KeyLockManager>().keysLocked);
             var outside = Enumerable.Range(0, 32).Select(x => TileManager.Get(x, 5)).First(t => t != null && t.faction == Faction.Neutral && t.IsBuildable && !t.stuffOnTile.Any());
-            Click(outside.x, outside.y); // beyond the border: refused
+            Click(outside.x, outside.y); // beyond the border: refused; a click on no UI element takes the focus from the search box
             Assert.Null(JobAt(outside.x, outside.y));
+            Assert.False(Object.FindObjectOfType<KeyLockManager>().keysLocked);
             Click(6, 8); // inside the bonfire's claim: a blueprint waiting for settlers
             var job = JobAt(6, 8);
             Assert.NotNull(job);
@@ -36,6 +38,8 @@ namespace Game.Tests
             Assert.Equal(Faction.Player, TileManager.Get(6, 8).faction);
             Click(6, 8); // the tile now holds the blueprint: refused, no second one
             Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8));
+            Run("key Mine"); // the hotkeys work again
+            Assert.IsType<DoMine>(Object.FindObjectOfType<InputManager>().currentAction);
         }
 
         /// <summary>Job 26: the Outpost is turned and its variation cycled before it is placed (a claim then shows its zone's colour

@@ -34,7 +34,7 @@ namespace Game.Tests
         }
 
         /// <summary>Job 17: Follow keeps the camera's target on the selected settler; the scroll keys move the target,
-        /// Shift+ScreenPosition1 saves the spot and ScreenPosition1 returns to it.</summary>
+        /// Shift+ScreenPosition1 saves the spot and ScreenPosition1 returns to it; a middle-button drag turns the camera.</summary>
         [Fact]
         public void TheCameraFollowsScrollsAndReturnsToASavedSpot()
         {
@@ -50,6 +50,13 @@ namespace Game.Tests
             Run("key ScreenPosition1");
             Assert.Equal(saved, CameraTarget.x);
             Assert.True(CameraTarget.z < start.z + 0.5f);
+            Run("drag 3 3 9 3 Mouse2"); // a middle-button drag turns the camera; Shift+ScreenPosition2 saves the angle too
+            var turned = CameraRotationSync.rotation;
+            Assert.NotEqual(0f, turned);
+            Run("key LeftShift+ScreenPosition2", "drag 9 3 3 3 Mouse2");
+            Assert.NotEqual(turned, CameraRotationSync.rotation);
+            Run("key ScreenPosition2", "frames 1");
+            Assert.Equal(turned, CameraRotationSync.rotation);
         }
 
         /// <summary>Job 18: a click on a settler selects it and shows its panels; the name panel renames it.</summary>

@@ -27,9 +27,11 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution = new Vector2(800, 600);
     }
 
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
-        public virtual void Select() { }
+        public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
     public class Scrollbar : Selectable
     {
