@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "iconGenerator/iconGenerator", null, (byte) 7, true)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "iconGenerator/iconGenerator", null, (byte) 7, false)]
 public class InGameIconGenerator : MonoBehaviour
 {
 	[Inject]

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short) 7, true)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short) 7, false)]
 public class LInGameIconGenerator : ILoader {
     [Inject] [NotNull] private InGameIconGenerator iconGenerator;
     private bool loaded;

@@ -18,7 +18,7 @@ namespace Game.Tests
 
         /// <summary>Job 54: the menu's loading queue reads the .vox models (variations, animation frames), packs the material
         /// atlas, renders each type's icon into the icon cache and the text sprite sheet; in a map a settler animates over its
-        /// model's frames.</summary>
+        /// model's frames and shows its icon.</summary>
         [Fact]
         public void ModelsAtlasIconsAndSpriteSheet()
         {
@@ -38,6 +38,8 @@ namespace Game.Tests
             StartMap(30);
             var walker = Object.FindObjectsOfType<ActorCC>().First(a => a.faction == Faction.Player).GetComponent<AnimationCC>();
             Assert.Equal(2, walker.FrameCount);
+            var icon = walker.Meta().Icon; // the map's own types take the menu's icons from the icon cache
+            Assert.Equal((64, "SettlerMale"), (icon.width, icon.name));
         }
 
         /// <summary>Job 55: the Stockpile tool colours the buildable overlay per tile (valid tiles blue, others red); selecting
