@@ -94,7 +94,7 @@ namespace Game.Tests
         public void ASettlerPlacedWithCtrlShiftFromTheDebugPanelBecomesAPet()
         {
             StartSkirmish("frames 200");
-            Run("key Debug", "click DebugBuildPanel/SettlerMale", "drag 6 8 6 8 LeftControl LeftShift", "frames 3");
+            Run("key Debug", "click DebugBuildPanel/Settler (male)", "drag 6 8 6 8 LeftControl LeftShift", "frames 3");
             var pet = Assert.Single(Objects("SettlerMale"), o => o.GetComponent<PetCC>() != null).GetComponent<PetCC>();
             Assert.Null(pet.GetComponent<ActorCC>());
             Assert.Equal(0.6f, pet.transform.localScale.x, 3);

@@ -73,7 +73,7 @@ namespace Game.Tests
         public void CampaignIslandIsPlayedFromItsModifiersAndItsCargoComesBackToTheWorldMap()
         {
             Host.Engine.Boot();
-            Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2", "click Size.0", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
+            Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2", "click Tiny campaign", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
             var info = Resolve<GlobalInfo>();
             Assert.Equal((SceneNames.WorldMap, "2*SettlerMale,8*Wood", 7), (ActiveScene, info.SelectedLoadout.Content, info.worldMap.islands.Count));
             Assert.All(info.worldMap.islands, i => Assert.NotEmpty(i.linkedIslands));
