@@ -25,6 +25,13 @@ public class BehavioursProduction {
     [NotNull] [Inject] private TaskFactory taskFactory;
     [NotNull] [Inject] private TileEnumerator tileEnumerator;
     [NotNull] [Inject] private TagRepo tagRepo;
+    [NotNull] [Inject] private SignalBus signalBus;
+
+    [Inject]
+    private void Init() {
+        // A toggled recipe drops the cached job lists, so the next visit orders the active recipes anew.
+        signalBus.Subscribe<Signal.ProductionChanged>(bufferedWorkshopJobs.Clear);
+    }
 
     [CanBeNull]
     public Task Mine([NotNull] ActorCC actor) {
@@ -132,9 +139,10 @@ public class BehavioursProduction {
             if (bufferedWorkshopJobs.ContainsKey(workshop)) {
                 jobslist = bufferedWorkshopJobs[workshop];
             } else {
-                // The job order is built on the first visit to a workshop and reused on every
-                // later call. Jobs sort ascending by the best output-stockpile priority, then by
-                // the current stock of the first output. Recipes without outputs sort last.
+                // The job order is built on the first visit to a workshop and reused until a
+                // recipe is toggled (Signal.ProductionChanged). Jobs sort ascending by the best
+                // output-stockpile priority, then by the current stock of the first output.
+                // Recipes without outputs sort last.
                 jobslist = workshop.ActiveJobs().OrderBy(job => WorkshopJobOrder(workshop, job)).ThenBy(ItemCount).ToList();
                 bufferedWorkshopJobs.Add(workshop, jobslist);
             }

@@ -97,7 +97,7 @@ public class Island : ISerializationCallbackReceiver
         position = pos;
         sizemodifier = _sizemodifier;
 
-        scenarioInfo = diContainer.Instantiate<ScenarioCreator>().CreateFromModifierString(__modifiers.Cat());
+        scenarioInfo = diContainer.Instantiate<ScenarioCreator>().CreateFromModifierString(__modifiers.Cat(","));
         map = diContainer.Instantiate<MapInfoDispatcher>().CreateFromScenario(scenarioInfo, true);
 
         var tis = map.CIs<TerrainInfo>();

@@ -57,9 +57,9 @@ public class SkirmishSettingsScreen : ModalPanel
 	{
 		uiRepo.Label(PanelSeed).UIText("Seed:");
 		uiRepo.InputField(PanelSeed, "Seed").UIInputFieldOnEndEdit(t => {
-				// Typed text becomes the seed through its hash, so non-numeric text is accepted. A
-				// null text gives seed 0.
-				skirmishSettings.MapSeed = t?.GetHashCode() ?? 0;
+				// Typed text becomes the seed through a hash that is the same in every run, so
+				// non-numeric text is accepted. A null text gives seed 0.
+				skirmishSettings.MapSeed = t?.Aggregate(0, (h, c) => unchecked(h * 31 + c)) ?? 0;
 				Debug.Log($"skirmishSettings.MapSeed = {skirmishSettings.MapSeed}");
 				signalBus.Fire<Signal.SkirmishSettingsChanged>();
 			}).UIText(() => skirmishSettings.MapSeed.ToString(), typeof(Signal.SkirmishSettingsChanged));

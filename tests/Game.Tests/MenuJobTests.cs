@@ -51,15 +51,15 @@ namespace Game.Tests
             Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a.faction == Faction.Player);
         }
 
-        /// <summary>Job 2: a seed typed into the seed field becomes the seed of the map started (the text's hash).</summary>
+        /// <summary>Job 2: a seed typed into the seed field becomes the seed of the map started (the text's hash, the same in every run).</summary>
         [Fact]
         public void TypedSeedIsTheMapsSeed()
         {
             Host.Engine.Boot();
             Run("invoke MainMenuController.StartMap", "frames 1", "type Seed 42");
-            Assert.Equal("42".GetHashCode(), Resolve<SkirmishSettings>().MapSeed);
+            Assert.Equal('4' * 31 + '2', Resolve<SkirmishSettings>().MapSeed);
             Run("click PanelControls/Start", "frames 150");
-            Assert.Equal("42".GetHashCode(), Resolve<MapInfo>().MapSeed);
+            Assert.Equal('4' * 31 + '2', Resolve<MapInfo>().MapSeed);
         }
 
         /// <summary>Job 12: in a map, the Stockpile tool dragged over 8x8 tiles with Ctrl held saves them as a diorama

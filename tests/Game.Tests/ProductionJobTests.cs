@@ -27,7 +27,8 @@ namespace Game.Tests
         static void Build(string type, int x, int z) => Run("invoke BuildPanel.ActivatePanel", "frames 1", $"invoke BuildPanel.OnClickBuildingType {type}",
             $"point {x} {z}", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 1");
 
-        /// <summary>Job 42: the Plank is picked in the Sawmill's production selector; settlers carry in 2 Wood and 1 Plank comes out.</summary>
+        /// <summary>Job 42: the Plank is picked in the Sawmill's production selector after settlers have looked at the idle Sawmill; settlers carry in
+        /// 2 Wood and 1 Plank comes out.</summary>
         [Fact]
         public void ASawmillTurnsTwoWoodIntoAPlank()
         {
@@ -36,7 +37,9 @@ namespace Game.Tests
             Build("Sawmill", 6, 8);
             var sawmill = Object.FindObjectOfType<ManualWorkshopCC>();
             Assert.Empty(sawmill.jobs); // two recipes: none runs until one is picked
-            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1");
+            Run("frames 400"); // settlers look at the idle Sawmill before the player picks its recipe
+            Select(sawmill, 6, 8);
+            Run("click ProductionSelectorIPC/Plank", "frames 1");
             Assert.Equal("Wood,Wood=>Plank", Assert.Single(sawmill.jobs).ToString());
             Assert.True(RunUntil(() => Count("Plank") == 1, 3000), $"planks {Count("Plank")}");
             Assert.Equal(wood - 2, Count("Wood"));

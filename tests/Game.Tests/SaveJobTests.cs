@@ -68,7 +68,7 @@ namespace Game.Tests
 
         /// <summary>Job 5: the smallest campaign with the second loadout; the world map's islands and links; island 0 is played
         /// on a map made from its modifiers, won, and left with its cargo and colonists; the world map auto-saves, and
-        /// resuming that save brings the world map back with island 0 visited.</summary>
+        /// resuming that save brings the world map back with island 0 visited, and the island linked to it is played.</summary>
         [Fact]
         public void CampaignIslandIsPlayedFromItsModifiersAndItsCargoComesBackToTheWorldMap()
         {
@@ -94,7 +94,12 @@ namespace Game.Tests
             Assert.True(JsonUtility.FromJson<SaveFileDesc>(System.IO.File.ReadAllText(UserFile("worldmapautosave.save.desc"))).worldMapSave);
             Host.Engine.Boot();
             Run("invoke MainMenuController.ResumeGame", "frames 100");
-            Assert.Equal((SceneNames.WorldMap, 7, true), (ActiveScene, Resolve<GlobalInfo>().worldMap.islands.Count, Resolve<GlobalInfo>().worldMap.islands[0].visited));
+            var islands = Resolve<GlobalInfo>().worldMap.islands;
+            Assert.Equal((SceneNames.WorldMap, 7, true, true), (ActiveScene, islands.Count, islands[0].visited, islands[1].CanBeReached()));
+            Run("point -9 3.5", "frames 2", "key Mouse0", "frames 200", "key space", "frames 100"); // island 1, linked to island 0
+            Assert.Equal(SceneNames.MainScene, ActiveScene);
+            Assert.Same(islands[1].CreateMap(), Resolve<MapInfo>());
+            Assert.Equal(48 * 48, TileManager.tiles.Length);
         }
     }
 }
