@@ -39,8 +39,9 @@ public class WorldMapInventoryScreen : ModalPanel, IPageSelectionClient
             foreach (var entry in objectTypeRepo.ItemTypes.Where(t => t.baseInfo.Tier == tier)
                 .OrderBy(t => t.localizedName))
             {
-                // Counts cargo entries equal to this type; zero shows no number.
-                var num = globalInfo.GetCargo().Count(e => e == entry);
+                // Counts cargo entries of this type by name, since cargo brought from a map holds that scene's
+                // types; zero shows no number.
+                var num = globalInfo.GetCargo().Count(e => e?.name == entry.name);
                 uiRepo.ButtonObjectType(Container, entry).UIText(num > 0 ? $"{num}" : null).UIDisableHighlight();
                 count++;
             }

@@ -103,6 +103,7 @@ namespace Game.Tests
             Run("invoke WorldMapInventoryScreen.ActivatePanel", "frames 1"); // the cargo screen's pager shows its page: the item types, in rows of 12
             Assert.Equal(0, Object.FindObjectOfType<WorldMapInventoryScreen>().Container.transform.childCount % 12);
             Assert.NotEqual(0, Object.FindObjectOfType<WorldMapInventoryScreen>().Container.transform.childCount);
+            Assert.Contains($"{info.GetCargo().Count(t => t.name == "Wood")}", Object.FindObjectOfType<WorldMapInventoryScreen>().Container.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
             Host.Engine.Boot();
             Run("invoke MainMenuController.ResumeGame", "frames 100");
             var islands = Resolve<GlobalInfo>().worldMap.islands;
