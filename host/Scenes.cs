@@ -106,7 +106,12 @@ namespace Host
                     if (b.bindFrom == Bind.From.PrefabInstance && typeof(Component).IsAssignableFrom(t)) Prefab(b.resource, t);
                     else if (b.bindFrom == Bind.From.PrefabInstance) Wire(Resources.Load(b.resource, t), null, 1); // UIRepo, CursorRepo
             Prefab("mapgenerator/MapGeneratorFlatIsland", typeof(MapGenerator));
-            Prefab("audio/Music", typeof(MusicPlayer), typeof(AudioSource));
+            Resources.RegisterPrefab("audio/Music", go =>
+            {
+                go.AddComponent<AudioSource>();
+                var music = go.AddComponent<MusicPlayer>();
+                foreach (var clips in new[] { music.clipsDaytime, music.clipsDaytimeDesert, music.clipsNighttime, music.clipsCombat }) clips.Add(Resources.Load<AudioClip>("audio/Music/Blank")); // a blank clip in each list
+            });
             Prefab("iconGenerator/iconGenerator", typeof(InGameIconGenerator), typeof(Camera));
             Prefab("effects/Rain/RainParticleEffect", typeof(RainParticleEffect), typeof(ParticleSystem));
             Prefab("effects/LeafEnvironmentParticleSystem/leafEnvironmentParticleSystem", typeof(ParticleSystem), typeof(ParticleSystemRenderer));

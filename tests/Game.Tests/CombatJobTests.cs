@@ -37,7 +37,8 @@ namespace Game.Tests
 
             var robot = Object.FindObjectOfType<RobotCC>();
             var p = robot.transform.position;
-            Run($"point {p.x} {p.z}", "frames 5", $"point {p.x} {p.z}", "key Mouse0", "frames 3", "click RobotIPC/Normal");
+            Select(robot, Mathf.RoundToInt(p.x), Mathf.RoundToInt(p.z)); // the other robot may stand on the same tile
+            Run("click RobotIPC/Normal");
             Assert.Equal((ERobotMode.OVERCLOCKED, 1.5f), (robot.mode, robot.GetComponent<ActorCC>().speedFactor));
         }
 
@@ -49,7 +50,7 @@ namespace Game.Tests
         public void ASettlerHealsWhileSleepingAndTrainsAtADummy()
         {
             StartSkirmish("key Speed4", "frames 40");
-            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainingDummy", "point 6 8", "frames 5", "point 6 8",
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "click BuildPanel/TrainingDummy", "point 6 8", "frames 5", "point 6 8",
                 "key Mouse0", "frames 1", "key Cancel", "frames 1", "invoke SettlerManagementScreen.AssignAutomatically");
             Assert.NotNull(Object.FindObjectOfType<TrainingDummyCC>());
             var settlers = Resolve<FactionUtil>().All(Faction.Player).ToList();

@@ -71,7 +71,7 @@ namespace Game.Tests
             Assert.Equal("Grain", Assert.Single(farm.exitTile.itemsOnTile).GetObjectType().name);
         }
 
-        /// <summary>Job 48: a pasture set to Cow has the cow of the start tamed into it; linked to a stockpile taking Milk, the cow yields Milk.</summary>
+        /// <summary>Job 48: a pasture set to Cow has the cow of the start tamed into it, and the cow walks in; linked to a stockpile taking Milk, the cow yields Milk.</summary>
         [Fact]
         public void APastureTamesTheCowAndItYieldsMilk()
         {
@@ -85,6 +85,7 @@ namespace Game.Tests
             Run("invoke PastureIPC.SetProduction Cow", "point 8 1", "frames 10", "key Mouse1", "frames 3"); // with the pasture selected, a right-click on the stockpile links it
             Assert.True(pasture.outputStockpiles.Contains(stockpile), $"stockpile {stockpile?.tiles.Count} sel {Resolve<SelectionController>().SelectedObject?.name}");
             Assert.True(RunUntil(() => cow.pasture == pasture, 4000), "not tamed"); // taming is among the settlers' idle tasks
+            Assert.True(RunUntil(() => pasture.tiles.Contains(cow.GetTile()), 2000), $"cow at {cow.GetTile().x},{cow.GetTile().y}"); // it walks into its pasture
             Assert.True(RunUntil(() => Count("Milk") > 0, 3000), "no milk");
         }
 

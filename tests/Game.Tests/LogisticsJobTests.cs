@@ -277,7 +277,7 @@ namespace Game.Tests
         }
 
         /// <summary>Job 35: a belt laid from the middle of another turns that tile into a distributor with two outputs, the belt
-        /// on and the branch; it hands the wood on to one of them.</summary>
+        /// on and the branch, each link marked; it hands the wood on to one of them.</summary>
         [Fact]
         public void ABranchMakesADistributorThatPassesTheWoodOn()
         {
@@ -290,6 +290,7 @@ namespace Game.Tests
             Assert.Equal("ConveyorDistributor", distributor?.GetObjectType().name);
             Tile end = TileManager.Get(wood.x, wood.y + 4), branch = TileManager.Get(wood.x + 1, wood.y + 3);
             Assert.Equal(new[] { end, branch }.OrderBy(t => t.x), distributor.outs.Select(o => o.nextBelt.tile).OrderBy(t => t.x));
+            Assert.Equal(new[] { "ConveyorDistPart", "ConveyorDistPart", "ConveyorDistPartIn" }, distributor.distVisualization.objects.Select(o => o.name).OrderBy(n => n)); // a marker per output and input
             Build("Inserter", wood.x, wood.y + 1);
             RunUntil(() => end.itemsOnTile.Any() || branch.itemsOnTile.Any(), 1500);
         }

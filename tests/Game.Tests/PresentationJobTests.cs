@@ -25,7 +25,7 @@ namespace Game.Tests
             Host.Engine.Boot();
             var repo = Resolve<ObjectTypeRepo>();
             var settler = repo.Get("SettlerMale").modelInfo;
-            Assert.Equal((1, 2), (settler.Prefabs.Count, settler.Prefabs[0].Length)); // one model, its two frames the .vox's two models
+            Assert.Equal((1, 4), (settler.Prefabs.Count, settler.Prefabs[0].Length)); // one model, its four frames the .vox's four models
             Assert.Equal(5, repo.Get("bonfire").modelInfo.Prefabs.Count); // bonfire1.vox .. bonfire5.vox
             var wood = repo.Get("Wood");
             Assert.Equal((64, "gen Wood"), (wood.modelInfo.icon.width, wood.modelInfo.icon.name));
@@ -37,7 +37,7 @@ namespace Game.Tests
             Assert.Equal(64 * 0.85f, sprite.width, 3);
             StartMap(30);
             var walker = Object.FindObjectsOfType<ActorCC>().First(a => a.faction == Faction.Player).GetComponent<AnimationCC>();
-            Assert.Equal(2, walker.FrameCount);
+            Assert.Equal(4, walker.FrameCount);
         }
 
         /// <summary>Job 55: the Stockpile tool colours the buildable overlay per tile (valid tiles blue, others red); selecting
@@ -55,8 +55,9 @@ namespace Game.Tests
             Assert.All(tiles, t => Assert.Equal(StockpileZoneCC._TileValid(t) ? overlay.Buildable : overlay.UnBuildable, tex.GetPixel(t.x, t.y)));
             var bonfire = Object.FindObjectsOfType<ClaimCC>().Single(c => c.GetObjectType().name == "bonfire");
             var at = TileManager.Get(bonfire.gameObject);
-            Run("key Cancel", $"point {at.x} {at.y}", "frames 3", "key Mouse0", "frames 3");
-            Assert.Same(bonfire.gameObject, Resolve<SelectionController>().SelectedObject);
+            Run("key Cancel");
+            RunUntil(() => Object.FindObjectsOfType<ActorCC>().All(a => Vector3.Distance(a.transform.position, bonfire.transform.position) > 2), 1000); // a settler in front of it takes the click
+            Select(bonfire, at.x, at.y);
             var zones = (Texture2D)Object.FindObjectOfType<ZoneColorOverlay>().GetComponent<MeshRenderer>().material.mainTexture;
             Assert.All(tiles, t => Assert.Equal(t.faction == Faction.Player ? 0.5f : 0f, zones.GetPixel(t.x, t.y).a));
             Assert.Contains(Object.FindObjectsOfType<GameObject>(), g => g.name.StartsWith("SelectionArrow") && g.activeSelf && TileManager.Get(g) == at);
@@ -65,14 +66,15 @@ namespace Game.Tests
         /// <summary>Job 56: in a started map the day advances and sets the clock and the light; the shader settings and the (dry)
         /// weather set the colour grading; the fog lifts around the settlers; the coast and centre ambience loop the WaterAmbiance
         /// clip at the corners and centre of the 32-tile map, at the volume the setting gives; placing a zone plays the PlaceZone
-        /// clip; the settlers' steps raise clouds and the trees sway in the wind; the daytime playlist plays a mod's custom track.</summary>
+        /// clip; the settlers' steps raise clouds and the trees sway in the wind; the music plays the game's own blank clip, and a
+        /// mod's custom track replaces it in the daytime playlist.</summary>
         [Fact]
         public void DayFogAmbienceSoundAndMusic()
         {
             string mod = Path.Combine(Application.persistentDataPath, "MyMods", "Music");
             Directory.CreateDirectory(Path.Combine(mod, "data", "Music"));
             File.WriteAllText(Path.Combine(mod, "ModInfo.xml"), "<info><UserModInfo><ModName>Music</ModName></UserModInfo></info>");
-            File.WriteAllText(Path.Combine(mod, "data", "Music", "Music.xml"), "<info><CustomMusicInfo><Filename>song.ogg</Filename></CustomMusicInfo></info>");
+            File.WriteAllText(Path.Combine(mod, "data", "Music", "Music.xml"), "<info><CustomMusicInfo><Filename>song.ogg</Filename><RemoveVanillaMusic>1</RemoveVanillaMusic></CustomMusicInfo></info>");
             var ogg = new byte[44]; // an Ogg header only: 8000 Hz (byte 40), 80000 samples (granule, byte 6): 10 seconds
             System.Text.Encoding.ASCII.GetBytes("OggS").CopyTo(ogg, 0); BitConverter.GetBytes(80000L).CopyTo(ogg, 6); BitConverter.GetBytes(8000).CopyTo(ogg, 40);
             File.WriteAllBytes(Path.Combine(mod, "song.ogg"), ogg);
@@ -101,8 +103,9 @@ namespace Game.Tests
             Run("key Stockpile", $"point {settler.x} {settler.y}", "frames 3", "key Mouse0", "frames 3");
             Assert.Contains(Object.FindObjectOfType<WorldController>().GetComponents<AudioSource>(), s => s.clip == Resolve<AudioClipRepo>().Get("PlaceZone").AudioClips[0]);
             Assert.Contains(Object.FindObjectsOfType<GameObject>(true), g => g.name.StartsWith("MovementCloud")); // walking settlers' step clouds
-            var music = Object.FindObjectsOfType<MusicPlayer>().Select(m => m.GetComponent<AudioSource>()).Single(s => s.isPlaying);
-            Assert.Equal(10f, music.clip.length);
+            var music = Object.FindObjectsOfType<MusicPlayer>().Single(m => m.GetComponent<AudioSource>().isPlaying);
+            Assert.Equal(0f, music.GetComponent<AudioSource>().clip.length); // the game's own blank clip, playing since the menu
+            Assert.Equal(10f, Assert.Single(music.clipsDaytime).length); // the mod's track has taken its place in the daytime playlist
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Game.Tests
         public void ClaimingTheFlagRecruitsASettler()
         {
             StartMap(30);
-            var recruit = Assert.Single(Settlers(), a => a.faction == Faction.Neutral);
+            var recruit = Assert.Single(Settlers(), a => a.faction == Faction.Neutral && a.type.Colonist); // not the cow
             Run("invoke BuildPanel.OnClickBuildingType Banner", "point 8 8", "frames 10", "point 8 8", "key Mouse0", "frames 40");
             Assert.Empty(Object.FindObjectsOfType<RecruitingCC>()); // the flag is gone
             Assert.Equal(Faction.Player, recruit.faction);
