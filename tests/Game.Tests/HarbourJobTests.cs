@@ -42,6 +42,7 @@ namespace Game.Tests
             Assert.Equal((barrels, crates), (harbour.outputStockpiles.Single(), harbour.inputStockpiles.Single()));
             var info = Resolve<GlobalInfo>();
             Assert.Equal(100, info.Money); // Coast's AddMoneyInfo
+            Assert.Single(Resolve<MapInfo>().CIs<TerrainInfo>()); // Coast is a terrain itself: no grassland added
             Assert.True(RunUntil(() => Objects("Crate").Length == 0 && barrels.tiles.Sum(t => t.itemsOnTile.Count()) >= 6, 4000),
                 $"money {info.Money} crates {Objects("Crate").Length} barrels {barrels.tiles.Sum(t => t.itemsOnTile.Count())}/{Objects("Barrel").Length} ship {harbour.supplyingShip.shipState} stored {harbour.storage.StoredItems().Count()}"); // 2 unloaded, a stack imported
             int stacks = (Objects("Barrel").Length - 2) / 4;

@@ -133,9 +133,12 @@ namespace Game.Tests
             StartMap();
             Run("invoke ShipIPC.UnloadAll");
             RunUntil(() => Objects("Crate").Any(c => c.GetTile()?.faction == Faction.Player), 3000);
-            Run("invoke ShipIPC.HaltUnloadAll", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TradeCaravan",
-                "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 3", "key Mouse0", "frames 3");
-            var offer = Object.FindObjectOfType<TradeCaravanCC>().TradeOffers().Single(o => o.offer.name == "Crate");
+            Run("invoke ShipIPC.HaltUnloadAll");
+            Build("TradeCaravan", 10, 3);
+            Select(Object.FindObjectOfType<TradeCaravanCC>(), 10, 3);
+            var offers = Object.FindObjectOfType<TradeCaravanCC>().TradeOffers();
+            Assert.Equal(5, offers.Count);
+            var offer = offers.Single(o => o.offer.name == "Crate");
             Assert.True(offer.ReceiveGoodsPerOfferGoods > 0);
             int crates = Objects("Crate").Length, goods = Objects(offer.receive.name).Length;
             Run("click TradeCaravanIPC/Crate", "frames 3");

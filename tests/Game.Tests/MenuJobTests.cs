@@ -153,7 +153,7 @@ namespace Game.Tests
             Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 100");
             Assert.Equal(SceneNames.MainScene, ActiveScene);
             Assert.True(first == null); // a new scene
-            Assert.Equal((8, 7), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed));
+            Assert.Equal((16, 7, 4, 4), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed, Objects("SettlerMale").Length, Objects("SettlerFemale").Length)); // the Islet's tiny map holds the default 4 + 4 settlers
             Run("key space", "invoke GameController.GoToMainMenu", "invoke ConfirmationController.Yes", "frames 300");
             Assert.Equal(SceneNames.MainMenu, ActiveScene);
             Assert.Null(Object.FindObjectOfType<LoadingScreenController>());

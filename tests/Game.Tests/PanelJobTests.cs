@@ -68,6 +68,7 @@ namespace Game.Tests
             var panels = Object.FindObjectOfType<InfoPanelController>();
             var actor = panels.selectedGameObject.GetComponent<ActorCC>();
             Assert.NotNull(actor);
+            Assert.True(Object.FindObjectsOfType<ActorCC>().Select(a => a.GetName()).Distinct().Count() > 1); // names from the name table
             Assert.Equal(Vector3.one, panels.transform.Find("ActorIPC").localScale); // shown panels have full scale, hidden ones none
             Run("invoke NameIPC.UpdateName Bob");
             Assert.Equal("Bob", actor.GetName());
@@ -103,11 +104,13 @@ namespace Game.Tests
             StartMap();
             Run("frames 300"); // the screen refreshes its rows every second; assisted mode hands out the professions once, in the first five seconds
             var screen = Object.FindObjectOfType<SettlerManagementScreen>();
-            var settlers = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player).ToList();
+            var settlers = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player && a.name.StartsWith("Settler")).ToList(); // the cow is no settler
             Assert.Equal(settlers.Count, screen.SettlerPanel.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            Assert.Contains(screen.GetComponentsInChildren<UnityEngine.UI.RawImage>(true), i => i.texture?.name == "Hut"); // the Construction group's header icon
             Run("invoke SettlerManagementScreen.ResetTasks", "key ColonistScreen"); // Reset, then the key closes the screen
             Assert.All(settlers, a => Assert.False(a.workSystem.preference.GetTaskPriority("Construction")));
-            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Hut", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Escape", "frames 130");
+            Build("Hut", 10, 3);
+            Run("frames 130");
             Assert.NotEmpty(Object.FindObjectsOfType<ConstructionJobCC>()); // the hut waits for a builder
             var warnings = Object.FindObjectOfType<WarningCountUpdater>().GetComponent<TMPro.TextMeshProUGUI>();
             Assert.Equal("1", warnings.text);

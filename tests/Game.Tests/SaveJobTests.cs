@@ -91,7 +91,7 @@ namespace Game.Tests
             Assert.Equal(SceneNames.MainScene, ActiveScene);
             var map = Resolve<MapInfo>();
             Assert.Same(island.CreateMap(), map);
-            Assert.Subset(map.elements.OfType<ModifierInfo>().Select(m => m.Description).ToHashSet(), new[] { "Modifier.TerrainShapeFlat", "Modifier.ResourcesBasic", "Modifier.MapGoalEarnMoney" }.ToHashSet());
+            Assert.Subset(map.elements.OfType<ModifierInfo>().Select(m => m.Description).ToHashSet(), new[] { "Modifier.ShapeFlat", "Modifier.ResourcesBasic", "Modifier.MapGoalEarnMoney" }.ToHashSet());
             Assert.Equal(48 * 48, TileManager.tiles.Length);
             var wood = Resolve<TagRepo>().Items.Count(i => i.GetObjectType().name == "Wood");
             var settlers = Object.FindObjectsOfType<ActorCC>().Count(a => a.faction == Faction.Player);
