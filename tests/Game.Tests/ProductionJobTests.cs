@@ -69,18 +69,21 @@ namespace Game.Tests
         {
             StartMap();
             int wood = Count("Wood");
-            Build("Sawmill", 6, 8);
-            Build("RecyclingWorkshop", 6, 11);
-            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
-            Run("key Stockpile", "point 4 8", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Plank",
-                "point 6 11", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
-            Run("key Stockpile", "point 8 11", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Wood",
-                "point 6 11", "frames 3", "key Mouse0", "frames 3", "point 8 11", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
+            Build("Sawmill", 10, 3);
+            Build("RecyclingWorkshop", 10, 6);
+            var sawmill = TileManager.Get(10, 3).stuffOnTile.Single(o => o.GetObjectType().name == "Sawmill").transform;
+            Select(sawmill, 10, 3);
+            Run("click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 8 3", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Plank",
+                "point 10 6", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 12 6", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Wood",
+                "point 10 6", "frames 3", "key Mouse0", "frames 3", "point 12 6", "frames 3", "key Mouse1", "frames 3", "key Cancel", "frames 1");
             var recycler = Object.FindObjectOfType<RecyclingWorkshopCC>();
             Assert.Single(recycler.inputStockpiles);
             Assert.Single(recycler.outputStockpiles);
             Assert.True(RunUntil(() => Count("Plank") == 1, 3000), $"planks {Count("Plank")}");
-            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Select(sawmill, 10, 3);
+            Run("click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
             Assert.True(RunUntil(() => Count("Plank") == 0, 3000), $"planks {Count("Plank")}");
             Assert.Equal(wood, Count("Wood"));
         }

@@ -29,7 +29,7 @@ namespace Game.Tests
         {
             Host.Engine.Boot();
             Run(Skirmish);
-            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Outpost", "point 6 8", "frames 10", "key Mouse0", "frames 1", "key Cancel"); // built at once
+            Build("Outpost", 12, 2); // built at once
             var start = Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList();
             Run("frames 100", "key Pause", "key QuickSave");
             Assert.NotEqual(start, Object.FindObjectsOfType<ActorCC>().Select(a => a.transform.position).ToList()); // the settlers moved

@@ -21,19 +21,19 @@ namespace Game.Tests
 
         /// <summary>
         /// A small map with the Railway modifier (track parts lying about); once the camera has zoomed out, the track tool lays
-        /// a straight line x 0..11 at z 9 (turned right to run along x), then the build panel places station A over x 0..2,
+        /// a straight line x 0..11 at z 8 (turned right to run along x), then the build panel places station A over x 0..2,
         /// station B over x 9..11 and the train factory over x 3..5.
         /// </summary>
         static (TrainStationCC a, TrainStationCC b) StartRailway()
         {
             StartTrackTool();
-            Click(0, 9);
-            Click(11.3f, 9); // the cursor right of the tile's centre: the last piece points on along x
-            Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainStation");
-            Click(1, 9);
-            Click(10, 9);
-            Run("invoke BuildPanel.OnClickBuildingType TrainFactory");
-            Click(4, 9);
+            Click(0, 8);
+            Click(11.3f, 8); // the cursor right of the tile's centre: the last piece points on along x
+            Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TrainFactory");
+            Click(4, 8);
+            Run("invoke BuildPanel.OnClickBuildingType TrainStation");
+            Click(1, 8);
+            Click(10, 8);
             Run("key Cancel", "frames 2");
             var stations = Object.FindObjectsOfType<TrainStationCC>().OrderBy(s => s.transform.position.x).ToArray();
             Assert.Equal(2, stations.Length);
@@ -49,11 +49,11 @@ namespace Game.Tests
         }
 
         /// <summary>Selects the factory at x, buys a train there and, with its locomotive selected, right-clicks the given stations into its schedule.</summary>
-        static Train BuyTrain(params TrainStationCC[] schedule) => BuyTrainAt(4, schedule);
+        static Train BuyTrain(params TrainStationCC[] schedule) => BuyTrainAt(4, 8, schedule);
 
-        static Train BuyTrainAt(float x, params TrainStationCC[] schedule)
+        static Train BuyTrainAt(int x, int z, params TrainStationCC[] schedule)
         {
-            Click(x, 9);
+            Select(Object.FindObjectOfType<TrainFactoryCC>(), x, z);
             Run("invoke TrainFactoryIPC.BuildTrain TrainLocomotive", "frames 2");
             var train = Object.FindObjectsOfType<LocomotiveCC>().Select(l => l.train).Single(t => !t.GetSchedule().Any());
             foreach (var s in schedule) Click(s.transform.position.x, s.transform.position.z, "Mouse1");
@@ -67,9 +67,9 @@ namespace Game.Tests
             var (a, b) = StartRailway();
             Assert.Equal(12, Resolve<TrackNetworkManager>().trackNodes.Count); // twelve pieces, each linked to its neighbours
             Assert.All(Object.FindObjectsOfType<TrackCC>(), t => Assert.Equal("TracksStraight", t.GetObjectType().name));
-            foreach (var s in new[] { a, b }) Run($"point {s.transform.position.x} 9", "frames 10", "key Mouse0", "frames 1", "invoke TypeFilterIPC.ToggleGood Wood"); // both stations take Wood
-            Click(1, 9);
-            Click(10, 9, "Mouse1"); // with A selected, a right-click on B: A hands its goods on to B
+            foreach (var s in new[] { a, b }) Run($"point {s.transform.position.x} 8", "frames 10", "key Mouse0", "frames 1", "invoke TypeFilterIPC.ToggleGood Wood"); // both stations take Wood
+            Click(1, 8);
+            Click(10, 8, "Mouse1"); // with A selected, a right-click on B: A hands its goods on to B
             Assert.Contains(b, a.GetLogisticsTargets());
             var train = BuyTrain(b, a);
             Assert.Equal(3, train.wagons.Count); // the factory's size: the locomotive and two wagons
@@ -92,7 +92,7 @@ namespace Game.Tests
             var first = BuyTrain(b);
             RunUntil(() => b.registeredTrains.Contains(first), 1500); // it waits at B: B's section stays reserved
             Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TracksSemaphore", "key RotateRight"); // facing +x, towards B
-            Click(8, 9);
+            Click(8, 8);
             Run("key Cancel", "frames 2");
             var semaphore = Object.FindObjectOfType<SemaphoreCC>();
             Assert.NotNull(semaphore);
@@ -133,7 +133,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "TracksStraight", "TracksStraight", "TracksStraight", "TracksRamp1", "TracksRamp2", "TracksBridge", "TracksRamp2", "TracksRamp1", "TracksCurve" }, laid);
             Assert.Equal("TracksCurve", TileManager.Get(8, 11).stuffOnTile.Single(o => o.GetComponent<TrackCC>() != null).GetObjectType().name);
             var b = Object.FindObjectOfType<TrainStationCC>();
-            var train = BuyTrainAt(1, b);
+            var train = BuyTrainAt(1, 9, b);
             float top = 0; // the locomotive's greatest height on the way
             for (int i = 0; i < 60 && !b.registeredTrains.Contains(train); i++, top = Math.Max(top, train.locomotive.transform.position.y)) Run("frames 5");
             Assert.Contains(train, b.registeredTrains);
@@ -143,7 +143,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A road laid across the line at x 6 crosses the track; a railway crossing set beside it at (5, 8), facing the line, stands
+        /// A road laid across the line at x 6 crosses the track; a railway crossing set beside it at (5, 7), facing the line, stands
         /// open and closes its gate while the bought train holds the line. With a semaphore at x 8 before B (where that train
         /// waits) and a pre-signal at x 7 before it, a second train sets the pre-signal to yellow, which holds it.
         /// </summary>
@@ -153,10 +153,10 @@ namespace Game.Tests
             var (_, b) = StartRailway();
             Run("key Road", "invoke BuildTools.RoadLayer.StartNewRoad Road");
             Click(6, 7);
-            Click(6, 11);
+            Click(6, 10);
             Run("key Cancel", "invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType RailwayCrossing");
-            Assert.True(TileManager.Get(6, 9).road != null && TileManager.Get(6, 9).HasTrack); // the road crosses the track
-            Click(5, 8);
+            Assert.True(TileManager.Get(6, 8).road != null && TileManager.Get(6, 8).HasTrack); // the road crosses the track
+            Click(5, 7);
             Run("key Cancel", "frames 30");
             var gate = Object.FindObjectOfType<RailwayCrossingCC>().transform.GetChild(0);
             Assert.Equal(75, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // open
@@ -164,9 +164,9 @@ namespace Game.Tests
             RunUntil(() => b.registeredTrains.Contains(first), 1500); // over the crossing to B
             Assert.Equal(0, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // closed while the train holds the line
             Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TracksSemaphore", "key RotateRight");
-            Click(8, 9);
+            Click(8, 8);
             Run("invoke BuildPanel.OnClickBuildingType TracksSemaphorePre", "key RotateRight");
-            Click(7, 9);
+            Click(7, 8);
             Run("key Cancel", "frames 2");
             var pre = Object.FindObjectsOfType<SemaphoreCC>().Single(s => s.GetObjectType().name == "TracksSemaphorePre");
             Assert.True(pre.Green());
