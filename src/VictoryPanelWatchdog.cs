@@ -29,10 +29,12 @@ public class VictoryPanelWatchdog {
 
 	void CheckCanLeave() {
 		var iswon = objectiveWatchdog.IsWon();
-		// A win reached before the world finished loading, from objectives or the saved won flag,
-		// counts as already won, so the signal and victory screen are not repeated after a load.
+		// A win reached before the world finished loading, from the saved won flag or on a map
+		// without objectives, counts as already won, so the signal and victory screen are not
+		// repeated after a load. A new map's objectives are made after its tiles, and until then
+		// IsWon() has no groups to check.
 		if (!worldController.IsFinished) {
-			if (iswon || globalInfo.won) {
+			if (iswon && mapInfo.CI<ObjectiveGroupInfo>() == null || globalInfo.won) {
 				alreadywon = true;
 			}				
 		}

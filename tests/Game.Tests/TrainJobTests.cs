@@ -161,7 +161,7 @@ namespace Game.Tests
             var gate = Object.FindObjectOfType<RailwayCrossingCC>().transform.GetChild(0);
             Assert.Equal(75, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // open
             var first = BuyTrain(b);
-            RunUntil(() => b.registeredTrains.Contains(first), 1500); // over the crossing to B
+            RunUntil(() => first.locomotive.transform.position.x > 10, 1500); // over the crossing to B (whose crane may send it on at once: nothing to load)
             Assert.Equal(0, Quaternion.Angle(gate.localRotation, Quaternion.identity), 0); // closed while the train holds the line
             Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType TracksSemaphore", "key RotateRight");
             Click(8, 8);
