@@ -60,10 +60,11 @@ namespace Game.Tests
         public void AnAutoFarmPlantsGrowsAndHarvestsWheatByItself()
         {
             StartMap();
-            Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType AutoFarm", "point 4 8", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 1");
+            Build("AutoFarm", 9, 4);
             var farm = Object.FindObjectOfType<AutoFarmCC>();
             Assert.True(RunUntil(() => farm.GetComponent<ConstructionJobCC>() == null, 3000), "not built");
-            Run("point 4 8", "frames 10", "key Mouse0", "frames 3", "invoke FarmProductionSelectorIPC.SetProduction Wheat");
+            Select(farm, 9, 4);
+            Run("invoke FarmProductionSelectorIPC.SetProduction Wheat");
             Assert.Equal("Wheat", farm.plantType?.name);
             var field = farm.storage.allTiles[3]; // after the seed, water and exit tiles
             Assert.True(RunUntil(() => field.plant != null, 1000), "not planted");

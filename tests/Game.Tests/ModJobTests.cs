@@ -53,8 +53,9 @@ namespace Game.Tests
             var hut = repo.SafeGet("ModHut");
             Assert.True(hut != null && BuildPanel.UserCanBuild(hut) && hut.mod.modinfo.ModName == "Beta");
             Assert.False(File.Exists(Path.Combine(Mods, "Beta", "errors.txt")));
-            Run("key space", "frames 30", "key BuildCatMisc", "frames 1", "invoke BuildPanel.OnClickBuildingType ModHut", "point 6 8", "frames 10", "key Mouse0", "frames 1");
-            Assert.Contains(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8) && j.GetObjectType() == hut); // placed in the territory
+            Run("key space", "frames 30", "key BuildCatMisc", "frames 1");
+            Build("ModHut", 8, 8);
+            Assert.Contains(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(8, 8) && j.GetObjectType() == hut); // placed in the territory
         }
 
         /// <summary>Started with the argument disablemods, the program finds and loads no mod.</summary>

@@ -23,10 +23,6 @@ namespace Game.Tests
             return $"point {Mathf.Round(go.transform.position.x)} {Mathf.Round(go.transform.position.z)}";
         }
 
-        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z) and puts the build tool away.</summary>
-        static void Build(string type, int x, int z) => Run("invoke BuildPanel.ActivatePanel", "frames 1", $"invoke BuildPanel.OnClickBuildingType {type}",
-            $"point {x} {z}", "frames 10", "key Mouse0", "frames 1", "key Cancel", "frames 1");
-
         /// <summary>Job 42: the Plank is picked in the Sawmill's production selector after settlers have looked at the idle Sawmill; settlers carry in
         /// 2 Wood and 1 Plank comes out.</summary>
         [Fact]
@@ -34,11 +30,11 @@ namespace Game.Tests
         {
             StartMap();
             int wood = Count("Wood");
-            Build("Sawmill", 6, 8);
+            Build("Sawmill", 8, 8);
             var sawmill = Object.FindObjectOfType<ManualWorkshopCC>();
             Assert.Empty(sawmill.jobs); // two recipes: none runs until one is picked
             Run("frames 400"); // settlers look at the idle Sawmill before the player picks its recipe
-            Select(sawmill, 6, 8);
+            Select(sawmill, 8, 8);
             Run("click ProductionSelectorIPC/Plank", "frames 1");
             Assert.Equal("Wood,Wood=>Plank", Assert.Single(sawmill.jobs).ToString());
             Assert.True(RunUntil(() => Count("Plank") == 1, 3000), $"planks {Count("Plank")}");
@@ -52,11 +48,13 @@ namespace Game.Tests
         {
             StartMap();
             int wood = Count("Wood");
-            Build("AutoSawmill", 6, 8);
-            Run("point 6 8", "frames 10", "key Mouse0", "frames 3", "click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
-            Run("key Stockpile", "point 4 8", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3", "key Mouse0", "frames 3", "invoke TypeFilterIPC.ToggleGood Wood");
-            Run("point 6 8", "frames 3", "key Mouse1", "frames 3");
+            Build("AutoSawmill", 8, 8);
             var workshop = Object.FindObjectOfType<AutomaticWorkshopCC>();
+            Select(workshop, 8, 8);
+            Run("click ProductionSelectorIPC/Plank", "frames 1", "key Cancel", "frames 1");
+            Run("key Stockpile", "point 4 8", "frames 3", "key Mouse0", "frames 3", "key Cancel", "frames 3");
+            Select(Object.FindObjectOfType<StockpileZoneCC>(), 4, 8);
+            Run("invoke TypeFilterIPC.ToggleGood Wood", "point 8 8", "frames 3", "key Mouse1", "frames 3");
             Assert.Contains(Object.FindObjectOfType<StockpileZoneCC>(), workshop.inputStockpiles);
             Assert.True(RunUntil(() => Count("Plank") == 1, 4000), $"planks {Count("Plank")}");
             Assert.Equal(wood - 2, Count("Wood"));
@@ -119,7 +117,7 @@ namespace Game.Tests
         public void ASettlerWorksTheTreadmill()
         {
             StartMap();
-            Build("Treadmill", 6, 8);
+            Build("Treadmill", 8, 8);
             var generator = Object.FindObjectOfType<PowerGeneratorCC>().GetComponent<AnimationCC>();
             Assert.True(RunUntil(() => Resolve<FactionUtil>().All(Faction.Player).Any(a => a.workSystem.task?.activetask is Actions.Power), 3000));
             var frames = new System.Collections.Generic.HashSet<int>();
