@@ -31,13 +31,13 @@ namespace Game.Tests
             Click(outside.x, outside.y); // beyond the border: refused; a click on no UI element takes the focus from the search box
             Assert.Null(JobAt(outside.x, outside.y));
             Assert.False(Object.FindObjectOfType<KeyLockManager>().keysLocked);
-            Click(6, 8); // inside the bonfire's claim: a blueprint waiting for settlers
-            var job = JobAt(6, 8);
+            Click(8, 8); // inside the bonfire's claim: a blueprint waiting for settlers
+            var job = JobAt(8, 8);
             Assert.NotNull(job);
             Assert.Equal("Hut", job.GetObjectType().name);
-            Assert.Equal(Faction.Player, TileManager.Get(6, 8).faction);
-            Click(6, 8); // the tile now holds the blueprint: refused, no second one
-            Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(6, 8));
+            Assert.Equal(Faction.Player, TileManager.Get(8, 8).faction);
+            Click(8, 8); // the tile now holds the blueprint: refused, no second one
+            Assert.Single(Object.FindObjectsOfType<ConstructionJobCC>(), j => TileManager.Get(j) == TileManager.Get(8, 8));
             Run("key Mine"); // the hotkeys work again
             Assert.IsType<DoMine>(Object.FindObjectOfType<InputManager>().currentAction);
         }
@@ -53,10 +53,10 @@ namespace Game.Tests
             int variation = build.variation;
             Run("key RotateRight", "key CycleVariation");
             Assert.Equal((90, (variation + 1) % 5), (build.rotation, build.variation));
-            Click(6, 8);
-            var outpost = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
+            Click(8, 8);
+            var outpost = TileManager.Get(8, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
             Assert.Equal(90, Mathf.RoundToInt(outpost.transform.eulerAngles.y));
-            Run("key Cancel", "drag 6 8 6 8 LeftAlt", "frames 6");
+            Run("key Cancel", "drag 8 8 8 8 LeftAlt", "frames 6");
             Assert.Equal("Outpost", ((DoBuild)Object.FindObjectOfType<InputManager>().currentAction).type.name);
         }
 
@@ -72,10 +72,10 @@ namespace Game.Tests
             var bonfire = TileManager.Get(Object.FindObjectOfType<PlayerClaimCC>());
             Click(bonfire.x, bonfire.y); // selects the bonfire: its panel offers the five colours
             Run("invoke PlayerClaimCC.SetColor 1", "frames 2"); // the panel's second colour
-            Assert.Equal(1, TileManager.Get(6, 8).claim.color);
+            Assert.Equal(1, TileManager.Get(8, 8).claim.color);
             Run("invoke BuildPanel.ActivatePanel", "frames 1", "invoke BuildPanel.OnClickBuildingType Hut");
-            Click(6, 8);
-            var job = JobAt(6, 8);
+            Click(8, 8);
+            var job = JobAt(8, 8);
             Assert.False(selected.CanAccess(job));
             Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a != selected && a.faction == Faction.Player && a.CanAccess(job));
         }
@@ -111,15 +111,15 @@ namespace Game.Tests
         public void Job28_RemoveZoneCancelsABlueprintAndDeconstructsAnOutpostWithItsWoodBack()
         {
             StartMapAndPickHut();
-            Click(6, 8);
+            Click(8, 8);
             var wood = Resolve<ObjectTypeRepo>().Get("Wood");
             int before = Resolve<TagRepo>().CountItems(wood);
             Run("invoke BuildPanel.OnClickBuildingType Outpost");
             Click(9, 8);
             var outpost = TileManager.Get(9, 8).stuffOnTile.First(o => o.name.StartsWith("Outpost"));
             Assert.Equal(before - 1, Resolve<TagRepo>().CountItems(wood));
-            Run("key RemoveZone", "drag 6 8 9 8");
-            Assert.Null(JobAt(6, 8));
+            Run("key RemoveZone", "drag 8 8 9 8");
+            Assert.Null(JobAt(8, 8));
             Assert.True(outpost == null);
             Assert.Equal(before, Resolve<TagRepo>().CountItems(wood));
         }
@@ -130,13 +130,13 @@ namespace Game.Tests
         public void Job29_TheBuiltHutIsUpgradedToACabin()
         {
             StartMapAndPickHut();
-            Click(6, 8);
-            var hut = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
+            Click(8, 8);
+            var hut = TileManager.Get(8, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
             for (int i = 0; i < 20 && hut.GetComponent<ConstructionJobCC>() != null; i++) Run("frames 200");
             Run("key Cancel");
-            Click(6, 8);
+            Select(hut.transform, 8, 8);
             Run("click UpgradeableBuildingIPC/Upgrade to");
-            GameObject Cabin() => TileManager.Get(6, 8).stuffOnTile.FirstOrDefault(o => o.name.StartsWith("Cabin") && o.GetComponent<ConstructionJobCC>() == null);
+            GameObject Cabin() => TileManager.Get(8, 8).stuffOnTile.FirstOrDefault(o => o.name.StartsWith("Cabin") && o.GetComponent<ConstructionJobCC>() == null);
             for (int i = 0; i < 30 && Cabin() == null; i++) Run("frames 200");
             Assert.True(hut == null);
             Assert.NotNull(Cabin());
@@ -146,8 +146,8 @@ namespace Game.Tests
         public void Job27_SettlersCarryTheWoodAndBuildTheHut()
         {
             StartMapAndPickHut();
-            Click(6, 8);
-            var hut = TileManager.Get(6, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
+            Click(8, 8);
+            var hut = TileManager.Get(8, 8).stuffOnTile.First(o => o.name.StartsWith("Hut"));
             var woodType = Resolve<ObjectTypeRepo>().Get("Wood");
             int wood = Resolve<TagRepo>().CountItems(woodType);
             for (int i = 0; i < 20 && hut.GetComponent<ConstructionJobCC>() != null; i++) Run("frames 200");

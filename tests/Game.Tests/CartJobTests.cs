@@ -18,7 +18,9 @@ namespace Game.Tests
         [Fact]
         public void Job37_ACartCarriesWoodFromOneStationToTheLinkedOne()
         {
-            StartSkirmish("key Speed4", "frames 330"); // the camera zooms out before the mouse points at tiles
+            // the camera zooms out before the mouse points at tiles; the game is sped up only then: at four times the speed a
+            // settler would by now sleep on a station's tile, and the click meant for the station would select the settler
+            StartSkirmish("frames 330", "key Speed4");
             var wood = Objects("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, 5)
                 .All(d => TileManager.Get(t.x, t.y + d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player));
             int x = wood.x, z = wood.y;
@@ -27,8 +29,9 @@ namespace Game.Tests
             Build("OverheadConveyorStation", x, z + 5);
             Run("frames 10");
             var cart = Assert.Single(Object.FindObjectsOfType<OverheadConveyorCartCC>()); // one network, one cart
-            Run($"point {x} {z + 2}", "frames 10", "key Mouse0", "frames 1", $"point {x} {z + 5}", "frames 10", "key Mouse1", "frames 1");
             var a = TileManager.Get(x, z + 2).stuffOnTile.FirstComponent<OverheadConveyorCC>();
+            Select(a, x, z + 2);
+            Run($"point {x} {z + 5}", "frames 10", "key Mouse1", "frames 1");
             var b = TileManager.Get(x, z + 5);
             Assert.Equal(b.stuffOnTile.FirstComponent<OverheadConveyorCC>(), Assert.Single(a.linkedStations));
             Build("Inserter", x, z + 1);

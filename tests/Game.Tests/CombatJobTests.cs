@@ -50,18 +50,20 @@ namespace Game.Tests
         public void ASettlerHealsWhileSleepingAndTrainsAtADummy()
         {
             StartSkirmish("key Speed4", "frames 40");
-            Run("invoke BuildPanel.ActivatePanel", "frames 1", "click BuildPanel/TrainingDummy", "point 6 8", "frames 5", "point 6 8",
+            Run("invoke BuildPanel.ActivatePanel", "frames 1", "click BuildPanel/Training dummy", "point 8 8", "frames 5", "point 8 8",
                 "key Mouse0", "frames 1", "key Cancel", "frames 1", "invoke SettlerManagementScreen.AssignAutomatically");
             Assert.NotNull(Object.FindObjectOfType<TrainingDummyCC>());
             var settlers = Resolve<FactionUtil>().All(Faction.Player).ToList();
 
             for (int i = 0; i < 15 && !settlers.Any(a => a.IsSleeping); i++) Run("frames 20");
             var hp = settlers.First(a => a.IsSleeping).GetComponent<HitpointCC>();
-            int popups = Object.FindObjectsOfType<Transform>().Count(t => t.name == "RegenPopup");
+            // the popups over it (a settler's level-up elsewhere shows a popup of that name too)
+            int Popups() => Object.FindObjectsOfType<Transform>().Count(t => t.name == "RegenPopup" && t.position == hp.transform.position);
+            int popups = Popups();
             hp.Damage(2);
             Assert.Equal(48, hp.hitpoints);
             Run("frames 100"); // at least three passes of the every-second manager
-            Assert.Equal((50, popups + 2), (hp.hitpoints, Object.FindObjectsOfType<Transform>().Count(t => t.name == "RegenPopup")));
+            Assert.Equal((50, popups + 2), (hp.hitpoints, Popups()));
 
             var combat = Resolve<TaskGroupRepo>().Get("Combat");
             ActorCC Trainee() => settlers.FirstOrDefault(a => a.workSystem.task?.activetask is Actions.CombatTrain);
