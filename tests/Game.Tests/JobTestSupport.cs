@@ -31,11 +31,13 @@ namespace Game.Tests
             return done();
         }
 
-        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z), or dragged along to (x, z2).</summary>
-        public static void Build(string type, int x, int z, int z2 = -1)
+        /// <summary>Places <paramref name="type"/> from the build panel on tile (x, z), or dragged along to (x, z2), turned by
+        /// <paramref name="rotation"/> degrees (RotateRight, 90 a press).</summary>
+        public static void Build(string type, int x, int z, int z2 = -1, int rotation = 0)
         {
             if (!Object.FindObjectsOfType<BuildPanel>(true).First().gameObject.activeSelf) Run("invoke BuildPanel.ActivatePanel", "frames 1"); // the button toggles the panel
             Run($"invoke BuildPanel.OnClickBuildingType {type}");
+            for (int r = 0; r < rotation; r += 90) Run("key RotateRight");
             if (z2 >= 0) Run($"drag {x} {z} {x} {z2}", "frames 2");
             // A settler walking over the tile refuses the click; the player clicks again.
             for (int i = 0; i < 5 && !TileManager.Get(x, z).stuffOnTile.Any(o => o.GetObjectType().name == type); i++) Run($"point {x} {z}", "frames 10", "key Mouse0", "frames 1");

@@ -12,7 +12,7 @@ namespace Game.Tests
     [Collection("Engine")]
     public class LogisticsJobTests
     {
-        static void StartMap() => StartSkirmish("frames 30", "key Speed4");
+        static void StartMap() => StartSkirmish("frames 330", "key Speed4"); // the camera zooms out before the mouse points at tiles
 
         /// <summary>Runs frames in steps of 100 until the condition holds (at most <paramref name="max"/> frames).</summary>
         static void RunUntil(Func<bool> done, int max) => Assert.True(Play.RunUntil(done, max));
@@ -49,7 +49,7 @@ namespace Game.Tests
         {
             var ship = ShipCC.instance.transform.position;
             at = $"point {ship.x + 3} {ship.z}";
-            var zone = Stockpile("Crate", at, at, "frames 3", "key Mouse0");
+            var zone = Stockpile("Crate", at, at, "frames 10", "key Mouse0"); // the game's cursor eases to the mouse over some frames
             Assert.Single(zone.tiles);
             return zone;
         }
@@ -146,11 +146,13 @@ namespace Game.Tests
             Assert.Equal(goods + offer.ReceiveGoodsPerOfferGoods, Objects(offer.receive.name).Length);
         }
 
-        /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards +z).</summary>
+        /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards -z: towards +z the spawn's
+        /// berries and trees stand in the way), and <paramref name="side"/> on either side of those. The layouts run towards -z,
+        /// so the inserters are turned by 180 degrees.</summary>
         static Tile WoodTile(int free, out int count, int side = 0)
         {
             var wood = Objects("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, free).All(d => Enumerable.Range(-side, 2 * side + 1)
-                .All(x => TileManager.Get(t.x + x, t.y + d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
+                .All(x => TileManager.Get(t.x + x, t.y - d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
             count = wood.itemsOnTile.Count();
             return wood;
         }
@@ -162,9 +164,9 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(5, out int count);
-            Run("key Conv", $"point {wood.x} {wood.y + 2}", "frames 3", "key Mouse0", "frames 3", $"point {wood.x} {wood.y + 5}", "frames 3", "key Mouse0", "frames 3", "key Cancel");
-            Build("Inserter", wood.x, wood.y + 1);
-            var far = TileManager.Get(wood.x, wood.y + 5);
+            Run("key Conv", $"point {wood.x} {wood.y - 2}", "frames 3", "key Mouse0", "frames 3", $"point {wood.x} {wood.y - 5}", "frames 3", "key Mouse0", "frames 3", "key Cancel");
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
+            var far = TileManager.Get(wood.x, wood.y - 5);
             RunUntil(() => far.itemsOnTile.Count() == count, 1500);
             Assert.Empty(wood.itemsOnTile);
         }
@@ -175,9 +177,9 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(2, out int count);
-            Build("Inserter", wood.x, wood.y + 1);
-            Assert.NotNull(TileManager.Get(wood.x, wood.y + 1).stuffOnTile.FirstComponent<InserterCC>());
-            var beyond = TileManager.Get(wood.x, wood.y + 2);
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
+            Assert.NotNull(TileManager.Get(wood.x, wood.y - 1).stuffOnTile.FirstComponent<InserterCC>());
+            var beyond = TileManager.Get(wood.x, wood.y - 2);
             RunUntil(() => beyond.itemsOnTile.Count() == count, 1500);
             Assert.Empty(wood.itemsOnTile);
         }
@@ -189,18 +191,18 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(4, out int count, 1);
-            Build("Depot", wood.x, wood.y + 3);
+            Build("Depot", wood.x, wood.y - 3);
             var depot = Object.FindObjectOfType<DepotStorageCC>();
             RunUntil(() => depot.GetComponent<ConstructionJobCC>() == null, 3000); // settlers build it; its crane comes with the finished building
-            Build("EntryHopper", wood.x, wood.y + 2);
-            Build("ExitHopper", wood.x + 1, wood.y + 2);
-            var exit = TileManager.Get(wood.x + 1, wood.y + 2);
+            Build("EntryHopper", wood.x, wood.y - 2);
+            Build("ExitHopper", wood.x + 1, wood.y - 2);
+            var exit = TileManager.Get(wood.x + 1, wood.y - 2);
             // Selects the exit hopper (a settler passing by may take the click: the player clicks again) and ticks wood in its filter.
             for (int i = 0; i < 5 && Object.FindObjectOfType<InfoPanelController>().selectedGameObject != exit.hopper.gameObject; i++)
                 Run($"point {exit.x} {exit.y}", "frames 2", "key Mouse0", "frames 3");
             Run("invoke TypeFilterIPC.ToggleGood Wood");
             Assert.Contains(Resolve<ObjectTypeRepo>().Get("Wood"), exit.hopper.GetComponent<ExitHopperCC>().typeFilter.acceptedtypes);
-            Build("Inserter", wood.x, wood.y + 1);
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
             RunUntil(() => exit.itemsOnTile.Count() == count, 2000);
             Assert.Empty(wood.itemsOnTile);
         }
@@ -213,12 +215,12 @@ namespace Game.Tests
             StartMap();
             var wood = WoodTile(4, out int count, 1);
             var items = wood.itemsOnTile.ToList();
-            Build("GarbageDump", wood.x, wood.y + 3);
+            Build("GarbageDump", wood.x, wood.y - 3);
             var dump = Object.FindObjectOfType<GarbageDumpCC>();
             RunUntil(() => dump.GetComponent<ConstructionJobCC>() == null, 3000);
-            Build("EntryHopper", wood.x, wood.y + 2);
-            Assert.Contains(TileManager.Get(wood.x, wood.y + 2).hopper.GetComponent<EntryHopperCC>(), dump.hoppers.EntryHoppers);
-            Build("Inserter", wood.x, wood.y + 1);
+            Build("EntryHopper", wood.x, wood.y - 2);
+            Assert.Contains(TileManager.Get(wood.x, wood.y - 2).hopper.GetComponent<EntryHopperCC>(), dump.hoppers.EntryHoppers);
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
             RunUntil(() => Objects("Garbage").Any(g => g.GetTile()?.garbageDump == dump), 2000); // the first wood came in as garbage
             Assert.True(items.Count(i => i == null) >= 1);
             RunUntil(() => items.All(i => i == null) && Objects("Garbage").Length == 0, 2000); // all wood taken in, all garbage gone
@@ -230,18 +232,18 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(4, out int count);
-            Build("FilterInserter", wood.x, wood.y + 3);
-            var filter = TileManager.Get(wood.x, wood.y + 3).stuffOnTile.FirstComponent<FilterInserterCC>();
+            Build("FilterInserter", wood.x, wood.y - 3, rotation: 180);
+            var filter = TileManager.Get(wood.x, wood.y - 3).stuffOnTile.FirstComponent<FilterInserterCC>();
             for (int i = 0; i < 5 && Object.FindObjectOfType<InfoPanelController>().selectedGameObject != filter.gameObject; i++)
-                Run($"point {wood.x} {wood.y + 3}", "frames 2", "key Mouse0", "frames 3");
+                Run($"point {wood.x} {wood.y - 3}", "frames 2", "key Mouse0", "frames 3");
             Run("invoke TypeFilterIPC.ToggleGood Wood"); // the filter starts with every type ticked
             Assert.DoesNotContain(Resolve<ObjectTypeRepo>().Get("Wood"), filter.typeFilter.acceptedtypes);
-            Build("Inserter", wood.x, wood.y + 1);
-            var between = TileManager.Get(wood.x, wood.y + 2);
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
+            var between = TileManager.Get(wood.x, wood.y - 2);
             RunUntil(() => between.itemsOnTile.Count() == count, 1500);
             Run("frames 300");
             Assert.Equal(count, between.itemsOnTile.Count());
-            Assert.Empty(TileManager.Get(wood.x, wood.y + 4).itemsOnTile);
+            Assert.Empty(TileManager.Get(wood.x, wood.y - 4).itemsOnTile);
         }
 
         /// <summary>Job 34: wood lying in a stockpile that takes wood stays there until the player, with that stockpile
@@ -252,8 +254,8 @@ namespace Game.Tests
             StartMap();
             var wood = WoodTile(3, out _);
             var items = wood.itemsOnTile.ToList();
-            string At(int d) => $"point {wood.x} {wood.y + d}";
-            var from = Stockpile("Wood", At(1), $"drag {wood.x} {wood.y + 1} {wood.x} {wood.y}"); // over the wood and the tile after it (a click away from a drag's start selects an area)
+            string At(int d) => $"point {wood.x} {wood.y - d}";
+            var from = Stockpile("Wood", At(1), $"drag {wood.x} {wood.y - 1} {wood.x} {wood.y}"); // over the wood and the tile after it (a click away from a drag's start selects an area)
             Assert.Same(from, wood.zone);
             var to = Stockpile("Wood", At(3), At(3), "frames 3", "key Mouse0");
             Run(At(1), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse1", "frames 3");
@@ -268,14 +270,14 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(7, out int count);
-            string At(int d) => $"point {wood.x} {wood.y + d}";
+            string At(int d) => $"point {wood.x} {wood.y - d}";
             Run("key Conv", At(2), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse0", "frames 3", // two low belts
                 "key CycleVariation", At(5), "frames 3", "key Mouse0", "frames 3", // a ramp up and a high belt
                 "key CycleVariation", At(7), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a ramp down and a low belt
             Assert.Equal(new[] { "ConveyorBeltRampUp", "ConveyorBeltHigh", "ConveyorBeltRampDown", "ConveyorBeltStraight" },
-                Enumerable.Range(4, 4).Select(d => TileManager.Get(wood.x, wood.y + d).belt?.GetObjectType().name));
-            Build("Inserter", wood.x, wood.y + 1);
-            var far = TileManager.Get(wood.x, wood.y + 7);
+                Enumerable.Range(4, 4).Select(d => TileManager.Get(wood.x, wood.y - d).belt?.GetObjectType().name));
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
+            var far = TileManager.Get(wood.x, wood.y - 7);
             RunUntil(() => far.itemsOnTile.Count() == count, 1500);
         }
 
@@ -286,15 +288,15 @@ namespace Game.Tests
         {
             StartMap();
             var wood = WoodTile(4, out _, 1);
-            string At(int dx, int d) => $"point {wood.x + dx} {wood.y + d}";
+            string At(int dx, int d) => $"point {wood.x + dx} {wood.y - d}";
             Run("key Conv", At(0, 2), "frames 3", "key Mouse0", "frames 3", At(0, 4), "frames 3", "key Mouse0", "frames 3", "key Cancel", // a belt along z
                 "key Conv", At(0, 3), "frames 3", "key Mouse0", "frames 3", At(1, 3), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a branch from its middle
-            var distributor = TileManager.Get(wood.x, wood.y + 3).belt;
+            var distributor = TileManager.Get(wood.x, wood.y - 3).belt;
             Assert.Equal("ConveyorDistributor", distributor?.GetObjectType().name);
-            Tile end = TileManager.Get(wood.x, wood.y + 4), branch = TileManager.Get(wood.x + 1, wood.y + 3);
+            Tile end = TileManager.Get(wood.x, wood.y - 4), branch = TileManager.Get(wood.x + 1, wood.y - 3);
             Assert.Equal(new[] { end, branch }.OrderBy(t => t.x), distributor.outs.Select(o => o.nextBelt.tile).OrderBy(t => t.x));
             Assert.Equal(new[] { "ConveyorDistPart", "ConveyorDistPart", "ConveyorDistPartIn" }, distributor.distVisualization.objects.Select(o => o.name).OrderBy(n => n)); // a marker per output and input
-            Build("Inserter", wood.x, wood.y + 1);
+            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
             RunUntil(() => end.itemsOnTile.Any() || branch.itemsOnTile.Any(), 1500);
         }
     }
