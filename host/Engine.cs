@@ -71,8 +71,10 @@ namespace Host
                         field.onEndEdit.Invoke(field.text);
                         Output($"[host] typed '{field.text}' into {parts[1]}; scene {Scene()}");
                         break;
-                    case "click":
-                        Output($"[host] {Click(line.Trim().Substring(6).Split('/'))}; scene {Scene()}");
+                    case "click": // click LABEL [Mouse1]: the left button (or Mouse1, the right; Mouse2, the middle) pressed on it
+                        var mouse = parts.Length > 2 && parts[^1].StartsWith("Mouse", StringComparison.OrdinalIgnoreCase) ? parts[^1] : null;
+                        var label = line.Trim().Substring(6);
+                        Output($"[host] {Click((mouse != null ? label.Substring(0, label.Length - mouse.Length).TrimEnd() : label).Split('/'), mouse ?? "Mouse0")}; scene {Scene()}");
                         break;
                     case "invoke":
                         Output($"[host] {Invoke(parts[1], parts.Skip(2).ToArray())}");
@@ -81,7 +83,7 @@ namespace Host
                         Application.Quit();
                         break;
                     default:
-                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, point X Z, drag X1 Z1 X2 Z2 [KEY], invoke Type.Method [args], click LABEL, type LABEL TEXT, quit)");
+                        Output($"[host] unknown command '{parts[0]}' (frames N, key NAME, point X Z, drag X1 Z1 X2 Z2 [KEY], invoke Type.Method [args], click LABEL [Mouse1], type LABEL TEXT, quit)");
                         break;
                 }
             }
@@ -117,7 +119,7 @@ namespace Host
         /// each earlier part held by an ancestor (e.g. "Music/ImageRight": the right arrow of the Music row), as the player's
         /// click does; else the button holding a plain text that holds it.
         /// </summary>
-        static string Click(string[] path)
+        static string Click(string[] path, string mouse)
         {
             bool Has(Transform t, string part) => t.name.Contains(part, StringComparison.OrdinalIgnoreCase) || (t.GetComponent<TMPro.TextMeshProUGUI>()?.text?.Contains(part, StringComparison.OrdinalIgnoreCase) ?? false);
             bool Under(Transform t, int i) => i < 0 || (t != null && (Has(t, path[i]) ? Under(t.parent, i - 1) : Under(t.parent, i)));
@@ -127,8 +129,9 @@ namespace Host
                     ?? Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Where(x => x.GetComponent<WelmeraButton>() == null && Has(x.transform, path[^1]) && Under(x.transform.parent, path.Length - 2))
                         .Select(x => x.GetComponentInParent<WelmeraButton>()).FirstOrDefault(x => x != null) // a plain text inside a button: the click goes to the button
                     ?? throw new ArgumentException("no active button " + string.Join("/", path));
-            Input.Press("Mouse0"); // the left button is down while the button takes the click
-            try { b.OnPointerDown(new UnityEngine.EventSystems.PointerEventData()); } finally { Input.Release("Mouse0"); }
+            Input.Press(mouse); // the button is down while the object's pointer-down handlers take the press, as the event system hands it on
+            var press = new UnityEngine.EventSystems.PointerEventData { button = (UnityEngine.EventSystems.PointerEventData.InputButton)(mouse[^1] - '0') };
+            try { foreach (var h in b.GetComponents<UnityEngine.EventSystems.IPointerDownHandler>()) h.OnPointerDown(press); } finally { Input.Release(mouse); }
             return $"clicked {(b.transform.parent != null ? b.transform.parent.name + "/" : "")}{b.name} '{b.GetComponent<TMPro.TextMeshProUGUI>()?.text}'";
         }
 

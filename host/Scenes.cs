@@ -33,7 +33,9 @@ namespace Host
                 credits.textMesh = new GameObject("Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(CreditsAutoScroller)).GetComponent<TMPro.TextMeshProUGUI>();
                 credits.textMesh.transform.SetParent(credits.transform);
                 foreach (var panel in new[] { skirmish, credits.gameObject, Add<TutorialSelectionScreen>("TutorialSelectionScreen").gameObject, Add<SettingsScreenController>("SettingsScreen").gameObject, Add<ModInfoScreen>("ModInfoScreen").gameObject }) panel.SetActive(false);
-                foreach (var panel in new ModalPanel[] { Add<CampaignSettingsScreen>("CampaignSettingsScreen"), Add<SaveScreenController>("SaveScreen") }) panel.gameObject.SetActive(false); // opened by their buttons
+                var load = Add<SaveScreenController>("SaveScreen");
+                load.disableSave = true; // the menu's save screen loads: no Save, the latest save preselected
+                foreach (var panel in new ModalPanel[] { Add<CampaignSettingsScreen>("CampaignSettingsScreen"), load }) panel.gameObject.SetActive(false); // opened by their buttons
                 var notes = Add<VersionInfoDisplay>("VersionInfo").gameObject.AddComponent<PageSelectionController>(); // the patch notes, paged
                 var link = Add<WebLinkOpener>("WebLink");
                 link.URL = "https://example.org/";
@@ -55,7 +57,7 @@ namespace Host
                 Common();
                 Add<DayNight>("DayNight");
                 Add<WeatherController>("WeatherController");
-                Add<SettlerManagementScreen>("SettlerManagementScreen");
+                Add<SettlerManagementScreen>("SettlerManagementScreen").gameObject.AddComponent<ClosedOnceLoaded>(); // the world's loading builds its rows, then it is closed as the other panels
                 Add<ScreenPositionManager>("ScreenPositionManager"); // the saved screen positions (keys ScreenPosition 1-4)
                 Add<DoFollow>("DoFollow"); // the Follow key
                 var orbit = Add<Cinemachine.CinemachineVirtualCamera>("VirtualCamera").gameObject.AddComponent<Cinemachine.CinemachineOrbitalTransposer>(); // the camera's orbit: its master sync turns it on a middle-button drag
@@ -134,6 +136,20 @@ namespace Host
         {
             public Component[] components;
             public override void InstallBindings() { foreach (var c in components) Container.Bind(c.GetType()).FromInstance(c); }
+        }
+
+        /// <summary>
+        /// A panel the world's loading fills (the settler screen: its rows are built under it, which needs it active) stands open
+        /// until the map has started, then closed as the scene's other panels; its key opens it.
+        /// </summary>
+        class ClosedOnceLoaded : MonoBehaviour
+        {
+            void Update()
+            {
+                if (FindObjectOfType<WorldController>()?.IsFinished != true) return;
+                gameObject.SetActive(false);
+                Destroy(this);
+            }
         }
 
         static void UI(string path, Type with = null) => Resources.RegisterPrefab(path, go =>

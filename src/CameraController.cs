@@ -4,7 +4,8 @@ using Zenject;
 
 /// <summary>
 /// The game camera (on the GameObject with the Camera). It looks down at the CameraTarget from
-/// height, which eases toward heighttarget at zoomSpeed; zooming changes heighttarget.
+/// height, which eases toward heighttarget at zoomSpeed; zooming changes heighttarget. It stands
+/// turned about the target by the orbit's angle, CameraRotationSync.rotation.
 /// </summary>
 [Bind(Bind.From.ComponentInHierarchy)]
 public class CameraController : MonoBehaviour
@@ -69,8 +70,8 @@ public class CameraController : MonoBehaviour
         height = Mathf.Lerp(height, heighttarget, Mathf.Clamp01(zoomSpeed * Time.unscaledDeltaTime));
         if (cameraTarget != null)
         {
-            transform.rotation = Quaternion.Euler(angle, 0, 0);
-            transform.position = cameraTarget.transform.position + new Vector3(0, height, -height / Mathf.Tan(angle * Mathf.Deg2Rad));
+            transform.rotation = Quaternion.Euler(angle, CameraRotationSync.rotation, 0);
+            transform.position = cameraTarget.transform.position + Quaternion.Euler(0, CameraRotationSync.rotation, 0) * new Vector3(0, height, -height / Mathf.Tan(angle * Mathf.Deg2Rad));
         }
 
         UpdateDoF();

@@ -108,7 +108,7 @@ public class InjectionFastPath
     public TradeCaravanRecipeGenerator tradeCaravanRecipeGenerator => Get<TradeCaravanRecipeGenerator>();
     public MiningExecutor miningExecutor => Get<MiningExecutor>();
     public InserterPartFactory partFactory => Get<InserterPartFactory>();
-    public ConveyorBeltDistVisualization distVisualization => Get<ConveyorBeltDistVisualization>();
+    public ConveyorBeltDistVisualization distVisualization => diContainer.Resolve<ConveyorBeltDistVisualization>(); // bound Transient: each belt its own markers
     public WarningFlagSpawnerList warningFlagSpawnerList => Get<WarningFlagSpawnerList>();
 
     // Actors

@@ -69,7 +69,7 @@ public class SaveScreenController : ModalPanel
         {
             var file = saver.GetLatestSaveFile();
             if (file != null)
-                SelectSaveGame(file);
+                SelectSaveGame(Path.GetFileNameWithoutExtension(file)); // the full path's bare name, as the list's entries select
         }
         else
         {

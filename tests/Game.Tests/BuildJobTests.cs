@@ -140,6 +140,15 @@ namespace Game.Tests
             for (int i = 0; i < 30 && Cabin() == null; i++) Run("frames 200");
             Assert.True(hut == null);
             Assert.NotNull(Cabin());
+            // Job 21: a left click on the builder's message (the hut's upgrade done) selects the builder and moves the camera to its tile; a right click dismisses it.
+            Run("key Cancel", "click finished building");
+            Assert.NotNull(Resolve<SelectionController>().SelectedObject?.GetComponent<ActorCC>());
+            var target = Object.FindObjectOfType<CameraTarget>().transform.position;
+            Assert.True(Vector2.Distance(new Vector2(target.x, target.z), new Vector2(8, 8)) < 2); // the builder's tile beside the hut, now a cabin
+            int Messages() => Object.FindObjectsOfType<MessagePanelController>().Count(m => m.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Contains("finished building"));
+            int shown = Messages();
+            Run("click finished building Mouse1", "frames 20");
+            Assert.Equal(shown - 1, Messages());
         }
 
         [Fact]

@@ -282,20 +282,25 @@ namespace Game.Tests
         }
 
         /// <summary>Job 35: a belt laid from the middle of another turns that tile into a distributor with two outputs, the belt
-        /// on and the branch, each link marked; it hands the wood on to one of them.</summary>
+        /// on and the branch, each link marked; a branch from the belt's first tile makes a second distributor, which marks its own
+        /// links. The wood is handed on to one of the outputs.</summary>
         [Fact]
         public void ABranchMakesADistributorThatPassesTheWoodOn()
         {
             StartMap();
-            var wood = WoodTile(4, out _, 1);
+            var wood = WoodTile(5, out _, 1);
             string At(int dx, int d) => $"point {wood.x + dx} {wood.y - d}";
-            Run("key Conv", At(0, 2), "frames 3", "key Mouse0", "frames 3", At(0, 4), "frames 3", "key Mouse0", "frames 3", "key Cancel", // a belt along z
-                "key Conv", At(0, 3), "frames 3", "key Mouse0", "frames 3", At(1, 3), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a branch from its middle
-            var distributor = TileManager.Get(wood.x, wood.y - 3).belt;
+            Run("key Conv", At(0, 2), "frames 3", "key Mouse0", "frames 3", At(0, 5), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a belt along z
+            foreach (int d in new[] { 4, 2 }) // a branch from its middle, then one from its first tile
+                Run("key Conv", At(0, d), "frames 3", "key Mouse0", "frames 3", At(1, d), "frames 3", "key Mouse0", "frames 3", "key Cancel");
+            var distributor = TileManager.Get(wood.x, wood.y - 4).belt;
             Assert.Equal("ConveyorDistributor", distributor?.GetObjectType().name);
-            Tile end = TileManager.Get(wood.x, wood.y - 4), branch = TileManager.Get(wood.x + 1, wood.y - 3);
+            Tile end = TileManager.Get(wood.x, wood.y - 5), branch = TileManager.Get(wood.x + 1, wood.y - 4);
             Assert.Equal(new[] { end, branch }.OrderBy(t => t.x), distributor.outs.Select(o => o.nextBelt.tile).OrderBy(t => t.x));
             Assert.Equal(new[] { "ConveyorDistPart", "ConveyorDistPart", "ConveyorDistPartIn" }, distributor.distVisualization.objects.Select(o => o.name).OrderBy(n => n)); // a marker per output and input
+            var first = TileManager.Get(wood.x, wood.y - 2).belt;
+            Assert.Equal(2, first.distVisualization.objects.Count(o => o != null)); // the second distributor's two outputs
+            Assert.All(new[] { distributor, first }, d => Assert.All(d.distVisualization.objects, o => Assert.True(Vector3.Distance(o.transform.position, d.transform.position) < 1))); // each around its own tile
             Build("Inserter", wood.x, wood.y - 1, rotation: 180);
             RunUntil(() => end.itemsOnTile.Any() || branch.itemsOnTile.Any(), 1500);
         }

@@ -38,7 +38,10 @@ namespace Game.Tests
         public void SkirmishMapIsBuiltFromTheChosenModifiersAndSeed()
         {
             Host.Engine.Boot();
-            Run("invoke MainMenuController.StartMap", "frames 1", "click PanelPresets/Islet", "click PanelModifiers/Tiny map", "click PanelSeed/Randomize");
+            Run("invoke MainMenuController.StartMap", "frames 1");
+            var groups = Object.FindObjectOfType<SkirmishSettingsScreenModifiers>().PanelModifiers.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text);
+            Assert.Contains(groups, t => t.StartsWith("<b>Flat land</b>")); // the terrain-shape group shows its default, not "?"
+            Run("click PanelPresets/Islet", "click PanelModifiers/Tiny map", "click PanelSeed/Randomize");
             var settings = Resolve<SkirmishSettings>();
             int seed = settings.MapSeed;
             Assert.NotEqual(7, seed); // Islet's own seed, replaced
@@ -114,7 +117,7 @@ namespace Game.Tests
         }
 
         /// <summary>Job 8: a setting's arrow changes it, it is saved to settings.ini and applied (UI scale on the canvas);
-        /// the language arrows switch the language.</summary>
+        /// the language arrows switch the language, which falls back to English where it lacks a key.</summary>
         [Fact]
         public void SettingIsSavedAndAppliedAndLanguageSwitches()
         {
@@ -123,9 +126,13 @@ namespace Game.Tests
             Assert.Contains("UIScale=11", System.IO.File.ReadAllLines(UserFile("settings.ini")));
             Assert.Equal(1920f * 10 / 11, Object.FindObjectOfType<UnityEngine.UI.CanvasScaler>().referenceResolution.x, 2);
             bool englishFirst = Resolve<LocalizationRepo>().AvailableLanguages.IndexOf("English") == 0;
-            Run("click Language/" + (englishFirst ? "ImageRight" : "ImageLeft"));
+            var warnings = new System.Collections.Generic.List<string>();
+            void Warned(LogType type, string text) { if (type == LogType.Warning) warnings.Add(text); }
+            Debug.OnLog += Warned;
+            try { Run("click Language/" + (englishFirst ? "ImageRight" : "ImageLeft")); } finally { Debug.OnLog -= Warned; }
             Assert.Contains("Language=Deutsch", System.IO.File.ReadAllLines(UserFile("settings.ini")));
             Assert.Equal("Starten", Resolve<Localization>().Get("UI.Start"));
+            Assert.DoesNotContain("No fallback dictionary specified.", warnings); // German names English as its fallback for the keys it lacks
         }
 
         /// <summary>Jobs 9, 11: the credits show the backers in order in place of BACKERS; patch notes page; quit ends.</summary>
@@ -153,7 +160,8 @@ namespace Game.Tests
             Run("invoke GameController.RestartMap", "invoke ConfirmationController.Yes", "frames 100");
             Assert.Equal(SceneNames.MainScene, ActiveScene);
             Assert.True(first == null); // a new scene
-            Assert.Equal((16, 7, 4, 4), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed, Objects("SettlerMale").Length, Objects("SettlerFemale").Length)); // the Islet's tiny map holds the default 4 + 4 settlers
+            Assert.Equal((24, 7, 4, 4), (Resolve<MapInfo>().CINN<MapSizeInfo>().Size, Resolve<MapInfo>().MapSeed, Objects("SettlerMale").Length, Objects("SettlerFemale").Length)); // the Islet's tiny map holds the default 4 + 4 settlers
+            Assert.All(new[] { "Tree", "Rock" }, type => Assert.NotEmpty(Objects(type))); // and its forced trees and rocks
             Run("key space", "invoke GameController.GoToMainMenu", "invoke ConfirmationController.Yes", "frames 300");
             Assert.Equal(SceneNames.MainMenu, ActiveScene);
             Assert.Null(Object.FindObjectOfType<LoadingScreenController>());

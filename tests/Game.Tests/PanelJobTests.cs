@@ -21,6 +21,7 @@ namespace Game.Tests
         {
             Host.Engine.Boot();
             Run("invoke TutorialSelectionScreen.ActivatePanel", "click Zoom and mine", "frames 100", "key space", "frames 60", "key Mine");
+            Assert.NotEmpty(Objects("Rock")); // the tiny map leaves spawn points for its forced rocks: something to mine
             var input = Object.FindObjectOfType<InputManager>();
             Assert.Null(input.currentAction); // blocked by the map's LockButtonInfo
             Assert.False(Object.FindObjectsOfType<WelmeraButton>().Single(b => b.Identifier == "Mine").enabled);
@@ -53,6 +54,9 @@ namespace Game.Tests
             Run("drag 3 3 9 3 Mouse2"); // a middle-button drag turns the camera; Shift+ScreenPosition2 saves the angle too
             var turned = CameraRotationSync.rotation;
             Assert.NotEqual(0f, turned);
+            var camera = Camera.main.transform;
+            Assert.Equal(0, Mathf.DeltaAngle(turned, camera.eulerAngles.y), 1); // the camera stands turned about its target, facing it
+            Assert.Equal(1, Vector3.Dot(camera.forward, (CameraTarget - camera.position).normalized), 3);
             Run("key LeftShift+ScreenPosition2", "drag 9 3 3 3 Mouse2");
             Assert.NotEqual(turned, CameraRotationSync.rotation);
             Run("key ScreenPosition2", "frames 1");
@@ -94,20 +98,23 @@ namespace Game.Tests
             Assert.StartsWith("Wood", Texts(tree.MainPanel.transform));
         }
 
-        /// <summary>Jobs 22 and 21: the settler screen (open after loading: the world's loading builds its head row) lists the
-        /// settlers; Reset turns their task groups off, so a new hut
+        /// <summary>Jobs 22 and 21: the settler screen (closed at the start, opened by its key; the world's loading builds its head
+        /// row, with an icon per colour zone) lists the settlers; Reset turns their task groups off, so a new hut
         /// raises a warning flag (no worker) that the status bar counts; automatic assignment gives the groups back and the
         /// flag goes. The map's win message is in the message log.</summary>
         [Fact]
         public void TheSettlerScreenResetsAndAssignsTasksAndAWarningIsCounted()
         {
             StartMap();
-            Run("frames 300"); // the screen refreshes its rows every second; assisted mode hands out the professions once, in the first five seconds
-            var screen = Object.FindObjectOfType<SettlerManagementScreen>();
+            var screen = Object.FindObjectsOfType<SettlerManagementScreen>(true).Single();
+            Assert.False(screen.gameObject.activeSelf); // closed when the map starts; its key opens it
+            Run("key ColonistScreen", "frames 300"); // the screen refreshes its rows every second; assisted mode hands out the professions once, in the first five seconds
             var settlers = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player && a.name.StartsWith("Settler")).ToList(); // the cow is no settler
             Assert.Equal(settlers.Count, screen.SettlerPanel.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
-            Assert.Contains(screen.GetComponentsInChildren<UnityEngine.UI.RawImage>(true), i => i.texture?.name == "Hut"); // the Construction group's header icon
-            Run("invoke SettlerManagementScreen.ResetTasks", "key ColonistScreen"); // Reset, then the key closes the screen
+            var icons = screen.HeadPanel.GetComponentsInChildren<UnityEngine.UI.RawImage>(true);
+            Assert.Contains(icons, i => i.texture?.name == "Hut"); // the Construction group's header icon
+            Assert.Equal(5, icons.Where(i => i.texture?.name == "bonfire").Select(i => i.texture).Distinct().Count()); // each colour zone's own bonfire
+            Run("invoke SettlerManagementScreen.ResetTasks", "key Cancel"); // Reset, then Escape closes the screen
             Assert.All(settlers, a => Assert.False(a.workSystem.preference.GetTaskPriority("Construction")));
             Build("Hut", 10, 3);
             Run("frames 130");

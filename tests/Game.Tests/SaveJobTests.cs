@@ -44,7 +44,8 @@ namespace Game.Tests
         }
 
         /// <summary>Jobs 7 and 6: the save screen saves under the proposed name (Save on, Load and Delete off while no such file
-        /// exists); after a later quick save, the menu's resume (on) loads the newest, the save screen loads the chosen one,
+        /// exists); after a later quick save, the menu's resume (on) loads the newest, the menu's save screen (the latest save picked, no
+        /// Save) loads the chosen one,
         /// and deletes it once confirmed.</summary>
         [Fact]
         public void SaveScreenSavesLoadsAndDeletesAChosenGameAndResumeTakesTheLatest()
@@ -64,7 +65,10 @@ namespace Game.Tests
             Run("invoke MainMenuController.ResumeGame", "frames 200");
             Assert.Equal((SceneNames.MainScene, quick), (ActiveScene, State()));
             Host.Engine.Boot();
-            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Load", "frames 200");
+            Run("invoke SaveScreenController.ActivatePanel");
+            screen = Object.FindObjectOfType<SaveScreenController>(); // the menu's: it loads, so Save is off and the latest save (the quick save) is preselected
+            Assert.Equal((false, true), (screen.saveButton.enabled, screen.loadButton.enabled));
+            Run("invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Load", "frames 200");
             Assert.Equal((SceneNames.MainScene, game1), (ActiveScene, State()));
             Host.Engine.Boot();
             Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.SelectSaveGame game_1", "invoke SaveScreenController.Delete");
