@@ -12,7 +12,7 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CarriageJobTests
     {
-        static void RunUntil(Func<bool> done, int max) => Assert.True(Play.RunUntil(done, max));
+        static void RunUntil(Func<bool> done, int max, int step = 100) => Assert.True(Play.RunUntil(done, max, step));
 
         /// <summary>The free stretch of the player's ground, 3 tiles wide (x-1..x+1) and z..z+<paramref name="length"/> long, farthest from the settlers' camp.</summary>
         static Tile FreeStretch(int length) => TileManager.tiles.Cast<Tile>().Where(t => t != null && Enumerable.Range(-1, 3).All(dx => Enumerable.Range(-1, length + 2)
@@ -41,7 +41,7 @@ namespace Game.Tests
             Select(b, at.x, at.y + 4);
             Run("invoke TypeFilterIPC.ToggleGood Wood");
             GameObject wood = null;
-            RunUntil(() => (wood = Objects("Wood").FirstOrDefault(w => w.transform.parent?.GetComponent<V>() != null)) != null, 2000);
+            RunUntil(() => (wood = Objects("Wood").FirstOrDefault(w => w.transform.parent?.GetComponent<V>() != null)) != null, 2000, 10); // watched closely: the drive is short
             RunUntil(() => b.storage.StoredItems().Contains(wood), 2000);
         }
 

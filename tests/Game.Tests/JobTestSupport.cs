@@ -24,10 +24,10 @@ namespace Game.Tests
             Run(then);
         }
 
-        /// <summary>Runs frames in steps of 100 until the condition holds or the frames run out; tells whether it holds.</summary>
-        public static bool RunUntil(Func<bool> done, int maxFrames)
+        /// <summary>Runs frames in steps of <paramref name="step"/> until the condition holds or the frames run out; tells whether it holds.</summary>
+        public static bool RunUntil(Func<bool> done, int maxFrames, int step = 100)
         {
-            for (int n = 0; n < maxFrames && !done(); n += 100) Run("frames 100");
+            for (int n = 0; n < maxFrames && !done(); n += step) Run("frames " + step);
             return done();
         }
 

@@ -96,17 +96,18 @@ namespace Game.Tests
             StartMap();
             var zone = CrateStockpile(out var at);
             var ship = ShipCC.instance;
-            Run($"point {ship.transform.position.x} {ship.transform.position.z}", "frames 3", "key Mouse0", "frames 3", at, "frames 3", "key Mouse1", "frames 3");
+            SelectShip();
+            Run(at, "frames 3", "key Mouse1", "frames 3");
             Assert.Contains(zone, ship.outputStockpiles);
             RunUntil(() => Crates().Any(c => c.GetTile() == zone.tiles[0]), 3000);
             Assert.True(ship.cargoHold.Get("Crate").content < 3);
         }
 
-        /// <summary>Selects the ship with a click on it.</summary>
+        /// <summary>Selects the ship with a click on it (again, while a settler or the cow standing there takes the click).</summary>
         static void SelectShip()
         {
             var ship = ShipCC.instance.transform.position;
-            Run($"point {ship.x} {ship.z}", "frames 3", "key Mouse0", "frames 3");
+            Select(ShipCC.instance, Mathf.RoundToInt(ship.x), Mathf.RoundToInt(ship.z));
         }
 
         /// <summary>Job 32: a button in the ship's cargo panel orders one of its goods out: the crate button one crate,
