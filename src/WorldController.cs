@@ -48,6 +48,10 @@ public class WorldController : MonoBehaviour
 
     private void Start()
     {
+        // Clears the win flag that a previous map may have left set, before the new map's
+        // loading is checked for a win; a loaded save sets it again from the save.
+        globalInfo.won = false;
+
         camera = Camera.main;
 
         if (camera != null)
@@ -81,10 +85,6 @@ public class WorldController : MonoBehaviour
             {
                 yield return null;
             }
-
-            // Clears the win flag that a previous map may have left set, before either branch
-            // runs.
-            globalInfo.won = false;
 
             if (globalInfo.filename != null)
             {

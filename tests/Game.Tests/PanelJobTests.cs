@@ -14,13 +14,15 @@ namespace Game.Tests
 
         static Vector3 CameraTarget => Object.FindObjectOfType<CameraTarget>().transform.position;
 
-        /// <summary>Jobs 16 and 19: tutorial 2 locks the Mine key; scrolling completes the first objective group, the next one
-        /// starts and unlocks it, so the key starts its tool; zooming completes the last group and the map is won.</summary>
+        /// <summary>Jobs 16 and 19: tutorial 2, reached by tutorial 1's "Next tutorial", locks the Mine key; scrolling completes the
+        /// first objective group, the next one starts and unlocks it, so the key starts its tool; zooming completes the last group
+        /// and the map is won, with its own victory screen although tutorial 1 was won before it.</summary>
         [Fact]
         public void ObjectivesUnlockTheMineToolAndWinTheMap()
         {
             Host.Engine.Boot();
-            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Zoom and mine", "frames 100", "key space", "frames 60", "key Mine");
+            Run("invoke TutorialSelectionScreen.ActivatePanel", "click Moving the camera", "frames 100", "key space", "frames 180");
+            Run("key ScrollUp", "key ScrollDown", "key ScrollLeft", "key ScrollRight", "frames 180", "click Next tutorial", "frames 200", "key space", "frames 60", "key Mine");
             Assert.NotEmpty(Objects("Rock")); // the tiny map leaves spawn points for its forced rocks: something to mine
             var input = Object.FindObjectOfType<InputManager>();
             Assert.Null(input.currentAction); // blocked by the map's LockButtonInfo
@@ -31,7 +33,7 @@ namespace Game.Tests
             Assert.False(Resolve<GlobalInfo>().won);
             Run("key ZoomInCamera", "key ZoomOutCamera", "frames 200");
             Assert.True(Resolve<GlobalInfo>().won);
-            Assert.True(Object.FindObjectOfType<VictoryScreenController>().gameObject.activeSelf);
+            Assert.True(Object.FindObjectsOfType<VictoryScreenController>(true).Single().gameObject.activeSelf);
         }
 
         /// <summary>Job 17: Follow keeps the camera's target on the selected settler; the scroll keys move the target,
