@@ -71,8 +71,9 @@ public class FarmLandCC : WorldObjectController<FarmLandInfo>
 	public override void OnDelayedDeserialize()
 	{
 		base.OnDelayedDeserialize();
-		// Adding zero water after loading re-evaluates the need threshold, which can switch the
-		// model to the matching frame.
+		// Adding zero water after loading clamps the value; the model is then set to the frame
+		// matching the need threshold.
 		this.AddWater(0f);
+		this.voxelModel.SetAnimationFrame(this.NeedsWater ? 0 : 1, this.objectType.modelInfo, null);
 	}
 }
