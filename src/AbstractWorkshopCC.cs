@@ -71,6 +71,8 @@ public abstract class AbstractWorkshopCC : BuildingCC<AbstractWorkshopInfo>, IFi
     private Vector3[] _InputSpots;
     private Vector3[] _OutputSpots;
 
+    [NonSerialized] private int chosenOutputIndex;
+
     [SerializeField] private string[] _activeJobs;
     [SerializeField] private bool _effectsActive;
 
@@ -310,7 +312,7 @@ public abstract class AbstractWorkshopCC : BuildingCC<AbstractWorkshopInfo>, IFi
         for (int index = 0; index < gos.Count(); index++)
         {
             GameObject go = gos.ElementAt(index).NN("go");
-            ObjectType type = job.outputs[index].NN("type");
+            ObjectType type = job.outputs[job.probabilities != null ? chosenOutputIndex : index].NN("type");
             unlockChecker.RegisterType(type, go);
             go.SetFaction(actor != null ? actor.faction : faction);
             // Only the first product goes into the actor's hands; spawned actors are never picked
@@ -361,6 +363,7 @@ public abstract class AbstractWorkshopCC : BuildingCC<AbstractWorkshopInfo>, IFi
                 }
             }
 
+            chosenOutputIndex = chosenoutput;
             if (chosenoutput >= job.outputs.Length)
                 Debug.LogException(new Exception($"Invalid output index " +
                                                  $"chosenoutput = {chosenoutput}  " +
