@@ -120,6 +120,7 @@ namespace Actions
         {
             // Reset at the start so each run reports only its own outcome.
             cancelled = false;
+            TimeArrived = 0;
             if (actor == null || actor.gameObject == null || actor.transform == null)
             {
                 cancelled = true;
@@ -173,8 +174,8 @@ namespace Actions
                 if (path.error || !lerp.canMove || !lerp.hasPath)
                 {
                     Debug.LogWarning($"Cancel goto because error: {target} {path.error}");
-                    cancelled = false;
-                    Arrive(actor);
+                    cancelled = true;
+                    if (!warpOnArrival) Arrive(actor);
                     yield break;
                 }
 
