@@ -105,7 +105,11 @@ namespace Actions
         /// </summary>
         public override IEnumerator TaskExecute (ActorCC actor, float successChance, float critChance)
         {
-            if (actor == null || workshop == null) yield break;
+            if (actor == null || workshop == null)
+            {
+                UnreserveTiles();
+                yield break;
+            }
 
             workshop.currentRecipe = job;
             workshop.currentRecipeCompletion = 0;
