@@ -14,7 +14,7 @@ namespace Actions
 	/// Takes a tool off the actor through its skill evaluator. It finishes after a single frame.
 	/// </summary>
 	[System.Serializable]
-	public class Unequip : AbstractAction
+	public class Unequip : AbstractAction, ISerializationCallbackReceiver
 	{
 		private ToolCC tool;
 		[SerializeField] private string _tool;
