@@ -78,10 +78,11 @@ namespace Actions
 		/// </summary>
 		public override void Cancel()
 		{
-			if(ShipCC.instance!=null)
+			if(marked && ShipCC.instance!=null)
 			{
 				ShipCC.instance.cargoHold.Get(type).CancelMarkUnloadAsPlanned();
 			}
+			marked=false;
 		}
 
 
