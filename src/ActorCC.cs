@@ -304,6 +304,16 @@ public class ActorCC : WorldObjectController<ActorInfo>, IArrowCreator, INameOwn
         // faction value read from meta data.
         factionUtil.All(faction).Add(this);
 
+        if (Activated)
+        {
+            workSystem.Abort();
+
+            if (currentTaskLoop != null)
+            {
+                currentTaskLoop.cancelled = true;
+            }
+        }
+
         profession = diContainer.Instantiate<Profession>().Init(this, f);
         workSystem = diContainer.Instantiate<ActorWorkSystem>(new object[] { this });
         colorRestriction = diContainer.Instantiate<ActorColorRestriction>();
@@ -315,6 +325,11 @@ public class ActorCC : WorldObjectController<ActorInfo>, IArrowCreator, INameOwn
         stateCollection = diContainer.Instantiate<ActorStateCollection>().Init(this); // After need collection!
         
         navigationUtil.Reset(this);
+
+        if (Activated)
+        {
+            WelmeraThreadDispatcher.Register(workSystem.TaskGeneratorLoop(false, currentTaskLoop = new ThreadHandle()));
+        }
 
         if (thoughtBubbleSpawnerCc != null)
         {
