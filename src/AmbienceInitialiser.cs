@@ -88,9 +88,7 @@ public class AmbienceInitialiser : MonoBehaviour {
                 audioSource.clip = audioClipInfo.AudioClips?.First();
                 audioSource.volume = audioClipInfo.BaseVolume;
 
-                if (!baseVolume.ContainsKey(audioSource)) {
-                    baseVolume.Add(audioSource, audioClipInfo.BaseVolume);
-                }
+                baseVolume[audioSource] = audioClipInfo.BaseVolume;
 
                 audioSource.loop = true;
                 audioSource.rolloffMode = AudioRolloffMode.Linear;
