@@ -280,8 +280,8 @@ public class AnimationCC : WorldObjectController<ModelInfo>
 		{
 			currentFrame = frame;
 
-			// This guard allows frame == Length, so it does not prevent an index one past the end.
-			if (prefabs != null && prefabs.Length >= frame)
+			// This guard skips frames that have no matching prefab.
+			if (prefabs != null && prefabs.Length > frame)
 			{
 				voxelModel.SetAnimationFrame(frame, type, prefabs);
 			}
