@@ -119,6 +119,7 @@ public class BuildPanel : ModalPanel, IInitializable, IDisposable
 
         if (SearchBox != null)
         {
+            SearchBox.onValueChanged?.RemoveListener(UpdateSearch);
             SearchBox.onValueChanged?.AddListener(UpdateSearch);
 
             if (lockManager != null)
@@ -139,6 +140,7 @@ public class BuildPanel : ModalPanel, IInitializable, IDisposable
                 SearchBox.ActivateInputField();
             }
 
+            SearchBox.onSubmit?.RemoveListener(SearchSubmit);
             SearchBox.onSubmit?.AddListener(SearchSubmit);
         }
 
