@@ -93,7 +93,8 @@ namespace BuildTools{
                 high = sollHigh;
             }
             else{
-                ConveyorBeltCC com = tile.stuffOnTile.Select(s => s.GetComponent<ConveyorBeltCC>()).FirstOrDefault();
+                bool atHeight = high;
+                ConveyorBeltCC com = tile.stuffOnTile.Select(s => s.GetComponent<ConveyorBeltCC>()).FirstOrDefault(c => c != null && c.outs.Any() && SameHeight(atHeight, c));
                 // An existing belt with outputs at the same height becomes a distributor, forming
                 // a junction.
                 if (com != null && com.outs.Any() && SameHeight(high, com)){
