@@ -187,7 +187,7 @@ public class BuildingCC<T> : WorldObjectController<T>, IBuilding where T : Build
 
 	public Vector3 GetInteractionRotationGlobal([NotNull] Seat s)
 	{
-		return this.SafeRotation() * s.posrot.rotation + this.SafeRotation().eulerAngles;
+		return s.posrot.rotation + this.SafeRotation().eulerAngles;
 	}
 
 	public void PlaceOnSeat([CanBeNull] Transform _transform, int seatNum)
