@@ -62,6 +62,7 @@ public class CampaignSettingsScreen : ModalPanel
 	{
 		// Throws when no loadouts exist; the first one starts out selected.
 		this.selectedLoadout = this.campaignLoadoutRepo.Loadouts.FirstOrDefault() ?? throw new Exception("No loadouts");
+		this.globalInfo.SelectedLoadout = this.selectedLoadout;
 		foreach (CampaignLoadoutInfo campaignLoadoutInfo in this.campaignLoadoutRepo.Loadouts)
 		{
 			CampaignLoadoutInfo loadout = campaignLoadoutInfo;

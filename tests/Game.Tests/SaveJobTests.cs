@@ -85,8 +85,10 @@ namespace Game.Tests
         public void CampaignIslandIsPlayedFromItsModifiersAndItsCargoComesBackToTheWorldMap()
         {
             Host.Engine.Boot();
-            Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2", "click Tiny campaign", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
+            Run("invoke CampaignSettingsScreen.ActivatePanel", "frames 2");
             var info = Resolve<GlobalInfo>();
+            Assert.Same(Resolve<CampaignLoadoutRepo>().Loadouts.First(), info.SelectedLoadout); // the loadout shown selected is the one a start takes
+            Run("click Tiny campaign", "click 8", "invoke CampaignSettingsScreen.StartCampaign", "frames 100");
             Assert.Equal((SceneNames.WorldMap, "2*SettlerMale,8*Wood", 7), (ActiveScene, info.SelectedLoadout.Content, info.worldMap.islands.Count));
             Assert.All(info.worldMap.islands, i => Assert.NotEmpty(i.linkedIslands));
             Assert.Equal(new[] { true, false }, info.worldMap.islands.Take(2).Select(i => i.CanBeReached()));
