@@ -113,8 +113,8 @@ public class ClaimCC : BuildingCC<ClaimInfo>, IFinalizationCallbackReceiver, ICl
 		if (!type.IsOutpost)
 		{
 			// Copies the color of the closest claim by squared distance. The list may contain this
-			// claim itself, whose color is then 0 at distance 0.
-			var minClaimCC = claims.OrderBy(c => c.NN().Dist2(this)).FirstOrDefault();
+			// claim itself, which is skipped.
+			var minClaimCC = claims.Where(c => c != this).OrderBy(c => c.NN().Dist2(this)).FirstOrDefault();
 			if (minClaimCC != null)
 			{
 				SetColor(minClaimCC.color);
