@@ -32,6 +32,12 @@ public class CustomMusicRepo : MonoBehaviour
     private readonly List<List<AudioClip>> purged = new List<List<AudioClip>>();
 
     /// <summary>
+    /// Clips loaded by this repo, kept when a playlist's built-in tracks are removed.
+    /// </summary>
+    [NotNull]
+    private readonly HashSet<AudioClip> customClips = new HashSet<AudioClip>();
+
+    /// <summary>
     /// Starts one coroutine per CustomMusicInfo. Tracks finish loading in any order, after this
     /// method has returned.
     /// </summary>
@@ -94,6 +100,7 @@ public class CustomMusicRepo : MonoBehaviour
     private void AddClipToLists([NotNull] CustomMusicInfo musicInfo, [NotNull] AudioClip myClip)
     {
         Debug.Log("Successfully loaded " + musicInfo.Filename);
+        customClips.Add(myClip);
         if (musicPlayer != null)
         {
             if (musicInfo.PlayAtDaytime)
@@ -120,12 +127,13 @@ public class CustomMusicRepo : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears a playlist only the first time it is seen; later calls with the same list do nothing.
+    /// Removes the built-in tracks from a playlist only the first time it is seen; later calls
+    /// with the same list do nothing.
     /// </summary>
     private void PurgeIfNecessary([NotNull] List<AudioClip> clips)
     {
         if (purged.Contains(clips)) return;
-        clips.Clear();
+        clips.RemoveAll(clip => !customClips.Contains(clip));
         purged.Add(clips);
     }
 }
