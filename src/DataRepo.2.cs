@@ -26,7 +26,7 @@ public class BuildingCategoryRepo {
     [Inject]
     public void Recalc() {
         // Each category name is kept once, in the order it first appears.
-        var names = dataRepo.DataContainers.Where(dc => dc != null).SelectMany(dc => dc.CIs<BuildingCategoryInfo>()).Where(e => e != null).Select(e => e.CategoryName).Distinct().ToList();
+        var names = dataRepo.DataContainers.Where(dc => dc != null).SelectMany(dc => dc.CIs<BuildingCategoryInfo>()).Where(e => e != null && e.CategoryName != null).Select(e => e.CategoryName).Distinct().ToList();
         Categories = names.Select(CategoryForName).Where(e => e != null).ToArray();
     }
 
