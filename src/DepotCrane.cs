@@ -153,8 +153,8 @@ public class DepotCrane {
         if (wagon != null) {
             wagon.LoadCargo(goodBeingTransported);
         } else if (ship != null) {
-            // When the harbour has no docked cargo ship, the good is neither dropped nor parented
-            // but is still cleared from the crane.
+            // When the harbour has no docked cargo ship, the good is dropped onto the tile itself
+            // before it is cleared from the crane.
             if (ship.supplyingShip?.cargoShip != null) {
                 try {
                     if (goodBeingTransported != null
@@ -196,6 +196,8 @@ public class DepotCrane {
 
                 goodBeingTransported.SetParent(ship.supplyingShip.cargoShip.gameObject);
                 ship.supplyingShip.cargoShip.Reserve(goodBeingTransported);
+            } else {
+                tileToDropOn.ProcessDrop(goodBeingTransported);
             }
         } else {
             tileToDropOn.ProcessDrop(goodBeingTransported);
