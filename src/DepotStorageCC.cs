@@ -56,7 +56,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IGoodContainer, ILogisticsCli
 		}
 		// Gives the share of tiles holding anything. For example, 3 occupied tiles out of 4 gives
 		// 0.75.
-		return this.storage.allTiles.Average((Tile t) => (!t.itemsOnTile.Any<GameObject>()) ? 0f : 1f);
+		return this.storage.allTiles.Average((Tile t) => (t == null || !t.itemsOnTile.Any<GameObject>()) ? 0f : 1f);
 	}
 
 	public int GetPriority()
@@ -160,7 +160,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IGoodContainer, ILogisticsCli
 		}
 		// A client can hold at most TileLimitPerLogisticsTarget tiles, which keeps one client from
 		// taking every tile.
-		if (this.storage.allTiles.Count((Tile t) => t.logisticsTarget == logisticsClient) < this.TileLimitPerLogisticsTarget)
+		if (this.storage.allTiles.Count((Tile t) => t != null && t.logisticsTarget == logisticsClient) < this.TileLimitPerLogisticsTarget)
 		{
 			return freeTiles.FirstOrDefault<Tile>();
 		}
@@ -199,7 +199,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IGoodContainer, ILogisticsCli
 			return new List<Tile>();
 		}
 		return (from t in this.storage.allTiles
-		where t.hopper == null && t.CanTakeOneMoreOf(otype, false)
+		where t != null && t.hopper == null && t.CanTakeOneMoreOf(otype, false)
 		select t).ToList<Tile>();
 	}
 

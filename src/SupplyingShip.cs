@@ -215,7 +215,7 @@ public class SupplyingShip : ISerializationCallbackReceiver
 		{
 			// Automation mode buys at most one stack per empty storage tile, capped by cargo size.
 			// For example, 3 empty tiles and a cargo amount of 8 give 3 purchases.
-			int num2 = harbour.storage.allTiles.Count((Tile t) => !t.itemsOnTile.Any<GameObject>());
+			int num2 = harbour.storage.allTiles.Count((Tile t) => t != null && !t.itemsOnTile.Any<GameObject>());
 			for (int i = 0; i < Mathf.Min(num2, num); i++)
 			{
 				if (harbour == null)
