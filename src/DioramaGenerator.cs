@@ -77,7 +77,7 @@ public class DioramaGenerator : MonoBehaviour
 		yield return null;
 		// Objects are placed only after tiles, overhangs and combined meshes exist, and only on
 		// points inside the map size.
-		foreach (SerializableDiorama.SDTile tile in tiles)
+		foreach (SerializableDiorama.SDTile tile in tiles.Where((SerializableDiorama.SDTile e) => e != null))
 		{
 			foreach (string entry in tile.stuff)
 			{
