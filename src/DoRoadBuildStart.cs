@@ -46,8 +46,8 @@ public class DoRoadBuildStart : AbstractDoBuilderStart<DoRoadBuildExecute, DoRoa
 	}
 
 	/// <summary>
-	/// Ingredients are taken for the filtered tile count before placement, so tiles later rejected
-	/// by CanBuildRoad have still been paid for.
+	/// Ingredients are taken for the filtered tile count before placement; only tiles that pass
+	/// CanBuildRoad are counted.
 	/// </summary>
 	public override void ExecuteSimpleMultiBuild(IEnumerable<Tile> tiles) {
 		if(roadLayer != null) {
@@ -56,6 +56,8 @@ public class DoRoadBuildStart : AbstractDoBuilderStart<DoRoadBuildExecute, DoRoa
 
 			//remove existing roads from selection
 			tiles = tiles
+				.Where(t => t != null)
+				.Where(buildabilityChecker.CanBuildRoad)
 				.Where(tile => tile.road == null || !tile.road.gameObject.HasMeta() || tile.road.gameObject.GetObjectType() != roadType)
 				.ToList();
 
