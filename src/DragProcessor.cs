@@ -107,6 +107,7 @@ public class DragProcessor
 			// While a single build is active the start follows the cursor, which keeps the
 			// selection at one cell.
 			DragProcessor.startdragpos = cursorpos;
+			DragProcessor.startCorrectedDragpos = correctedCursorPos;
 		}
 
 		float num;
