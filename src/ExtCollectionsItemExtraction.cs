@@ -37,9 +37,8 @@ public static class ExtCollectionsItemExtraction
         if (i >= things.Count) i = things.Count - 1;
 
         var random = things[i];
-        // An element equal to default(T) throws, so for value types a zero element counts as
-        // missing.
-        if (random == null || random.Equals(default(T))) throw new ArgumentNullException(nameof(random));
+        // A null element throws; for value types a zero element is returned like any other.
+        if (random == null) throw new ArgumentNullException(nameof(random));
         return random;
     }
 }
