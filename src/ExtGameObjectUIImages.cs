@@ -22,7 +22,7 @@ public static class ExtGameObjectUIImages {
         WelmeraButton mb = gameObject.GetComponent<WelmeraButton>();
         if (mb != null) {
             foreach (Type triggertype in triggers) {
-                ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+                ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                     Color c = colorgen();
                     if (mb != null) {
                         mb.activeColor = c;
@@ -36,7 +36,7 @@ public static class ExtGameObjectUIImages {
         foreach (RawImage ri in gameObject.GetComponentsInChildren<RawImage>().NN("?")) {
             ri.color = colorgen();
             foreach (Type triggertype in triggers) {
-                ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+                ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                     Color c = colorgen();
                     // Writing the colour is skipped when it is unchanged, to avoid a needless
                     // graphic rebuild.
@@ -58,7 +58,7 @@ public static class ExtGameObjectUIImages {
         ri.texture = IconTextureBuffer.Get(texturegen());
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 if (gameObject != null && ri != null) {
                     ri.texture = IconTextureBuffer.Get(texturegen());
                 }
@@ -104,7 +104,7 @@ public static class ExtGameObjectUIImages {
         ri.texture = texturegen();
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 // texturegen runs before the destroyed check, so it still runs for a dead object.
                 Texture tex = texturegen();
                 if (rigo != null && ri != null) {
