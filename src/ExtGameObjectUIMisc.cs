@@ -56,9 +56,9 @@ public static class ExtGameObjectUIMisc {
         button.SetActive(activefunction.Invoke());
 
         foreach (Type triggertype in triggers) {
-            // Subscriptions are never removed. After the object is destroyed, the Unity null check
-            // below stops the handler from touching it.
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            // The subscription is removed when the object is destroyed; until then the Unity null
+            // check below stops the handler from touching a destroyed button.
+            ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 if (gameObject != null && button != null) {
                     button.SetActive(activefunction.Invoke());
                 }
@@ -79,14 +79,11 @@ public static class ExtGameObjectUIMisc {
                 // Null trigger types are skipped here. UIActive and UIHighlighted do not skip
                 // them.
                 if (triggertype != null) {
-                    ExtInjection.activeContainer
-                        .NN("AC")
-                        .Resolve<SignalBus>()
-                        .Subscribe(triggertype, _ => {
-                            if (gameObject != null && button != null) {
-                                button.SetButtonEnabled(enabledfunction.Invoke());
-                            }
-                        });
+                    ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
+                        if (gameObject != null && button != null) {
+                            button.SetButtonEnabled(enabledfunction.Invoke());
+                        }
+                    });
                 }
             }
         }
@@ -101,14 +98,11 @@ public static class ExtGameObjectUIMisc {
 
             foreach (Type triggertype in triggers) {
                 if (triggertype != null) {
-                    ExtInjection.activeContainer
-                        .NN("AC")
-                        .Resolve<SignalBus>()
-                        .Subscribe(triggertype, _ => {
-                            if (gameObject != null && button != null) {
-                                button.SetWarning(enabledfunction.Invoke());
-                            }
-                        });
+                    ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
+                        if (gameObject != null && button != null) {
+                            button.SetWarning(enabledfunction.Invoke());
+                        }
+                    });
                 }
             }
         }
@@ -121,7 +115,7 @@ public static class ExtGameObjectUIMisc {
         button.SetButtonHighlighted(highlightedfunction.Invoke());
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            ExtGameObjectUIText.SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 if (gameObject != null && button != null) {
                     button.SetButtonHighlighted(highlightedfunction.Invoke());
                 }
