@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
@@ -33,7 +34,7 @@ public static class ExtGameObjectUIText {
         text.text = textgen();
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 String t = textgen();
                 // The text is assigned only when it differs, to avoid an extra TMP mesh rebuild.
                 if (gameObject != null && text != null && t != text.text) {
@@ -110,7 +111,7 @@ public static class ExtGameObjectUIText {
         text.text = textgen();
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 if (gameObject != null && text != null) {
                     String t = textgen();
                     // Text is assigned only when it differs, so the caret and the change listeners
@@ -131,7 +132,7 @@ public static class ExtGameObjectUIText {
         foreach (TextMeshProUGUI text in gameObject.GetComponentsInChildren<TextMeshProUGUI>().NN("?")) {
             text.color = colorgen();
             foreach (Type triggertype in triggers) {
-                ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+                SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                     Color c = colorgen();
                     if (gameObject != null && text != null && c != text.color) {
                         // colorgen is called a second time here, so a generator that is not stable
@@ -191,7 +192,7 @@ public static class ExtGameObjectUIText {
         rtfg.sizeDelta = new Vector2(0, 4);
 
         foreach (Type triggertype in triggers) {
-            ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>().Subscribe(triggertype, _ => {
+            SubscribeUntilDestroyed(gameObject, triggertype, _ => {
                 float val = valgen();
                 if (barbg != null && barbg.gameObject != null && barfg != null && barfg.gameObject != null) {
                     // Values below 0.01 hide both the background and the foreground.
@@ -214,5 +215,29 @@ public static class ExtGameObjectUIText {
         }
 
         return gameObject;
+    }
+
+    private class SignalReleaser : MonoBehaviour {
+        public readonly List<Action> releases = new List<Action>();
+
+        private void OnDestroy() {
+            foreach (Action release in releases) {
+                release();
+            }
+            releases.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Subscribes the handler to the signal until the owner is destroyed.
+    /// </summary>
+    internal static void SubscribeUntilDestroyed([NotNull] GameObject owner, [NotNull] Type triggertype, [NotNull] Action<object> handler) {
+        SignalBus bus = ExtInjection.activeContainer.NN("AC").Resolve<SignalBus>();
+        bus.Subscribe(triggertype, handler);
+        SignalReleaser releaser = owner.GetComponent<SignalReleaser>();
+        if (releaser == null) {
+            releaser = owner.AddComponent<SignalReleaser>();
+        }
+        releaser.releases.Add(() => bus.TryUnsubscribe(triggertype, handler));
     }
 }

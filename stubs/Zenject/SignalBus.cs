@@ -29,6 +29,7 @@ namespace Zenject
         public void Subscribe(Type signalType, Action<object> callback) => Add(signalType, null, callback, callback);
         public void TryUnsubscribe<TSignal>(Action callback, object identifier = null) => Remove(typeof(TSignal), identifier, callback);
         public void TryUnsubscribe<TSignal>(Action<TSignal> callback, object identifier = null) => Remove(typeof(TSignal), identifier, callback);
+        public void TryUnsubscribe(Type signalType, Action<object> callback) => Remove(signalType, null, callback);
     }
 
     public class SignalBusInstaller
