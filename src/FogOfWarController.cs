@@ -23,7 +23,12 @@ public class FogOfWarController : MonoBehaviour
     private void Init([NotNull] NextFrameManager nextFrameManager)
     {
         // Setup is deferred a frame, presumably so the map size is known.
-        nextFrameManager.Register(ResetAll);
+        nextFrameManager.Register(() =>
+        {
+            // Reveal may already have run the setup; running it again would discard those reveals.
+            if (pixels == null)
+                ResetAll();
+        });
     }
     
     private void ResetAll()
