@@ -11,9 +11,9 @@ public class GeneralHotkeyManager : MonoBehaviour
 
     private void Update()
     {
-        // GetKey is true on every frame the keys are held, so holding Alt+Return flips fullscreen
-        // repeatedly.
-        if (inputUtil.alt() && Input.GetKey("return"))
+        // GetKeyDown is true only on the frame Return is pressed, so holding Alt+Return flips fullscreen
+        // once.
+        if (inputUtil.alt() && Input.GetKeyDown("return"))
         {
             Screen.fullScreen = !Screen.fullScreen;
         }
