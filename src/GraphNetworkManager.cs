@@ -47,7 +47,7 @@ public class GraphNetworkManager<T>
 			where n != null
 			from c in n.GetConnectedNodes()
 			where !ret.Contains(c)
-			select c).ToList<GraphNode<T>>();
+			select c).Distinct<GraphNode<T>>().ToList<GraphNode<T>>();
 			if (!next.Any<GraphNode<T>>())
 			{
 				break;
@@ -129,8 +129,8 @@ public class GraphNetworkManager<T>
 		for (int distance = scores[to] - 1; distance >= 0; distance--)
 		{
 			// Walks back from the target, at each step taking a neighbour one hop closer to the
-			// start. Each step reads scores[n], which throws for a neighbour that has no score.
-			o.Add(o.Last<GraphNode<T>>().NN("?").GetConnectedNodes().NN("?").First((GraphNode<T> n) => n != null && scores[n] == distance));
+			// start. Neighbours that have no score are skipped.
+			o.Add(o.Last<GraphNode<T>>().NN("?").GetConnectedNodes().NN("?").First((GraphNode<T> n) => n != null && scores.ContainsKey(n) && scores[n] == distance));
 		}
 		o.Reverse();
 		return o;
