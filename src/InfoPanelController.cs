@@ -36,6 +36,7 @@ public class InfoPanelController : MonoBehaviour, IInitializable, IDisposable
    /// </summary>
    private float y;
    public GameObject selectedGameObject;
+   private bool robotGroupSelected;
 
    /// <summary>
    /// Clears the panel when the removed zone is the one currently shown, so no panel keeps reading
@@ -60,7 +61,7 @@ public class InfoPanelController : MonoBehaviour, IInitializable, IDisposable
    /// </summary>
    private void Update()
    {
-      if (this.selectedGameObject == null)
+      if (this.selectedGameObject == null && !this.robotGroupSelected)
       {
          this.OnSelect(new Signal.SelectionChanged());
       }
@@ -274,11 +275,13 @@ public class InfoPanelController : MonoBehaviour, IInitializable, IDisposable
       }
       
       this.selectedGameObject = null;
+      this.robotGroupSelected = false;
       this.currentPanels.Clear();
       this.y = 0;
       // A robot group selection shows only the combat robot panel and ignores any single object.
       if (sc.robots != null && sc.robots.Any())
       {
+         this.robotGroupSelected = true;
          this.GetAndActivatePanel<CombatRobotIPC>(sc.robots);
          return;
       }
