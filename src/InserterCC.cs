@@ -318,12 +318,12 @@ public class InserterCC : BuildingCC<InserterInfo>, IInitializable, IDisposable,
         // ConveyorBeltBuilt and TrackCountChanged must be subscribed here and unsubscribed in
         // Dispose, so the handlers are not called on a destroyed inserter.
         this.signalBus.Subscribe<Signal.ConveyorBeltBuilt>(OnConveyorRepoChanged);
-        this.signalBus.Subscribe<Signal.TrackCountChanged>(this.AssignBelt);
+        this.signalBus.Subscribe<Signal.TrackCountChanged>(this.OnTrackRepoChanged);
     }
 
     public void Dispose() {
         this.signalBus.TryUnsubscribe<Signal.ConveyorBeltBuilt>(this.OnConveyorRepoChanged);
-        this.signalBus.TryUnsubscribe<Signal.TrackCountChanged>(this.AssignBelt);
+        this.signalBus.TryUnsubscribe<Signal.TrackCountChanged>(this.OnTrackRepoChanged);
     }
 
     public void ToggleBuildingEnabled()
