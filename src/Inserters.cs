@@ -31,8 +31,8 @@ public class FilterInserterCC : InserterCC, ITypeFilterOwner {
 		// Only builds the filter when none exists, so a deserialized one is kept.
 		if (typeFilter == null) {
 			typeFilter = new ObjectTypeFilter();
-			typeFilter.InjectFrom(injectionFastPath);
 		}
+		typeFilter.InjectFrom(injectionFastPath);
 	}
 
 	public override void Start()
@@ -104,6 +104,9 @@ public class FilterInserterCC : InserterCC, ITypeFilterOwner {
 	public override void OnAfterDeserialize() {
 		base.OnAfterDeserialize();
 		// Overwrites the existing instance in place, so any references to typeFilter stay valid.
+		if (typeFilter == null) {
+			typeFilter = new ObjectTypeFilter();
+		}
 		JsonUtility.FromJsonOverwrite(_typefilter, typeFilter);
 	}
 }
