@@ -88,8 +88,8 @@ public class ItemStorage : ISerializationCallbackReceiver
             content--;
             beingunloaded--;
             signalBus?.Fire<ShipCargoChanged>();
-            // Unlike the other signals, this one is fired without a null check on signalBus.
-            signalBus.Fire<ItemUnLoadedFromShip>();
+            // Like the other signals, this one is fired with a null check on signalBus.
+            signalBus?.Fire<ItemUnLoadedFromShip>();
             return true;
         }
 
