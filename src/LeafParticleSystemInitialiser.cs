@@ -22,7 +22,7 @@ public class LeafParticleSystemInitialiser
 			float rateFactor = 0.025f;
 			particleSystem.transform.position = new Vector3(0f, height / 2f, i);
 			ParticleSystem.ShapeModule shape = particleSystem.shape;
-			shape.scale = new Vector3(1f, height, i);
+			shape.scale = new Vector3(1f, height, spacing);
 			ParticleSystem.MainModule main = particleSystem.main;
 			// Lifetime grows with map size so leaves can cross the whole map.
 			main.startLifetime = new ParticleSystem.MinMaxCurve((int)_mapSize * 3);
