@@ -38,13 +38,14 @@ public class LogisticsConveyorConnectionFinder
         if (!bufferClients.ContainsKey(tile))
         {
             var list = new List<ILogisticsClient>();
-            var zBeltTest = tile.belt;
-            // If several inserters take from this tile, only the last one's output belt is kept.
-            foreach (var inserterCC in inserters.Where(i => i != null && i.InputTile == tile))
-                zBeltTest = inserterCC.OutputTile.belt;
-            if (zBeltTest != null)
+            var startBelts = inserters.Where(i => i != null && i.InputTile == tile)
+                .Select(i => i.OutputTile.belt).ToList();
+            if (startBelts.Count == 0) startBelts.Add(tile.belt);
+            // If several inserters take from this tile, the output belts of all of them are searched.
+            var zBelts = startBelts.Where(b => b != null).ToList();
+            if (zBelts.Any())
             {
-                var connectedBelts = FindConnectedBelts(zBeltTest);
+                var connectedBelts = zBelts.SelectMany(b => FindConnectedBelts(b)).Distinct().ToList();
                 // A depot counts as reached when an inserter picks up from any belt in the chain
                 // and drops into a depot.
                 var depotStorageCCs = inserters
