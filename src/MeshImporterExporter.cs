@@ -26,9 +26,8 @@ internal static unsafe class MeshImporterExporter
 		{
 			fixed (Vector3* dest = &vertices[0])
 			{
-				// Copies data.Length bytes, so a file whose length is not a multiple of the
-				// element size writes past the array end.
-				Marshal.Copy(data, 0, new IntPtr(dest), data.Length);
+				// Copies only whole elements; trailing bytes that do not fill an element are ignored.
+				Marshal.Copy(data, 0, new IntPtr(dest), vertices.Length * sizeof(Vector3));
 			}
 		}
 
@@ -39,7 +38,7 @@ internal static unsafe class MeshImporterExporter
 		{
 			fixed (int* dest = &triangles[0])
 			{
-				Marshal.Copy(data, 0, new IntPtr(dest), data.Length);
+				Marshal.Copy(data, 0, new IntPtr(dest), triangles.Length * 4);
 			}
 		}
 
@@ -49,7 +48,7 @@ internal static unsafe class MeshImporterExporter
 		{
 			fixed (Vector2* dest = &uvs[0])
 			{
-				Marshal.Copy(data, 0, new IntPtr(dest), data.Length);
+				Marshal.Copy(data, 0, new IntPtr(dest), uvs.Length * sizeof(Vector2));
 			}
 		}
 
@@ -83,7 +82,8 @@ internal static unsafe class MeshImporterExporter
 		var dirname = Path.GetDirectoryName(_name);
 		if (dirname == null)
 			throw new NullReferenceException(nameof(dirname));
-		Directory.CreateDirectory(dirname);
+		if (dirname.Length > 0)
+			Directory.CreateDirectory(dirname);
 
 		var vertices = mesh.vertices.NN("mesh.vertices");
 			var data = new byte[vertices.Length * sizeof(Vector3)];
