@@ -104,10 +104,10 @@ public class ModInfoScreen : ModalPanel
 
 	private void UpdateButtonState()
 	{
-		// Only own mods enable Submit; picking another mod afterwards does not disable it again.
-		if (buttonSubmit != null && selectedMod != null && selectedMod.own)
+		// Only own mods enable Submit; picking a mod not owned afterwards disables it again.
+		if (buttonSubmit != null)
 		{
-			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(value: true);
+			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(value: selectedMod != null && selectedMod.own);
 		}
 	}
 }
