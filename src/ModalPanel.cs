@@ -163,7 +163,16 @@ public abstract class ModalPanel : MonoBehaviour
     {
         if (currentPanel != null)
         {
-            currentPanel.ActivatePanel();
+            var panel = currentPanel;
+            if (panel.gameObject.activeSelf)
+            {
+                panel.ActivatePanel();
+            }
+            else
+            {
+                panel.MakeInactive();
+                panel.UpdateButtonHighlight();
+            }
         }
     }
 
