@@ -51,6 +51,8 @@ public class MusicPlayer : MonoBehaviour, IInitializable, IDisposable {
 
     private bool inited;
 
+    private bool stopped;
+
     [Inject]
     [SuppressMessage("ReSharper", "UnusedMember.Local")]
     private void Init() {
@@ -99,6 +101,7 @@ public class MusicPlayer : MonoBehaviour, IInitializable, IDisposable {
     }
 
     public void Activate() {
+        stopped = false;
         if (!playingInstances.Contains(this)) {
             playingInstances.Add(this);
         }
@@ -108,6 +111,7 @@ public class MusicPlayer : MonoBehaviour, IInitializable, IDisposable {
         }
     }
     void Stop() {
+        stopped = true;
         WelmeraThreadDispatcher.Register(FadeOut(1));
     }
 
@@ -151,6 +155,7 @@ public class MusicPlayer : MonoBehaviour, IInitializable, IDisposable {
         // time has not passed, or more than 10 seconds remain in the current loop; with 150s
         // minimum and a 60s looping clip it ends near 170s.
         while (TracksToPlay()==currentPlaylist
+            &&!stopped
             &&audiosource!=null
             &&(
                 currentPlaylist==clipsCombat
@@ -215,7 +220,7 @@ public class MusicPlayer : MonoBehaviour, IInitializable, IDisposable {
             var playable = currentPlaylist.Where(c=>c!=lastplayed);
             var rclip = playable.RandomOrDefault();
             var clip = rclip != null ? rclip : currentPlaylist.FirstOrDefault();
-            if (clip != null) {
+            if (clip != null && !stopped) {
                 StartNextSong(clip);
                 // Combat uses the faster fade factor for both fade in and fade out.
                 var taskFadeIn = FadeIn(TracksToPlay() == clipsCombat ? combatFadeFactor : 1);
