@@ -39,7 +39,7 @@ public class ObjectFactory
             atTransform.position.z,
             null,
             height: 0,
-            rot: atTransform.rotation.eulerAngles.x);
+            rot: atTransform.rotation.eulerAngles.y);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
