@@ -126,8 +126,8 @@ public class OverheadConveyorCartJob
 
     /// <summary>
     /// Moves at VerticalSpeed toward h and reports arrival within 0.1. When the remaining gap is
-    /// less than one frame's movement, the speed is scaled down; for example, with a gap of 0.05
-    /// and a frame of 0.02 s, that gives 0.001.
+    /// less than one frame's movement, the speed is set to cover the gap in one frame; for example,
+    /// with a gap of 0.05 and a frame of 0.02 s, that gives 2.5.
     /// </summary>
     private bool GotoHeight(float h, out float verticalVelocity)
     {
@@ -135,7 +135,7 @@ public class OverheadConveyorCartJob
         var delta = h - cart.height;
         verticalVelocity = Mathf.Sign(delta) * cart.type.VerticalSpeed;
         if (Mathf.Abs(delta) < Mathf.Abs(verticalVelocity * Time.deltaTime))
-            verticalVelocity = delta * Time.deltaTime;
+            verticalVelocity = delta / Time.deltaTime;
         return Mathf.Abs(cart.height - h) < 0.1f;
     }
 
