@@ -53,9 +53,9 @@ public class PlayerSettingsLoader : IInitializable, IDisposable
 				}
 				catch (Exception ex)
 				{
-					// Any bad line aborts the whole load, so the settings after it stay at their
-					// defaults.
-					throw new ArgumentException("Error parsing settings line: " + line, ex);
+					// A bad line is logged and skipped, so the setting it names stays at its
+					// default.
+					Debug.LogException(new ArgumentException("Error parsing settings line: " + line, ex));
 				}
 			}
 			Debug.Log("Application.version = " + Application.version);

@@ -121,6 +121,8 @@ namespace Game.Tests
         [Fact]
         public void SettingIsSavedAndAppliedAndLanguageSwitches()
         {
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllText(UserFile("settings.ini"), "UIScale=large\n"); // a line that does not parse is skipped, and the menu starts
             Host.Engine.Boot();
             Run("invoke SettingsScreenController.ActivatePanel", "frames 1", "click Interface size/ImageRight");
             Assert.Contains("UIScale=11", System.IO.File.ReadAllLines(UserFile("settings.ini")));
