@@ -88,9 +88,9 @@ public class ProductionResolver
             {
                 
                 // Each ingredient gets a copy of the history, so only the current path blocks
-                // repeats. The out argument writes into count, so later ingredients use the value
-                // returned by the previous one.
-                result.AddRange(RequiredToProduce(ingredient, Mathf.CeilToInt(count*c), history.ToList(), out count));
+                // repeats. The ingredient's own yield is discarded, so every ingredient uses the
+                // same count.
+                result.AddRange(RequiredToProduce(ingredient, Mathf.CeilToInt(count*c), history.ToList(), out _));
             }
 
             return result;
