@@ -41,15 +41,24 @@ using Zenject;
         // An empty filter matches every name through StartsWith, so the list opens fully
         // populated.
         FilterSearch("");
+        InputField.onValueChanged?.RemoveListener(FilterSearch);
         InputField.onValueChanged?.AddListener(FilterSearch);
         if (lockManager != null)
         {
             lockManager.RegisterInputField(InputField);
         }
 
+        if (buttonActionsBound)
+        {
+            return;
+        }
+
+        buttonActionsBound = true;
         ForwardButton.gameObject.UIAction(TryGoForward);
         BackwardButton.gameObject.UIAction(TryGoBackward);
     }
+
+    bool buttonActionsBound;
 
     void TryGoBackward()
     {
@@ -132,7 +141,7 @@ using Zenject;
         // onto the forward stack, so forward can return to it.
         if (isGoingBack)
         {
-            backwardHistory.SafeRemove(type);
+            backwardHistory.RemoveAt(backwardHistory.Count - 1);
             // lastType is never null here, because the back button only has entries once some
             // object was shown.
             forwardHistory.Add(lastType);
@@ -150,7 +159,7 @@ using Zenject;
                 }
                 else
                 {
-                    forwardHistory.SafeRemove(type);
+                    forwardHistory.RemoveAt(forwardHistory.Count - 1);
                 }
                 backwardHistory.Add(lastType);
             }
