@@ -24,8 +24,8 @@ public class RecommendationRepository : List<RecommendationInfo>
 
 	private bool Valid([NotNull] RecommendationInfo ri)
 	{
-		// Valid only if every listed item resolves to a type that is shown to the user.
-		return Util.ParseRecipeString(ri.Items).Select(objectTypeRepo.Value.NN("otr.value").Get).All(t => t != null && !t.baseInfo.InvisibleToUser);
+		// Valid only if at least one item is listed and every listed item resolves to a type that is shown to the user.
+		return Util.ParseRecipeString(ri.Items).Select(objectTypeRepo.Value.NN("otr.value").Get).DefaultIfEmpty().All(t => t != null && !t.baseInfo.InvisibleToUser);
 	}
 
 	private int MaxTier([NotNull] RecommendationInfo ri)
@@ -52,7 +52,7 @@ public class RecommendationRepository : List<RecommendationInfo>
 	public IEnumerable<RecommendationInfo> Sorted(int maxTier)
 	{
 		// ReSharper disable once PossibleNullReferenceException
-		return this.Where(r => r != null && MaxTier(r) <= maxTier && Valid(r)).OrderBy(MaxTier)
+		return this.Where(r => r != null && Valid(r) && MaxTier(r) <= maxTier).OrderBy(MaxTier)
 			.ThenBy(Priority)
 			.ThenBy(Reward)
 			.ThenBy(RequiredToProduce);
