@@ -142,6 +142,7 @@ namespace Recommendations
             // recommendation.
             dictionary.Add(recommendationInfo, grid);
             titledictionary.Add(recommendationInfo, titleText);
+            Container.SetActive(true);
             UpdateSize();
         }
 
