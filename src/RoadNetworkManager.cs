@@ -30,8 +30,8 @@ public class RoadNetworkManager {
         // Iterates over a copy, since destroying roads can change the injected list.
         foreach (var road in roads.NotNull().ToList()) {
             var t = road.GetTile();
-            // This return ends the whole pass, not just the current road.
-            if (t == null) return;
+            // This skips only the current road; the pass goes on with the rest.
+            if (t == null) continue;
             
             if (objectDestroyer == null) {
                 throw new Exception("objectDestroyer");
