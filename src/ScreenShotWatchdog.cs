@@ -18,16 +18,18 @@ public class ScreenShotWatchdog : MonoBehaviour
 			return;
 		}
 		string file = this.pathLibrary.GetScreenshotName();
+		int previousQuality = QualitySettings.GetQualityLevel();
 		// The message is shown a frame later, so it does not appear in the capture.
 		this.nextFrameManager5.Register(delegate()
 		{
+			QualitySettings.SetQualityLevel(previousQuality, false);
 			this.signalBus.Fire(new Signal.EventHappened(this.localization.Get("Message.Screenshot", new string[]
 			{
 				file.Replace("/", "/\u00AD")
 			}), null, null, null, MessageInfo.EJingle.None, true), null);
 		});
 		Debug.Log("Screenshot written to " + file);
-		// The quality level is switched before capture and is not restored here.
+		// The quality level is switched before capture and restored a frame later.
 		QualitySettings.SetQualityLevel(1, false);
 		ScreenCapture.CaptureScreenshot(file);
 	}

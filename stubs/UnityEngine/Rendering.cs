@@ -224,7 +224,9 @@ namespace UnityEngine
 
     public sealed class QualitySettings : Object
     {
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
+        static int level;
+        public static int GetQualityLevel() => level;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
     }
 
     public sealed class RenderSettings : Object
