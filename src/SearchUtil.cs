@@ -42,6 +42,10 @@ public class SearchUtil {
                 }
             } while (lower != mid && upper != mid);
 
+            while (lower < list.Count - 1 && list[lower] <= item) {
+                lower++;
+            }
+
             if (list[lower] > item) {
                 return lower;
             }
