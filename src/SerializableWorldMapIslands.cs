@@ -60,7 +60,7 @@ public class SerializableWorldMapIslands
                 // Null strings and strings that fail to parse are dropped rather than aborting the
                 // load.
                 globalInfo.worldMap.islands = _islands.Where( i => i != null )
-                                                                    .Select( JsonUtility.FromJson<Island> )
+                                                                    .Select( TryParseIsland )
                                                                     .Where( i => i != null )
                                                                     .ToList();
 
@@ -89,6 +89,19 @@ public class SerializableWorldMapIslands
             // Errors are only logged, so a broken world map never stops the island load that
             // follows.
             Debug.LogException( e );
+        }
+    }
+
+    private static Island TryParseIsland( String json )
+    {
+        try
+        {
+            return JsonUtility.FromJson<Island>( json );
+        }
+        catch ( Exception e )
+        {
+            Debug.LogException( e );
+            return null;
         }
     }
 }
