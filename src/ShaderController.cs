@@ -69,6 +69,9 @@ public class ShaderController {
 
         var cis = mapInfo.CIs<ShaderInfo>();
         var count = cis.Count();
+        if (count == 0) {
+            return;
+        }
         float random = 0f;
         float ambientOcclusionIntensity = 0f;
         float ambientOcclusionRadius = 0f;
@@ -90,8 +93,8 @@ public class ShaderController {
             colorTemperature += rand * si.ColorTemperature;
         }
 
-        // Values are a weighted average. With no ShaderInfo entries random stays 0 and every
-        // division yields NaN.
+        // Values are a weighted average. With no ShaderInfo entries the method has already
+        // returned, so random is positive here.
         if (ao != null && ao.intensity != null) ao.intensity.value = ambientOcclusionIntensity / random;
         if (ao != null && ao.radius != null) ao.radius.value = ambientOcclusionRadius / random;
         if (bloom != null && bloom.intensity != null) bloom.intensity.value = bloomIntensity / random;
