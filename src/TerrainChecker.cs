@@ -19,6 +19,7 @@ public class TerrainChecker {
         if (terraingenerator == null) throw new ArgumentNullException(nameof(terraingenerator));
 
         size = 64;
+        if (!Enumerable.Range(0, size * size).Any(i => Walk(terraingenerator, i / size, i % size))) return false;
         var connected = new bool[size, size];
         SetStartPoint(connected, terraingenerator);
 
