@@ -39,7 +39,7 @@ public class ToolTipInfo
         // price, e.g. price 10 gives import 20 and export 10.
         if (type.IsItem && itemInfoTool != null)
         {
-            string lastadd = this.tooltipTextAdditional.Last();
+            string lastadd = this.tooltipTextAdditional.LastOrDefault();
             this.tooltipTextAdditional.Remove(lastadd);
             if (itemInfoTool.CanBeImported(type))
             {
