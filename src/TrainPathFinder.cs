@@ -35,6 +35,9 @@ public class TrainPathFinder
 
     private void GenerateNewPath([NotNull]Train train)
     {
+        // A schedule that shrank under the target index (a station lost on load) starts again at
+        // its first stop, as Train does at the schedule end.
+        if (train.targetStationIndex >= train.GetSchedule().Count) train.targetStationIndex = 0;
         // Nothing happens when the start tracks are unset or the target equals the current
         // station.
         if (CanGoToNextStation(train))
