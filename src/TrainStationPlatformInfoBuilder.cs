@@ -38,7 +38,7 @@ public class TrainStationPlatformInfoBuilder {
 	    // offsets in station space.
 	    return 
 			    type.Tracks.Split('\n')
-			    .Where(e => e != null)
+			    .Where(e => !string.IsNullOrWhiteSpace(e))
 			    .Select(e => ToInfo(e.Trim(), trainStationCc))
 			    .ToList()
 		;
