@@ -158,12 +158,17 @@ public class TrainWagonCC : WorldObjectController<TrainWagonInfo>
 		if (go == null) throw new ArgumentNullException(nameof(go));
 		if (go.GetObjectType().IsItem)
 		{
-			// Every free wagon on the drop tile tries to load the same item.
+			// The first free wagon on the drop tile loads the item, unless a wagon already holds it.
+			if (trainWagonCollection.Any(x => x != null && x.cargo == go)) return;
 			foreach (
 				var wagon in trainWagonCollection.Where(CanLoad).Where(x => TileManager.Get(x) == TileManager.Get(go))
 			)
 			{
-				if (wagon != null) wagon.LoadCargo(go);
+				if (wagon != null)
+				{
+					wagon.LoadCargo(go);
+					break;
+				}
 			}
 		}
 	}
@@ -174,7 +179,7 @@ public class TrainWagonCC : WorldObjectController<TrainWagonInfo>
 		if (go.GetObjectType().IsItem)
 		{
 			foreach (
-				var wagon in trainWagonCollection.Where(CanLoad).Where(x => TileManager.Get(x) == TileManager.Get(go))
+				var wagon in trainWagonCollection.Where(x => x != null && x.cargo == go).Where(x => TileManager.Get(x) == TileManager.Get(go))
 			)
 			{
 				if (wagon.cargo == go)
