@@ -51,6 +51,10 @@ public class UIActionFactory {
 
 	[NotNull]
 	public T FromType<T>() where T : AbstractDo {
+		if(diContainer == null) {
+			this.Inject();
+		}
+
 		T instance = diContainer.Instantiate<T>();
 		string? id = instance.ButtonID();
 		if(id != null) {
