@@ -53,9 +53,9 @@ public static class Util
 				{
 					throw new ArgumentNullException("countstring");
 				}
-				// Fractional counts round up: "1.5*wood" gives two "wood". float.Parse follows the
-				// current culture.
-				int count = Mathf.CeilToInt(float.Parse(countString));
+				// Fractional counts round up: "1.5*wood" gives two "wood". float.Parse uses the
+				// invariant culture.
+				int count = Mathf.CeilToInt(float.Parse(countString, System.Globalization.CultureInfo.InvariantCulture));
 				for (int i = 0; i < count; i++)
 				{
 					// Any text after a second '*' is dropped.
