@@ -53,7 +53,7 @@ public class WeatherController : MonoBehaviour
     {
         if(colorGradingProfile != null)
         if (colorGradingProfile.postExposure != null)
-            colorGradingProfile.postExposure.value = 0.1f * settings.Brightness.value + 0.5f;
+            colorGradingProfile.postExposure.value = 0.1f * settings.Brightness.value + 0.5f - 0.5f * rain;
     }
 
     private bool inited;
@@ -70,7 +70,7 @@ public class WeatherController : MonoBehaviour
         // so lightning is skipped on frames where the rain level is changing.
         if (System.Math.Abs(rain - prain) > 0.01f)
             UpdateRainIntensity();
-        else if (rain > 0f)
+        else
             UpdateLightning();
 
         // Farmland is watered only in heavy rain, at 0.1 per second, independent of frame rate.
@@ -105,13 +105,12 @@ public class WeatherController : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores baseLightExposure, which Init captured once, so a brightness change made afterwards
-    /// is undone by a flash until ResetLightning runs.
+    /// Restores the rain-adjusted exposure that ResetLightning applies.
     /// </summary>
     private void apo()
     {
         if(this != null)
-        colorGradingProfile.postExposure.value = baseLightExposure;
+        ResetLightning();
     }
 
     private void UpdateRainIntensity()
