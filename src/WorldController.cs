@@ -184,11 +184,14 @@ public class WorldController : MonoBehaviour
 
         alreadyPlayed.SetAlreadyPlayed();
 
-        // AddMoneyInfo amounts are added after the keypress on both paths, including a loaded
-        // save.
-        foreach (var mi in mapInfo.CIs<AddMoneyInfo>())
+        // AddMoneyInfo amounts are added after the keypress, only for a new map; a loaded save
+        // already holds them in its money.
+        if (!loadedFromFile)
         {
-            globalInfo.Money += mi.Amount;
+            foreach (var mi in mapInfo.CIs<AddMoneyInfo>())
+            {
+                globalInfo.Money += mi.Amount;
+            }
         }
 
         FindObjectOfType<AmbienceInitialiser>()?.UpdatePositions(mapSizeInfo);

@@ -47,6 +47,9 @@ namespace Game.Tests
                 $"money {info.Money} crates {Objects("Crate").Length} barrels {barrels.tiles.Sum(t => t.itemsOnTile.Count())}/{Objects("Barrel").Length} ship {harbour.supplyingShip.shipState} stored {harbour.storage.StoredItems().Count()}"); // 2 unloaded, a stack imported
             int stacks = (Objects("Barrel").Length - 2) / 4;
             Assert.Equal(100 + 3 * 10 - stacks * 4 * 4 * 2, info.Money); // 3 crates sold at 10; each stack of 4 barrels bought at 2 * 4
+            var money = info.Money;
+            Run("key Pause", "key QuickSave", "key QuickLoad", "invoke ConfirmationController.Yes", "frames 200", "key space");
+            Assert.Equal(money, Resolve<GlobalInfo>().Money); // the save holds Coast's 100 already: a load does not add them again
         }
     }
 }
