@@ -209,8 +209,9 @@ public class ZoneManager : IInitializable, IDisposable
         go.SetParent(zoneContainer, true);
         go.name = name;
 
-        // Only the four CC names are handled here; a Controller name passes GetZoneInfo but leaves
-        // zonecon null, so Init throws.
+        // The type is mapped to the CC name held in the zone info, so a Controller name yields
+        // the CC variant.
+        type = zoneinfo.name;
         ZoneCC zonecon = null;
 
         if (type == nameof(FarmZoneCC))
