@@ -40,28 +40,32 @@ namespace _base.Base.engine.Localization
             var splitters = "\"().,:; ".ToCharArray();
 
             foreach (var (key, val, desc) in GetKeywordSet()) {
-                // The match test is case-sensitive while IndexOf is not, and only the first
-                // occurrence decides the suffix kept.
+                // The match test and the search are case-sensitive, and each occurrence
+                // keeps its own suffix.
                 if (text.Contains(key)) {
-                    var idx = text.IndexOf(key, StringComparison.OrdinalIgnoreCase);
-                    var startIdx = idx + key.Length;
+                    var idx = text.IndexOf(key, StringComparison.Ordinal);
+                    while (idx != -1) {
+                        var startIdx = idx + key.Length;
 
-                    // The suffix runs from the end of the keyword to the nearest splitter
-                    // character or the end of text; for "##Ore, more" and key "##Or" the suffix is
-                    // "e".
-                    var nextIdx = splitters.Select(c => text.IndexOf(c, startIdx))
-                        .Where(e => e != -1)
-                        .Concat(new[] {
-                            text.Length
-                        })
-                        .OrderBy(e => e)
-                        .FirstOrDefault();
+                        // The suffix runs from the end of the keyword to the nearest splitter
+                        // character or the end of text; for "##Ore, more" and key "##Or" the suffix is
+                        // "e".
+                        var nextIdx = splitters.Select(c => text.IndexOf(c, startIdx))
+                            .Where(e => e != -1)
+                            .Concat(new[] {
+                                text.Length
+                            })
+                            .OrderBy(e => e)
+                            .FirstOrDefault();
 
-                    var replacer = text.Substring(startIdx, nextIdx - startIdx);
+                        var replacer = text.Substring(startIdx, nextIdx - startIdx);
 
-                    // Every occurrence of keyword plus that same suffix is replaced, keeping the
-                    // suffix inside pre and post.
-                    text = text.Replace(key + replacer, pre + val + replacer + post);
+                        // Each occurrence of the keyword is replaced, keeping its suffix inside
+                        // pre and post.
+                        var replacement = pre + val + replacer + post;
+                        text = text.Substring(0, idx) + replacement + text.Substring(nextIdx);
+                        idx = text.IndexOf(key, idx + replacement.Length, StringComparison.Ordinal);
+                    }
 
                     if (!hints.Contains(desc)) {
                         hints.Add(desc);
