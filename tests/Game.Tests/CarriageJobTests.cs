@@ -8,7 +8,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 18, job 39: carriages between carriage stations, zeppelins between zeppelin stations.</summary>
+    /// <summary>Job 39: carriages between carriage stations, zeppelins between zeppelin stations.</summary>
     [Collection("Engine")]
     public class CarriageJobTests
     {

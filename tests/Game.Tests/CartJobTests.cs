@@ -6,7 +6,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 18: overhead conveyors and their cart between stations.</summary>
+    /// <summary>Overhead conveyors and their cart between stations.</summary>
     [Collection("Engine")]
     public class CartJobTests
     {

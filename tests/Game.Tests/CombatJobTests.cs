@@ -6,7 +6,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Enemy camps and combat (issue 19), from typed input.</summary>
+    /// <summary>Enemy camps and combat, from typed input.</summary>
     [Collection("Engine")]
     public class CombatJobTests
     {

@@ -7,7 +7,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 17, job 40: the harbour on the Coast scenario's shore, its exports and imports and the money they move.</summary>
+    /// <summary>Job 40: the harbour on the Coast scenario's shore, its exports and imports and the money they move.</summary>
     [Collection("Engine")]
     public class HarbourJobTests
     {

@@ -8,7 +8,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 17: the starting ship's cargo, stockpiles, the harbour's money.</summary>
+    /// <summary>The starting ship's cargo, stockpiles, the harbour's money.</summary>
     [Collection("Engine")]
     public class LogisticsJobTests
     {

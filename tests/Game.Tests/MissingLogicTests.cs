@@ -12,7 +12,7 @@ using Zenject;
 
 namespace Game.Tests
 {
-    /// <summary>The game logic issue 7 restored: harvest, rail ways, workshop recipes, pasture tasks.</summary>
+    /// <summary>The game logic of harvest, rail ways, workshop recipes and pasture tasks.</summary>
     [Collection("Engine")]
     public class MissingLogicTests
     {

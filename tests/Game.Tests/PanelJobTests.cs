@@ -6,7 +6,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Input, camera, selection, objectives and the game's panels (issue 20) and the settler screen (job 22), from typed input.</summary>
+    /// <summary>Input, camera, selection, objectives and the game's panels and the settler screen (job 22), from typed input.</summary>
     [Collection("Engine")]
     public class PanelJobTests
     {

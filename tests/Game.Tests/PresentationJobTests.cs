@@ -9,7 +9,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 54-56 (issue 21): models, icons, overlays and world ambience. They draw and play through plain stand-ins;
+    /// <summary>Jobs 54-56: models, icons, overlays and world ambience. They draw and play through plain stand-ins;
     /// the tests check what their code computes and hands on. HOME points at a temp folder (icon cache, mods).</summary>
     [Collection("Engine")]
     public class PresentationJobTests : TempHome

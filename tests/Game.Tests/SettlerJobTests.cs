@@ -6,7 +6,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Settler life (issue 15): needs, task loop, tools, recruitment and the settler screen, from typed input.</summary>
+    /// <summary>Settler life: needs, task loop, tools, recruitment and the settler screen, from typed input.</summary>
     [Collection("Engine")]
     public class SettlerJobTests
     {

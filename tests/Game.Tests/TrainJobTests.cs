@@ -10,7 +10,7 @@ using static Game.Tests.Play;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 18: trains on tracks laid with the track tool, between stations, held by semaphores.</summary>
+    /// <summary>Trains on tracks laid with the track tool, between stations, held by semaphores.</summary>
     [Collection("Engine")]
     public class TrainJobTests
     {
