@@ -91,9 +91,9 @@ public class WeatherController : MonoBehaviour
             if(colorGradingProfile != null)
             if (colorGradingProfile.postExposure != null)
             {
-                // A flash adds 3 to exposure for one frame; apo restores it on the next frame.
+                // A flash adds 3 to exposure for one frame; EndFlash restores it on the next frame.
                 colorGradingProfile.postExposure.value += 3f;
-                nextFrameManager.Register(apo);
+                nextFrameManager.Register(EndFlash);
             }
 
         }
@@ -107,7 +107,7 @@ public class WeatherController : MonoBehaviour
     /// <summary>
     /// Restores the rain-adjusted exposure that ResetLightning applies.
     /// </summary>
-    private void apo()
+    private void EndFlash()
     {
         if(this != null)
         ResetLightning();
