@@ -35,7 +35,7 @@ public class TerrainChecker {
     }
 
     /// <summary>
-    /// Loops forever if no cell is walkable.
+    /// Called only once some cell is walkable; with none it would loop forever.
     /// </summary>
     private void SetStartPoint([NotNull] bool[,] connected, [NotNull] PerlinNoiseGenerator terraingenerator) {
         int x, y;
