@@ -44,6 +44,7 @@ internal static unsafe class MeshImporterExporter
 
 		data = File.ReadAllBytes(filename + "_uvs");
 		var uvs = new Vector2[data.Length / sizeof(Vector2)];
+		if (uvs.Length > 0)
 		unsafe
 		{
 			fixed (Vector2* dest = &uvs[0])
@@ -90,8 +91,8 @@ internal static unsafe class MeshImporterExporter
 		{
 			unsafe
 			{
-				// Empty vertex, triangle or UV arrays make &array[0] throw, so a mesh with no
-				// geometry cannot be saved.
+				// Empty vertex or triangle arrays make &array[0] throw, so a mesh with no
+				// geometry cannot be saved; a mesh without UVs gets an empty _uvs file.
 				fixed (Vector3* src = &vertices[0])
 				{
 					Marshal.Copy(new IntPtr(src), data, 0, data.Length);
@@ -117,6 +118,7 @@ internal static unsafe class MeshImporterExporter
 		if (uvs == null)
 			throw new NullReferenceException(nameof(uvs));
 		data = new byte[uvs.Length * sizeof(Vector2)];
+		if (uvs.Length > 0)
 		unsafe
 		{
 			fixed (Vector2* src = &uvs[0])

@@ -161,8 +161,8 @@ public class ObjectiveWatchdog
 
 	public bool IsWon()
 	{
-		// A map with no groups counts as won.
-		if (objectiveGroups.Any()) return objectiveGroups.All(og => og != null && og.complete);
+		// A map with no groups counts as won; bonus groups are not required.
+		if (objectiveGroups.Any()) return objectiveGroups.All(og => og != null && (og.complete || og.info.Bonus));
 		return true;
 	}
 

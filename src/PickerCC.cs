@@ -186,6 +186,8 @@ public abstract class PickerCC<T> : BuildingCC<T>, IPicker, IHopperCollectionOwn
                 ExitHopperCC firstOrDefault = hoppers.ExitHoppers.Where(h => h != null && h.enabled).OrderBy(h => h.priority).Where(h => !h.gameObject.GetTileNotNull().itemsOnTile.Any() && logisticsConveyorConnectionFinder.ConnectedLogisticsClients(h.GetTileNotNull()).Contains(segment.to)).FirstOrDefault();
                 if (firstOrDefault != null)
                 {
+                    Tile tile = firstOrDefault.GetTileNotNull();
+                    if (!tile.Available()) continue;
                     // A segment that cannot start cancels its whole job.
                     if (!segment.Begin())
                     {
@@ -201,8 +203,6 @@ public abstract class PickerCC<T> : BuildingCC<T>, IPicker, IHopperCollectionOwn
                     segment.job.Free(segment.job.item);
                     segment.reserved = true;
 
-                    Tile tile = firstOrDefault.GetTileNotNull();
-                    if (!tile.Available()) continue;
                     return new Depot.DepotCraneTransportJob(crane, item, tile, startbias: startbias, endbias: endbias);
                 }
 

@@ -236,6 +236,12 @@ public class SaveScreenController : ModalPanel
 
     IEnumerator LoadProc()
     {
+        if (selectedFileNameWithoutExtenion == null)
+        {
+            Debug.LogWarning("no file selected");
+            yield break;
+        }
+
         // Waits one frame before fading out the current menu or game.
         yield return null;
         if (mainMenuController != null)
@@ -247,14 +253,6 @@ public class SaveScreenController : ModalPanel
         {
             var taskExecute = gameController.FadeOut();
             while (taskExecute.MoveNext()) yield return null;
-        }
-
-        // The check runs after the fade, so with nothing selected the screen has already faded out
-        // before giving up.
-        if (selectedFileNameWithoutExtenion == null)
-        {
-            Debug.LogWarning("no file selected");
-            yield break;
         }
 
         // get the filename

@@ -86,19 +86,19 @@ public class ThoughtBubbleSpawnerCC : MonoBehaviour, IInitializable, System.IDis
 
 	public void Initialize() {
 		signalBus.Subscribe<Signal.FailEvent>(OnFail);
-		signalBus.Subscribe<Signal.FailEvent>(OnCrit);
+		signalBus.Subscribe<Signal.CritEvent>(OnCrit);
 	}
 
 	private void OnFail([NotNull]Signal.FailEvent obj) {
 		if (obj.actor == actor) EnQueue("Facepalm");
 	}
 
-	private void OnCrit([NotNull]Signal.FailEvent obj) {
+	private void OnCrit([NotNull]Signal.CritEvent obj) {
 		if (obj.actor == actor) EnQueue("Happy");
 	}
 
 	public void Dispose() {
 		signalBus.TryUnsubscribe<Signal.FailEvent>(OnFail);
-		signalBus.TryUnsubscribe<Signal.FailEvent>(OnCrit);
+		signalBus.TryUnsubscribe<Signal.CritEvent>(OnCrit);
 	}
 }

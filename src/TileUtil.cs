@@ -26,7 +26,7 @@ public class TileUtil {
 	}
 
     /// <summary>
-    /// Matches by rounding the component's world x and y to the nearest integer, so 3.49 counts as
+    /// Matches by rounding the component's world x and z to the nearest integer, so 3.49 counts as
     /// tile 3 and 3.5 as tile 4.
     /// </summary>
     public Boolean OnTile([NotNull] Tile t, [NotNull] Component c) {
@@ -39,7 +39,7 @@ public class TileUtil {
             return false;
 
         Vector3 position = transform.position;
-        return t.x == Mathf.RoundToInt(position.x) && t.y == Mathf.RoundToInt(position.y);
+        return t.x == Mathf.RoundToInt(position.x) && t.y == Mathf.RoundToInt(position.z);
     }
 
 

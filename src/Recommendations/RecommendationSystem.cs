@@ -57,7 +57,8 @@ namespace Recommendations
 
         private void Check()
         {
-            if (!worldController.IsFinished)
+            // The display has no panel on a map that disables recommendations.
+            if (!worldController.IsFinished || recommendationSystemDisplay.Container == null)
             {
                 return;
             }

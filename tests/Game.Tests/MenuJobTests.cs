@@ -33,7 +33,7 @@ namespace Game.Tests
         }
 
         /// <summary>Job 2: a preset, the map-size group button, a random seed, then Start: the map has the chosen size, seed,
-        /// terrain and the settlers' spawn.</summary>
+        /// terrain and the settlers' spawn, where nothing else may spawn.</summary>
         [Fact]
         public void SkirmishMapIsBuiltFromTheChosenModifiersAndSeed()
         {
@@ -52,6 +52,8 @@ namespace Game.Tests
             Assert.Equal((32, seed), (map.CINN<MapSizeInfo>().Size, map.MapSeed));
             Assert.Equal(32 * 32, TileManager.tiles.Cast<Tile>().Count(t => t.type.name == "Floor_Grass"));
             Assert.Contains(Object.FindObjectsOfType<ActorCC>(), a => a.faction == Faction.Player);
+            var settler = TileManager.Get(Object.FindObjectsOfType<ActorCC>().First(a => a.faction == Faction.Player).gameObject);
+            Assert.False(Resolve<MapSpawner>().isPositionValid(settler.x, settler.y, 1, new SpawnerInfo { CanSpawnOnOtherItems = true })); // nothing spawns on a settler
         }
 
         /// <summary>Job 2: a seed typed into the seed field becomes the seed of the map started (the text's hash, the same in every run).</summary>

@@ -15,8 +15,9 @@ namespace Game.Tests
         static Vector3 CameraTarget => Object.FindObjectOfType<CameraTarget>().transform.position;
 
         /// <summary>Jobs 16 and 19: tutorial 2, reached by tutorial 1's "Next tutorial", locks the Mine key; scrolling completes the
-        /// first objective group, the next one starts and unlocks it, so the key starts its tool; zooming completes the last group
-        /// and the map is won, with its own victory screen although tutorial 1 was won before it.</summary>
+        /// first objective group, the next one starts and unlocks it, so the key starts its tool (were the group left a bonus, the
+        /// map would count as won already); zooming completes the last group and the map is won, with its own victory screen
+        /// although tutorial 1 was won before it.</summary>
         [Fact]
         public void ObjectivesUnlockTheMineToolAndWinTheMap()
         {
@@ -31,6 +32,11 @@ namespace Game.Tests
             Assert.Equal(new[] { "Mine" }, Resolve<ObjectiveWatchdog>().UnlockedButtons);
             Assert.IsType<DoMine>(input.currentAction);
             Assert.False(Resolve<GlobalInfo>().won);
+            var watchdog = Resolve<ObjectiveWatchdog>();
+            var open = watchdog.objectiveGroups.Where(g => !g.complete).Select(g => g.info).ToList();
+            open.ForEach(i => i.Bonus = true); // were the groups left optional, the map would count as won
+            Assert.True(open.Any() && watchdog.IsWon());
+            open.ForEach(i => i.Bonus = false);
             Run("key ZoomInCamera", "key ZoomOutCamera", "frames 200");
             Assert.True(Resolve<GlobalInfo>().won);
             Assert.True(Object.FindObjectsOfType<VictoryScreenController>(true).Single().gameObject.activeSelf);

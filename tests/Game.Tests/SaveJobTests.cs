@@ -43,14 +43,18 @@ namespace Game.Tests
             Assert.Equal((SceneNames.MainScene, true, saved), (ActiveScene, Resolve<WorldController>().loadedFromFile, State()));
         }
 
-        /// <summary>Jobs 7 and 6: the save screen saves under the proposed name (Save on, Load and Delete off while no such file
-        /// exists); after a later quick save, the menu's resume (on) loads the newest, the menu's save screen (the latest save picked, no
-        /// Save) loads the chosen one,
+        /// <summary>Jobs 7 and 6: the menu's save screen with no save to select loads nothing and leaves the menu unfaded; the save
+        /// screen saves under the proposed name (Save on, Load and Delete off while no such file exists); after a later quick save,
+        /// the menu's resume (on) loads the newest, the menu's save screen (the latest save picked, no Save) loads the chosen one,
         /// and deletes it once confirmed.</summary>
         [Fact]
         public void SaveScreenSavesLoadsAndDeletesAChosenGameAndResumeTakesTheLatest()
         {
             Host.Engine.Boot();
+            var cover = Object.FindObjectOfType<MainMenuController>().loadingscreen.gameObject;
+            cover.SetActive(false); // hidden, as a scene holds it until a fade
+            Run("invoke SaveScreenController.ActivatePanel", "invoke SaveScreenController.Load", "frames 60", "invoke SaveScreenController.Deactivate");
+            Assert.False(cover.activeSelf);
             Run(Skirmish);
             Run("invoke SaveScreenController.ActivatePanel");
             var screen = Object.FindObjectOfType<SaveScreenController>();
