@@ -78,12 +78,12 @@ namespace Game.Tests
         {
             StartMap();
             var cow = Object.FindObjectOfType<PastureAnimalCC>();
-            DrawZone("Stockpile", 8, 1, 8, 1);
+            DrawZone("Stockpile", 8, 3, 8, 3);
             var stockpile = Object.FindObjectOfType<StockpileZoneCC>();
             DrawZone("Pasture", 4, 0, 6, 1);
             var pasture = Object.FindObjectOfType<PastureZoneCC>();
             Assert.True(pasture.CapacityTotal == 1, $"cow at {cow.GetTile().x},{cow.GetTile().y}; pasture {pasture.tiles.Count} tiles");
-            Run("invoke PastureIPC.SetProduction Cow", "point 8 1", "frames 10", "key Mouse1", "frames 3"); // with the pasture selected, a right-click on the stockpile links it
+            Run("invoke PastureIPC.SetProduction Cow", "point 8 3", "frames 10", "key Mouse1", "frames 3"); // with the pasture selected, a right-click on the stockpile links it
             Assert.True(pasture.outputStockpiles.Contains(stockpile), $"stockpile {stockpile?.tiles.Count} sel {Resolve<SelectionController>().SelectedObject?.name}");
             Assert.True(RunUntil(() => cow.pasture == pasture, 4000), "not tamed"); // taming is among the settlers' idle tasks
             Assert.True(RunUntil(() => pasture.tiles.Contains(cow.GetTile()), 2000), $"cow at {cow.GetTile().x},{cow.GetTile().y}"); // it walks into its pasture

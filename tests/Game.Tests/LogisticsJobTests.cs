@@ -147,13 +147,12 @@ namespace Game.Tests
             Assert.Equal(goods + offer.ReceiveGoodsPerOfferGoods, Objects(offer.receive.name).Length);
         }
 
-        /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards -z: towards +z the spawn's
-        /// berries and trees stand in the way), and <paramref name="side"/> on either side of those. The layouts run towards -z,
-        /// so the inserters are turned by 180 degrees.</summary>
-        static Tile WoodTile(int free, out int count, int side = 0)
+        /// <summary>A tile where wood lies with <paramref name="free"/> empty tiles after it (towards -z unless a step (dx, dz) is
+        /// given), and <paramref name="side"/> on either side of those. The layouts towards -z turn the inserters by 180 degrees.</summary>
+        static Tile WoodTile(int free, out int count, int side = 0, int dx = 0, int dz = -1)
         {
             var wood = Objects("Wood").Select(w => w.GetTile()).First(t => t != null && Enumerable.Range(1, free).All(d => Enumerable.Range(-side, 2 * side + 1)
-                .All(x => TileManager.Get(t.x + x, t.y - d) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
+                .All(s => TileManager.Get(t.x + d * dx + s * dz, t.y + d * dz + s * dx) is Tile f && !f.stuffOnTile.Any() && f.faction == Faction.Player)));
             count = wood.itemsOnTile.Count();
             return wood;
         }
@@ -253,10 +252,10 @@ namespace Game.Tests
         public void AStockpileLinkedToAnotherSendsItsWoodThere()
         {
             StartMap();
-            var wood = WoodTile(3, out _);
+            var wood = WoodTile(3, out _, dz: 1); // towards +z: a settler of the start stands idle on the tile after the first wood towards -z
             var items = wood.itemsOnTile.ToList();
-            string At(int d) => $"point {wood.x} {wood.y - d}";
-            var from = Stockpile("Wood", At(1), $"drag {wood.x} {wood.y - 1} {wood.x} {wood.y}"); // over the wood and the tile after it (a click away from a drag's start selects an area)
+            string At(int d) => $"point {wood.x} {wood.y + d}";
+            var from = Stockpile("Wood", At(1), $"drag {wood.x} {wood.y + 1} {wood.x} {wood.y}"); // over the wood and the tile after it (a click away from a drag's start selects an area)
             Assert.Same(from, wood.zone);
             var to = Stockpile("Wood", At(3), At(3), "frames 3", "key Mouse0");
             Run(At(1), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse1", "frames 3");
@@ -270,15 +269,15 @@ namespace Game.Tests
         public void BeltsCarryWoodUpAndDownRamps()
         {
             StartMap();
-            var wood = WoodTile(7, out int count);
-            string At(int d) => $"point {wood.x} {wood.y - d}";
+            var wood = WoodTile(7, out int count, dx: 1, dz: 0); // towards +x, where the start leaves room for seven tiles
+            string At(int d) => $"point {wood.x + d} {wood.y}";
             Run("key Conv", At(2), "frames 3", "key Mouse0", "frames 3", At(3), "frames 3", "key Mouse0", "frames 3", // two low belts
                 "key CycleVariation", At(5), "frames 3", "key Mouse0", "frames 3", // a ramp up and a high belt
                 "key CycleVariation", At(7), "frames 3", "key Mouse0", "frames 3", "key Cancel"); // a ramp down and a low belt
             Assert.Equal(new[] { "ConveyorBeltRampUp", "ConveyorBeltHigh", "ConveyorBeltRampDown", "ConveyorBeltStraight" },
-                Enumerable.Range(4, 4).Select(d => TileManager.Get(wood.x, wood.y - d).belt?.GetObjectType().name));
-            Build("Inserter", wood.x, wood.y - 1, rotation: 180);
-            var far = TileManager.Get(wood.x, wood.y - 7);
+                Enumerable.Range(4, 4).Select(d => TileManager.Get(wood.x + d, wood.y).belt?.GetObjectType().name));
+            Build("Inserter", wood.x + 1, wood.y, rotation: 90);
+            var far = TileManager.Get(wood.x + 7, wood.y);
             RunUntil(() => far.itemsOnTile.Count() == count, 1500);
         }
 
